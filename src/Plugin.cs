@@ -1,0 +1,132 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
+using System.Runtime.CompilerServices;
+using Splatform;
+using HarmonyLib;
+using UnityEngine;
+using UnityEngine.UI;
+namespace ValheimAdminMenu {
+internal static class SpawnPresets {
+ internal static readonly string[] DamageFields=new[]{"m_slash","m_blunt","m_pierce","m_fire","m_frost","m_lightning","m_poison","m_spirit","m_chop","m_pickaxe"};
+ internal static SpawnPreset Get(string id){var s=Plugin.Instance.Settings.Data;var p=s.spawnPresets.FirstOrDefault(x=>x!=null&&x.prefab==id);if(p!=null){if(p.edits==null||!p.edits.Valid())p.edits=new ItemEdits();return p;}
+p=new SpawnPreset{prefab=id};s.spawnPresets=s.spawnPresets.Concat(new[]{p}).ToArray();return p;}
+ /// <summary>
+ /// Boxed once so SetValue writes into the same copy that is returned. Bit i selects
+ /// DamageFields[i]. A mask of 0 replaces all damage.
+ /// </summary>
+ internal static HitData.DamageTypes MergeDamage(HitData.DamageTypes vanilla,ItemEdits e){if(!e.damageOverride)return vanilla;if(e.damageMask==0)return e.damage;object dst=vanilla,src=e.damage;for(int i=0;i<DamageFields.Length;i++)if((e.damageMask&(1<<i))!=0){var f=typeof(HitData.DamageTypes).GetField(DamageFields[i]);f.SetValue(dst,f.GetValue(src));}return(HitData.DamageTypes)dst;}
+ /// <summary>
+ /// Negative values mean unset. Returns null when the preset is off or nothing is set, else a JSON
+ /// deep copy so later preset edits don't touch spawned items.
+ /// </summary>
+ internal static ItemEdits Snapshot(SpawnPreset p){var e=p.edits;if(!p.enabled||!e.damageOverride&&e.weight<0&&e.armor<0&&e.block<0&&e.maxDurability<0&&(!e.extraStats||e.knockback<0&&e.backstab<0))return null;return JsonUtility.FromJson<ItemEdits>(JsonUtility.ToJson(e));}
+ /// <summary>
+ /// Writes into a new dictionary, so the source dictionary isn't changed. ApplyShared has to run
+ /// after the key is written, and durability after that, so it uses the final quality and stats.
+ /// </summary>
+ internal static void Configure(ItemDrop.ItemData item,int quality,string crafter,bool noCrafter,ItemEdits edits){if(edits!=null&&!edits.Valid())throw new ArgumentException("Invalid item stat overrides.");item.m_quality=Mathf.Clamp(quality,1,99999);item.m_crafterName=noCrafter?"":(string.IsNullOrWhiteSpace(crafter)?Player.m_localPlayer.GetPlayerName():Rules.Text(crafter,30));item.m_crafterID=noCrafter?0:Player.m_localPlayer.GetPlayerID();item.m_customData=new Dictionary<string,string>(item.m_customData??new Dictionary<string,string>());if(edits!=null)item.m_customData["valheaven.item.v1"]=JsonUtility.ToJson(edits);else item.m_customData.Remove("valheaven.item.v1");ApplyShared(item);item.m_cheated=false;item.m_pickedUp=true;item.m_worldLevel=Game.m_worldLevel;item.m_durability=item.GetMaxDurability();}
+ private sealed class SharedState{internal ItemDrop.ItemData.SharedData Original,Copy;}
+ /// <summary>
+ /// Weak keys, so this table never keeps an item alive.
+ /// </summary>
+ private static readonly ConditionalWeakTable<ItemDrop.ItemData,SharedState> shared=new ConditionalWeakTable<ItemDrop.ItemData,SharedState>();
+ /// <summary>
+ /// Puts back the original SharedData before rereading the edits, so repeated calls never clone a
+ /// clone. Items with no knockback or backstab edit keep the original. The others get a private
+ /// copy, so the edit doesn't reach other items holding the same SharedData.
+ /// </summary>
+ internal static void ApplyShared(ItemDrop.ItemData item){if(item?.m_shared==null)return;SharedState s;if(shared.TryGetValue(item,out s)&&item.m_shared==s.Copy)item.m_shared=s.Original;shared.Remove(item);var e=ItemEditor.Read(item);if(e==null||!e.extraStats||e.knockback<0&&e.backstab<0)return;var original=item.m_shared;var copy=(ItemDrop.ItemData.SharedData)typeof(object).GetMethod("MemberwiseClone",BindingFlags.Instance|BindingFlags.NonPublic).Invoke(original,null);if(e.knockback>=0)copy.m_attackForce=e.knockback;if(e.backstab>=0)copy.m_backstabBonus=e.backstab;item.m_shared=copy;shared.Add(item,new SharedState{Original=original,Copy=copy});}
+ /// <summary>
+ /// Clone copies the m_shared reference, which may be the source's edited copy. Pointing the clone
+ /// at the original first lets ApplyShared build its own copy and table entry.
+ /// </summary>
+ internal static void RestoreClone(ItemDrop.ItemData source,ItemDrop.ItemData clone){SharedState s;if(shared.TryGetValue(source,out s))clone.m_shared=s.Original;ApplyShared(clone);}
+ /// <summary>
+ /// Null and empty custom data count as equal. Otherwise every key and value must match.
+ /// </summary>
+ internal static bool SameMetadata(ItemDrop.ItemData a,ItemDrop.ItemData b){if(a==null||b==null||a.m_quality!=b.m_quality||a.m_variant!=b.m_variant||a.m_crafterID!=b.m_crafterID||a.m_crafterName!=b.m_crafterName)return false;var x=a.m_customData;var y=b.m_customData;return (x?.Count??0)==(y?.Count??0)&&(x==null||x.All(k=>y!=null&&y.TryGetValue(k.Key,out var v)&&v==k.Value));}
+ /// <summary>
+ /// AddItem may take part of a stack and leave the rest in item.m_stack. Wanted 50 with 20 left
+ /// means 30 added. The loop stops on failure or no progress. Max(1, ...) keeps a zero max stack
+ /// size from looping forever.
+ /// </summary>
+ internal static int Add(Inventory inv,GameObject prefab,int amount,int quality,string crafter,bool noCrafter,ItemEdits edits){int left=amount;while(left>0){var item=prefab.GetComponent<ItemDrop>().m_itemData.Clone();item.m_dropPrefab=prefab;Configure(item,quality,crafter,noCrafter,edits);item.m_stack=Math.Min(left,Math.Max(1,item.m_shared.m_maxStackSize));int wanted=item.m_stack;bool ok=inv.AddItem(item);int added=ok?wanted:wanted-item.m_stack;left-=added;if(!ok||added<=0)break;}return amount-left;}
+ /// <summary>
+ /// Saves each instance explicitly so its network data carries the configured values. With 120 and
+ /// max 50 it drops 50, 50, 20.
+ /// </summary>
+ internal static void Drop(GameObject prefab,Vector3 position,int amount,int quality,string crafter,bool noCrafter,ItemEdits edits){int max=Math.Max(1,prefab.GetComponent<ItemDrop>().m_itemData.m_shared.m_maxStackSize);int left=amount;while(left>0){var instance=UnityEngine.Object.Instantiate(prefab,position+Vector3.up*.15f,Quaternion.identity).GetComponent<ItemDrop>();Configure(instance.m_itemData,quality,crafter,noCrafter,edits);instance.m_itemData.m_stack=Math.Min(left,max);Reflection.Method(typeof(ItemDrop),"Save").Invoke(instance,null);left-=Math.Min(left,max);}}
+}
+[HarmonyPatch(typeof(ItemDrop.ItemData),nameof(ItemDrop.ItemData.IsSameType))]
+internal static class PresetStackEqualityPatch {static void Postfix(ItemDrop.ItemData __instance,ItemDrop.ItemData other,ref bool __result){if(__result)__result=SpawnPresets.SameMetadata(__instance,other);}}
+[HarmonyPatch]
+internal static class PresetStackContextPatch {
+ [ThreadStatic] internal static ItemDrop.ItemData Incoming;
+ static IEnumerable<MethodBase> TargetMethods()=>typeof(Inventory).GetMethods(BindingFlags.Public|BindingFlags.NonPublic|BindingFlags.Instance).Where(m=>(m.Name=="AddItem"||m.Name=="CanAddItem")&&m.GetParameters().Any(p=>p.ParameterType==typeof(ItemDrop.ItemData)));
+ /// <summary>
+ /// Keeps the previous item in __state so nested AddItem or CanAddItem calls on this thread restore
+ /// it afterwards.
+ /// </summary>
+ static void Prefix(object[] __args,out ItemDrop.ItemData __state){__state=Incoming;Incoming=__args.OfType<ItemDrop.ItemData>().FirstOrDefault();}
+ /// <summary>
+ /// Runs even when the target throws, so Incoming never stays set past the call.
+ /// </summary>
+ static Exception Finalizer(Exception __exception,ItemDrop.ItemData __state){Incoming=__state;return __exception;}
+}
+[HarmonyPatch(typeof(Inventory),"FindFreeStackItem")]
+internal static class PresetFindStackPatch {static void Postfix(Inventory __instance,ref ItemDrop.ItemData __result){var source=PresetStackContextPatch.Incoming;if(source==null)return;__result=__instance.GetAllItems().FirstOrDefault(i=>i.IsSameType(source)&&i.m_stack<i.m_shared.m_maxStackSize);}}
+[HarmonyPatch(typeof(Inventory),"FindFreeStackSpace")]
+internal static class PresetStackSpacePatch {static void Postfix(Inventory __instance,ref int __result){var source=PresetStackContextPatch.Incoming;if(source==null)return;__result=__instance.GetAllItems().Where(i=>i.IsSameType(source)).Sum(i=>Math.Max(0,i.m_shared.m_maxStackSize-i.m_stack));}}
+[HarmonyPatch(typeof(ItemDrop.ItemData),"Load",new[]{typeof(ZPackage),typeof(ItemDrop.ItemData),typeof(Version.Item)})]
+internal static class PresetLoadSharedPatch {static void Postfix(ItemDrop.ItemData itemData)=>SpawnPresets.ApplyShared(itemData);}
+[HarmonyPatch(typeof(ItemDrop),"LoadFromZDO")]
+internal static class PresetNetworkSharedPatch {static void Postfix(ItemDrop.ItemData itemData)=>SpawnPresets.ApplyShared(itemData);}
+[HarmonyPatch(typeof(ItemDrop.ItemData),nameof(ItemDrop.ItemData.Clone))]
+internal static class PresetCloneSharedPatch {static void Postfix(ItemDrop.ItemData __instance,ItemDrop.ItemData __result)=>SpawnPresets.RestoreClone(__instance,__result);}
+[HarmonyPatch(typeof(ItemDrop),"AutoStackItems")]
+internal static class PresetGroundStackPatch {
+ static bool Different(ItemDrop.ItemData a,ItemDrop.ItemData b)=>!a.IsSameType(b);
+ /// <summary>
+ /// Expects exactly one string inequality between two m_name loads, at i-1 and i-5. Turning i-1,
+ /// i-2, i-5 and i-6 into Nop leaves the earlier loads as the arguments to Different. Ground
+ /// stacking then follows IsSameType, and so SameMetadata, instead of the name alone.
+ /// </summary>
+ static IEnumerable<CodeInstruction> Transpiler(IEnumerable<CodeInstruction> instructions){var code=instructions.ToList();int changed=0;for(int i=0;i<code.Count;i++){var method=code[i].operand as MethodInfo;if(method?.DeclaringType!=typeof(string)||method.Name!="op_Inequality"||i<8)continue;var a=code[i-1].operand as FieldInfo;var b=code[i-5].operand as FieldInfo;if(a?.Name!="m_name"||b?.Name!="m_name")continue;foreach(var off in new[]{1,2,5,6}){code[i-off].opcode=OpCodes.Nop;code[i-off].operand=null;}code[i].operand=AccessTools.Method(typeof(PresetGroundStackPatch),nameof(Different));changed++;}
+ // Any match count other than one throws, so a changed method makes the patch fail instead of
+ // rewriting the wrong comparison.
+ if(changed!=1)throw new InvalidOperationException("Ground item stack compatibility check changed; refusing unsafe stacking patch.");return code;}
+}
+[Serializable] internal sealed class BookmarkStore {public int version=1;public List<BookmarkWorld> worlds=new List<BookmarkWorld>();}
+[Serializable] internal sealed class BookmarkWorld {public string world="";public List<BookmarkEntry> entries=new List<BookmarkEntry>();}
+[Serializable] internal sealed class BookmarkEntry {public float x,y,z;public string name="";}
+internal static class TeleportBookmarks {
+ private static BookmarkStore store;
+ private static string PathName=>Path.Combine(AppPaths.Root,"Valheaven.bookmarks.json");
+ internal static string CurrentWorld(){try{if(ZNet.instance!=null){string n=ZNet.instance.GetWorldName();if(!string.IsNullOrWhiteSpace(n))return n.Trim();}}catch{}return"default";}
+ /// <summary>
+ /// An unreadable file starts an empty store instead of throwing.
+ /// </summary>
+ private static void Ensure(){if(store!=null)return;store=new BookmarkStore();try{if(File.Exists(PathName))JsonUtility.FromJsonOverwrite(File.ReadAllText(PathName),store);}catch{store=new BookmarkStore();}if(store.worlds==null)store.worlds=new List<BookmarkWorld>();}
+ /// <summary>
+ /// Writes a temp file first and swaps it in with a .bak, so a failed write leaves the last file
+ /// whole.
+ /// </summary>
+ private static void Save(){Ensure();var dir=Path.GetDirectoryName(PathName);if(!string.IsNullOrEmpty(dir))Directory.CreateDirectory(dir);string tmp=PathName+".tmp";File.WriteAllText(tmp,JsonUtility.ToJson(store,true));if(File.Exists(PathName))File.Replace(tmp,PathName,PathName+".bak");else File.Move(tmp,PathName);}
+ private static BookmarkWorld WorldBucket(){Ensure();string world=CurrentWorld();var bucket=store.worlds.FirstOrDefault(w=>w!=null&&string.Equals(w.world,world,StringComparison.OrdinalIgnoreCase));if(bucket==null){bucket=new BookmarkWorld{world=world,entries=new List<BookmarkEntry>()};store.worlds.Add(bucket);}if(bucket.entries==null)bucket.entries=new List<BookmarkEntry>();return bucket;}
+ internal static IEnumerable<BookmarkEntry> List()=>WorldBucket().entries.Where(e=>e!=null&&!string.IsNullOrWhiteSpace(e.name));
+ /// <summary>
+ /// A name matching case-insensitively overwrites that entry and takes the new casing.
+ /// </summary>
+ internal static void Add(string name,Vector3 pos){if(string.IsNullOrWhiteSpace(name))throw new ArgumentException("Enter a bookmark name.");if(!Rules.ValidPosition(pos))throw new ArgumentException("Position is out of range.");name=Rules.Text(name,48);var bucket=WorldBucket();var entry=bucket.entries.FirstOrDefault(e=>e!=null&&string.Equals(e.name,name,StringComparison.OrdinalIgnoreCase));if(entry==null){entry=new BookmarkEntry{name=name};bucket.entries.Add(entry);}entry.name=name;entry.x=pos.x;entry.y=pos.y;entry.z=pos.z;Save();Plugin.Instance.Report("Saved bookmark \""+name+"\" for world "+CurrentWorld()+".");}
+ internal static void Remove(string name){if(WorldBucket().entries.RemoveAll(e=>e!=null&&string.Equals(e.name,name,StringComparison.OrdinalIgnoreCase))<=0)throw new ArgumentException("Bookmark not found.");Save();Plugin.Instance.Report("Removed bookmark \""+name+"\".");}
+ /// <summary>
+ /// Goes through List, so null or blank-named entries can't be chosen.
+ /// </summary>
+ internal static void Teleport(string name){var e=List().FirstOrDefault(x=>string.Equals(x.name,name,StringComparison.OrdinalIgnoreCase));if(e==null)throw new ArgumentException("Choose a bookmark.");Plugin.Instance.Features.Teleport(new Vector3(e.x,e.y,e.z));}
+}
+}

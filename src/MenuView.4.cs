@@ -638,8 +638,8 @@ namespace ValheimAdminMenu
         static readonly string[] TabKeys = {
             "tabs.character", "tabs.build", "tabs.items", "tabs.entities",
             "tabs.vfx", "tabs.equipment", "tabs.farming", "tabs.world",
-            "tabs.teleport", "tabs.camera", "tabs.esp", "tabs.events",
-            "tabs.hotkeys", "tabs.settings" };
+            "tabs.teleport", "tabs.camera", "tabs.esp",
+            "tabs.hotkeys", "tabs.settings", "tabs.events" };
 
         /// <summary>One targetable entity — a player, creature, pet,
         /// spawner, ship or a remembered offline avatar. Lifted to a

@@ -8,10 +8,10 @@ namespace ValheimAdminMenu
 {
     internal sealed partial class MenuView : IDisposable
     {
-        void Player(Rect r)
+        void PlayerPage(Rect r)
         {
             r = FitRect(r);
-            PlayerFeatures f = app.Player; PhaseFeatures p = app.Phase; ExpansionFeatures e = app.Expansion; SettingsData d = app.Settings.Data;
+            PlayerFeatures f = app.Features; PhaseFeatures p = app.Phase; ExpansionFeatures e = app.Expansion; SettingsData d = app.Settings.Data;
             // Each column counter is passed by ref to Col, so groups that pass the same counter
             // share its running value. top is shared by every group on the page.
             int i0 = 0; int i1 = 0; float top = r.y + 2f;
@@ -117,7 +117,7 @@ namespace ValheimAdminMenu
         void Build(Rect r)
         {
             r = FitRect(r);
-            PlayerFeatures f = app.Player; PhaseFeatures p = app.Phase;
+            PlayerFeatures f = app.Features; PhaseFeatures p = app.Phase;
             int i0 = 0; int i1 = 0; int i2 = 0; float top = r.y + 2f;
             Group(Col(r, 24, 8, ref i0), "build.building", ref top, r, () =>
             {

@@ -232,42 +232,41 @@ internal sealed partial class MenuView : IDisposable
     {
         var o = app.Overlay;
         var itemNames=new[]{"Players","Creatures","Pickables","Ore deposits","Ground drops","Locations (POI)","Tombstones"};
-        ToggleRow(page,"Enable ESP",()=>app.Settings.Data.esp,v=>{app.Settings.Data.esp=v;o.Enabled=v;},"Shows labels over nearby objects.");
+        ToggleRow(page,"Enable ESP",()=>o.Enabled,v=>o.Enabled=v,"Shows labels over nearby objects.");
         Section(page,"Show labels for");
-        // c is a per-iteration copy, so each lambda keeps its own index. espItems and the colour
+        // c is a per-iteration copy, so each lambda keeps its own index. Categories and the colour
         // slots follow itemNames order, 0..6.
-        for(int category=0; category<itemNames.Length; category++){int c=category;ToggleRow(page,itemNames[c],()=>app.Settings.Data.espItems[c],v=>{app.Settings.Data.espItems[c]=v;o.Enabled=app.Settings.Data.esp;},L.Tf("esp.category.help",itemNames[c].ToLowerInvariant()));}
+        for(int category=0; category<itemNames.Length; category++){int c=category;ToggleRow(page,itemNames[c],()=>o.Categories[c],v=>o.Categories[c]=v,L.Tf("esp.category.help",itemNames[c].ToLowerInvariant()));}
         Section(page,"Containers");
-        ToggleRow(page,"Containers",()=>app.Settings.Data.espContainers,v=>{app.Settings.Data.espContainers=v;o.Enabled=app.Settings.Data.esp;},"Labels every Container: chests, crates, reinforced chests, ship holds, carts, and the rest. Tombstones stay on their own toggle.");
-        ToggleRow(page,"Show item count",()=>app.Settings.Data.espContainerItems,v=>{app.Settings.Data.espContainerItems=v;o.Enabled=app.Settings.Data.esp;},"Adds the number of stacks beside the container name. Hidden while List contents is on.");
-        ToggleRow(page,"List contents",()=>app.Settings.Data.espContainerContents,v=>{app.Settings.Data.espContainerContents=v;o.Enabled=app.Settings.Data.esp;},"Draws item names and stacks under the container name and distance.");
-        SliderRow(page,"Content lines",()=>app.Settings.Data.espContainerContentLimit,v=>{app.Settings.Data.espContainerContentLimit=Mathf.RoundToInt(v);o.Enabled=app.Settings.Data.esp;},1,64,"How many item lines to draw. A chest never lists more lines than its own slot count.",true);
+        ToggleRow(page,"Containers",()=>o.Categories[7],v=>o.Categories[7]=v,"Labels every Container: chests, crates, reinforced chests, ship holds, carts, and the rest. Tombstones stay on their own toggle.");
+        ToggleRow(page,"Show item count",()=>app.Settings.Data.espContainerCount,v=>app.Settings.Data.espContainerCount=v,"Adds the number of stacks beside the container name. Hidden while List contents is on.");
+        ToggleRow(page,"List contents",()=>app.Settings.Data.espContainerItems,v=>app.Settings.Data.espContainerItems=v,"Draws item names and stacks under the container name and distance.");
+        SliderRow(page,"Content lines",()=>app.Settings.Data.espContainerLines,v=>app.Settings.Data.espContainerLines=Mathf.RoundToInt(v),1,64,"How many item lines to draw. A chest never lists more lines than its own slot count.",true);
         Note(page,"Hide individual container types under ESP > Filters > Containers.");
-        // Colour slot 7 follows the seven category slots 0..6. espColors holds 4 floats per slot,
-        // so this slot starts at index 28, and only the first three (28..30) are edited here.
+        // Colour slot 7 follows the seven category slots 0..6; only red, green and blue are edited.
         int chest=7;
-        SliderRow(page,"Container red",()=>app.Settings.Data.espColors[chest*4],v=>{app.Settings.Data.espColors[chest*4]=v;o.RebuildColors();},0,1,"Red intensity for container labels.");
-        SliderRow(page,"Container green",()=>app.Settings.Data.espColors[chest*4+1],v=>{app.Settings.Data.espColors[chest*4+1]=v;o.RebuildColors();},0,1,"Green intensity for container labels.");
-        SliderRow(page,"Container blue",()=>app.Settings.Data.espColors[chest*4+2],v=>{app.Settings.Data.espColors[chest*4+2]=v;o.RebuildColors();},0,1,"Blue intensity for container labels.");
+        SliderRow(page,"Container red",()=>app.Settings.Data.colors[chest].r,v=>{var k=app.Settings.Data.colors[chest];k.r=v;app.Settings.Data.colors[chest]=k;o.RebuildColors();},0,1,"Red intensity for container labels.");
+        SliderRow(page,"Container green",()=>app.Settings.Data.colors[chest].g,v=>{var k=app.Settings.Data.colors[chest];k.g=v;app.Settings.Data.colors[chest]=k;o.RebuildColors();},0,1,"Green intensity for container labels.");
+        SliderRow(page,"Container blue",()=>app.Settings.Data.colors[chest].b,v=>{var k=app.Settings.Data.colors[chest];k.b=v;app.Settings.Data.colors[chest]=k;o.RebuildColors();},0,1,"Blue intensity for container labels.");
         Section(page,"Range & density");
-        // One radius drives both detection and boatGlassDistance. It is saved only when autoSave
-        // is on, then the overlay relinks to the settings.
-        SliderRow(page,"Detection radius (m)",()=>app.Settings.Data.espDistance,v=>{app.Settings.Data.espDistance=v;app.Settings.Data.boatGlassDistance=v;if(app.Settings.Data.autoSave)app.Settings.Save(false);o.RelinkSettings();},10,500,"Maximum detection distance.",true);
-        SliderRow(page,"Maximum labels",()=>app.Settings.Data.espLimit,v=>{app.Settings.Data.espLimit=Mathf.RoundToInt(v);o.Enabled=app.Settings.Data.esp;},10,200,"Limits label count. Nearby objects take priority.",true);
-        ToggleRow(page,"Avoid overlaps",()=>app.Settings.Data.espOverlap,v=>{app.Settings.Data.espOverlap=v;o.Enabled=app.Settings.Data.esp;},"Hides labels that overlap another label.");
-        SliderRow(page,"Label spacing (px)",()=>app.Settings.Data.espSpacing,v=>{app.Settings.Data.espSpacing=v;o.Enabled=app.Settings.Data.esp;},0,20,"Extra space between labels.");
+        // The radius is the overlay's own. It is saved only when autoSave is on, then the overlay
+        // relinks to the settings.
+        SliderRow(page,"Detection radius (m)",()=>o.Radius,v=>{o.Radius=v;if(app.Settings.Data.autoSave)app.Settings.Save(false);o.RelinkSettings();},10,500,"Maximum detection distance.",true);
+        SliderRow(page,"Maximum labels",()=>o.MaxLabels,v=>o.MaxLabels=Mathf.RoundToInt(v),10,200,"Limits label count. Nearby objects take priority.",true);
+        ToggleRow(page,"Avoid overlaps",()=>app.Settings.Data.espAvoidOverlap,v=>app.Settings.Data.espAvoidOverlap=v,"Hides labels that overlap another label.");
+        SliderRow(page,"Label spacing (px)",()=>app.Settings.Data.espSpacing,v=>app.Settings.Data.espSpacing=v,0,20,"Extra space between labels.");
         Section(page,"Appearance");
-        SliderRow(page,"Text size (px)",()=>app.Settings.Data.espSize,v=>{app.Settings.Data.espSize=Mathf.RoundToInt(v);o.Enabled=app.Settings.Data.esp;},8,24,"Size of the label text.",true);
-        ToggleRow(page,"Show distance",()=>app.Settings.Data.espDistances,v=>{app.Settings.Data.espDistances=v;o.Enabled=app.Settings.Data.esp;},"Adds the distance beside each name.");
-        ToggleRow(page,"Text outline",()=>app.Settings.Data.espOutline,v=>{app.Settings.Data.espOutline=v;o.Enabled=app.Settings.Data.esp;},"Adds a thin dark outline to improve readability.");
-        ToggleRow(page,"Label background",()=>app.Settings.Data.espBackground,v=>{app.Settings.Data.espBackground=v;o.Enabled=app.Settings.Data.esp;},"Adds a background fitted to each label.");
-        SliderRow(page,"Background opacity",()=>app.Settings.Data.espBgAlpha,v=>{app.Settings.Data.espBgAlpha=v;o.Enabled=app.Settings.Data.esp;},0,1,"Opacity of the label background.");
-        SliderRow(page,"Vertical offset (px)",()=>app.Settings.Data.espOffset,v=>{app.Settings.Data.espOffset=v;o.Enabled=app.Settings.Data.esp;},-60,60,"Moves labels above or below objects.");
-        ToggleRow(page,"Hide while menu is open",()=>app.Settings.Data.espHideMenu,v=>{app.Settings.Data.espHideMenu=v;o.Enabled=app.Settings.Data.esp;},"Hides ESP while you use the menu.");
-        SliderRow(page,"Refresh interval (s)",()=>app.Settings.Data.espInterval,v=>{app.Settings.Data.espInterval=v;o.Enabled=app.Settings.Data.esp;},0.25f,5,"Time between searches for nearby objects.");
-        for(int category=0; category<itemNames.Length; category++){int c=category;Section(page,itemNames[c]+" color");SliderRow(page,"Red",()=>app.Settings.Data.espColors[c*4],v=>{app.Settings.Data.espColors[c*4]=v;o.Enabled=app.Settings.Data.esp;},0,1,"Red intensity.");SliderRow(page,"Green",()=>app.Settings.Data.espColors[c*4+1],v=>{app.Settings.Data.espColors[c*4+1]=v;o.Enabled=app.Settings.Data.esp;},0,1,"Green intensity.");SliderRow(page,"Blue",()=>app.Settings.Data.espColors[c*4+2],v=>{app.Settings.Data.espColors[c*4+2]=v;o.Enabled=app.Settings.Data.esp;},0,1,"Blue intensity.");}
+        SliderRow(page,"Text size (px)",()=>app.Settings.Data.espFont,v=>app.Settings.Data.espFont=Mathf.RoundToInt(v),8,24,"Size of the label text.",true);
+        ToggleRow(page,"Show distance",()=>app.Settings.Data.espDistance,v=>app.Settings.Data.espDistance=v,"Adds the distance beside each name.");
+        ToggleRow(page,"Text outline",()=>app.Settings.Data.espOutline,v=>app.Settings.Data.espOutline=v,"Adds a thin dark outline to improve readability.");
+        ToggleRow(page,"Label background",()=>app.Settings.Data.espBackground,v=>app.Settings.Data.espBackground=v,"Adds a background fitted to each label.");
+        SliderRow(page,"Background opacity",()=>app.Settings.Data.espOpacity,v=>app.Settings.Data.espOpacity=v,0,1,"Opacity of the label background.");
+        SliderRow(page,"Vertical offset (px)",()=>app.Settings.Data.espOffset,v=>app.Settings.Data.espOffset=v,-60,60,"Moves labels above or below objects.");
+        ToggleRow(page,"Hide while menu is open",()=>app.Settings.Data.espHideInMenu,v=>app.Settings.Data.espHideInMenu=v,"Hides ESP while you use the menu.");
+        SliderRow(page,"Refresh interval (s)",()=>app.Settings.Data.espRefresh,v=>app.Settings.Data.espRefresh=v,0.25f,5,"Time between searches for nearby objects.");
+        for(int category=0; category<itemNames.Length; category++){int c=category;Section(page,itemNames[c]+" color");SliderRow(page,"Red",()=>app.Settings.Data.colors[c].r,v=>{var k=app.Settings.Data.colors[c];k.r=v;app.Settings.Data.colors[c]=k;},0,1,"Red intensity.");SliderRow(page,"Green",()=>app.Settings.Data.colors[c].g,v=>{var k=app.Settings.Data.colors[c];k.g=v;app.Settings.Data.colors[c]=k;},0,1,"Green intensity.");SliderRow(page,"Blue",()=>app.Settings.Data.colors[c].b,v=>{var k=app.Settings.Data.colors[c];k.b=v;app.Settings.Data.colors[c]=k;},0,1,"Blue intensity.");}
         Section(page,"Ore markers");
-        ToggleRow(page,"Pin nearby deposits",()=>app.Settings.Data.mapPins,v=>{app.Settings.Data.mapPins=v;o.Enabled=app.Settings.Data.esp;},"Adds map markers for nearby ore deposits.");
+        ToggleRow(page,"Pin nearby deposits",()=>o.AutoPin,v=>o.AutoPin=v,"Adds map markers for nearby ore deposits.");
         ActionRow(page,"Deposit markers","Clear",o.RemovePins,"Removes ore markers created by this menu.");
     }
 
@@ -311,7 +310,7 @@ internal sealed partial class MenuView : IDisposable
         {
             HotkeyFeature f = feature;
             var row = Row(page, 46f);
-            Stretch(Label(row, f.Label + (f.Kind == HotkeyFeatureKind.Toggle ? L.T("hotkeys.toggle_suffix") : L.T("hotkeys.action_suffix")), 16f).rectTransform, 0f, 0f, 300f, 0f);
+            Stretch(Label(row, f.Label + (f.Kind == HotkeyKind.Toggle ? L.T("hotkeys.toggle_suffix") : L.T("hotkeys.action_suffix")), 16f).rectTransform, 0f, 0f, 300f, 0f);
             var keyLabel = Label(row, f.Key == KeyCode.None ? L.T("hotkeys.unbound") : f.Key.ToString(), 15f, Gold, true);
             At(keyLabel.rectTransform, 300f, 0f, 120f, 42f);
             refreshers.Add(()=>{if(keyLabel)keyLabel.text=f.Key==KeyCode.None?L.T("hotkeys.unbound"):f.Key.ToString();});

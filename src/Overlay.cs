@@ -23,6 +23,7 @@ namespace ValheimAdminMenu
             internal string Label;
             internal string Group;
             internal Kind Category;
+            internal string[] Tags;
         }
 
         internal static string PrefabId(GameObject obj) => Utils.GetPrefabName(obj);
@@ -605,6 +606,28 @@ namespace ValheimAdminMenu
                 Category = kind,
                 Distance = Vector3.Distance(center, obj.transform.position)
             });
+        }
+
+        /// <summary>
+        /// The live set of hidden prefab ids of one kind; Plugin.OnEspFiltersChanged saves it.
+        /// </summary>
+        internal ISet<string> HiddenIn(Kind kind)
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// Gives the saved colours one entry per kind again, filling missing ones with defaults.
+        /// </summary>
+        internal void RebuildColors()
+        {
+            SettingsData data = app.Settings.Data;
+            data.colors = SettingsData.CompleteColors(data.colors);
+        }
+
+        internal void RelinkSettings()
+        {
+            throw new NotImplementedException();
         }
     }
 }

@@ -13,6 +13,10 @@ using UnityEngine.UI;
 namespace ValheimAdminMenu {
 internal static class SpawnPresets {
  internal static readonly string[] DamageFields=new[]{"m_slash","m_blunt","m_pierce","m_fire","m_frost","m_lightning","m_poison","m_spirit","m_chop","m_pickaxe"};
+ /// <summary>
+ /// Custom data key of an item's ItemEdits JSON.
+ /// </summary>
+ internal const string EditsKey="valheaven.item.v1";
  internal static SpawnPreset Get(string id){var s=Plugin.Instance.Settings.Data;var p=s.spawnPresets.FirstOrDefault(x=>x!=null&&x.prefab==id);if(p!=null){if(p.edits==null||!p.edits.Valid())p.edits=new ItemEdits();return p;}
 p=new SpawnPreset{prefab=id};s.spawnPresets=s.spawnPresets.Concat(new[]{p}).ToArray();return p;}
  /// <summary>
@@ -61,6 +65,9 @@ p=new SpawnPreset{prefab=id};s.spawnPresets=s.spawnPresets.Concat(new[]{p}).ToAr
  /// max 50 it drops 50, 50, 20.
  /// </summary>
  internal static void Drop(GameObject prefab,Vector3 position,int amount,int quality,string crafter,bool noCrafter,ItemEdits edits){int max=Math.Max(1,prefab.GetComponent<ItemDrop>().m_itemData.m_shared.m_maxStackSize);int left=amount;while(left>0){var instance=UnityEngine.Object.Instantiate(prefab,position+Vector3.up*.15f,Quaternion.identity).GetComponent<ItemDrop>();Configure(instance.m_itemData,quality,crafter,noCrafter,edits);instance.m_itemData.m_stack=Math.Min(left,max);Reflection.Method(typeof(ItemDrop),"Save").Invoke(instance,null);left-=Math.Min(left,max);}}
+ internal static void Save()=>Plugin.Instance.Settings.Save(false);
+ internal static void Remove(string id){var s=Plugin.Instance.Settings.Data;s.spawnPresets=s.spawnPresets.Where(x=>x!=null&&x.prefab!=id).ToArray();Save();}
+ internal static void Clear(){Plugin.Instance.Settings.Data.spawnPresets=Array.Empty<SpawnPreset>();Save();}
 }
 [HarmonyPatch(typeof(ItemDrop.ItemData),nameof(ItemDrop.ItemData.IsSameType))]
 internal static class PresetStackEqualityPatch {static void Postfix(ItemDrop.ItemData __instance,ItemDrop.ItemData other,ref bool __result){if(__result)__result=SpawnPresets.SameMetadata(__instance,other);}}
@@ -129,4 +136,231 @@ internal static class TeleportBookmarks {
  /// </summary>
  internal static void Teleport(string name){var e=List().FirstOrDefault(x=>string.Equals(x.name,name,StringComparison.OrdinalIgnoreCase));if(e==null)throw new ArgumentException("Choose a bookmark.");Plugin.Instance.Features.Teleport(new Vector3(e.x,e.y,e.z));}
 }
+    /// <summary>
+    /// The mod's start: the component the loader adds. It owns the feature objects, applies the
+    /// Harmony patch classes one by one, drives the per-frame work and restores the game on
+    /// destroy.
+    /// </summary>
+    public sealed class Plugin : MonoBehaviour
+    {
+        private const string HarmonyId = "ValheimAdminMenu";
+
+        internal static Plugin Instance { get; private set; }
+
+        /// <summary>
+        /// True while the open menu holds the game's input, so features that steer stand still.
+        /// </summary>
+        internal static bool Capturing => Instance && Instance.Open && Instance.Settings.Data.blockGameInputs;
+
+        internal Settings Settings { get; private set; }
+        internal PlayerFeatures Features { get; private set; }
+        internal PhaseFeatures Phase { get; private set; }
+        internal ExpansionFeatures Expansion { get; private set; }
+        internal Overlay Overlay { get; private set; }
+        internal WorldTools World { get; private set; }
+        internal MenuView Menu { get; private set; }
+
+        /// <summary>
+        /// The key that opens and closes the menu.
+        /// </summary>
+        internal KeyCode Hotkey { get; set; } = KeyCode.Insert;
+
+        internal float UiScale
+        {
+            get { return uiScale; }
+            set { uiScale = Rules.Finite(value) ? Mathf.Clamp(value, 0.7f, 1.6f) : 1f; }
+        }
+
+        internal bool Open { get; private set; }
+
+        /// <summary>
+        /// Patch classes applied in Awake, and the names of those that failed.
+        /// </summary>
+        internal int PatchedClasses { get; private set; }
+        internal readonly List<string> FailedPatchClasses = new List<string>();
+
+        private float uiScale = 1f;
+        private Harmony harmony;
+        private readonly List<Action> queue = new List<Action>();
+
+        private void Awake()
+        {
+            Instance = this;
+            Settings = new Settings();
+            Settings.Load();
+            Features = new PlayerFeatures(this);
+            Phase = new PhaseFeatures();
+            Expansion = new ExpansionFeatures(this);
+            Overlay = new Overlay(this);
+            World = new WorldTools(this);
+            Menu = new MenuView(this);
+            ApplyPatches();
+        }
+
+        /// <summary>
+        /// Class by class, so one class whose target changed (PresetGroundStackPatch refuses on
+        /// purpose) leaves the others working.
+        /// </summary>
+        private void ApplyPatches()
+        {
+            harmony = new Harmony(HarmonyId);
+            var types = typeof(Plugin).Assembly.GetTypes().Where(IsPatchClass).OrderBy(t => t.FullName, StringComparer.Ordinal);
+            foreach (Type type in types)
+            {
+                try
+                {
+                    harmony.CreateClassProcessor(type).Patch();
+                    PatchedClasses++;
+                    AppLog.Info("Patched " + type.Name);
+                }
+                catch (Exception e)
+                {
+                    FailedPatchClasses.Add(type.Name);
+                    AppLog.Error("Patch " + type.Name + " failed: " + e.GetBaseException().Message);
+                }
+            }
+            AppLog.Info("Applied " + PatchedClasses + " patch classes, " + FailedPatchClasses.Count + " failed.");
+        }
+
+        private static bool IsPatchClass(Type type)
+        {
+            const BindingFlags all = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static |
+                BindingFlags.Instance | BindingFlags.DeclaredOnly;
+            return type.IsDefined(typeof(HarmonyPatch), false) ||
+                type.GetMethods(all).Any(m => m.IsDefined(typeof(HarmonyPatch), false));
+        }
+
+        private void Update()
+        {
+            RunQueued();
+            Player player = Player.m_localPlayer;
+            // A key pressed while a bind is being captured belongs to the bind, not to the menu.
+            bool binding = Menu.BindingKey;
+            Menu.PollKeybind();
+            if (!binding)
+            {
+                if (Input.GetKeyDown(Hotkey) && !Menu.EditingText) SetOpen(!Open);
+                else if (Open && Input.GetKeyDown(KeyCode.Escape) && !Menu.DismissOverlay()) SetOpen(false);
+            }
+            if (Open) Menu.Tick();
+            HotkeyRegistry.Poll(this);
+            Features.Tick(player);
+            Expansion.Tick();
+            Overlay.Tick();
+            ViewControls.Tick();
+            WaterControls.Tick();
+            PlantEverything.Tick();
+            VfxSuite.Tick(player);
+            if (Phase.KeepRested) FeatureSuite.MaintainRested(player);
+        }
+
+        private void OnGUI()
+        {
+            Overlay.Draw();
+        }
+
+        /// <summary>
+        /// Each step runs even when an earlier one fails, so everything the mod changed is put
+        /// back.
+        /// </summary>
+        private void OnDestroy()
+        {
+            Teardown("features", () => Features?.Restore());
+            Teardown("expansion", () => Expansion?.Reset());
+            Teardown("overlay", () => Overlay?.Clear());
+            Teardown("fullbright", ViewControls.Clear);
+            Teardown("walk on water", WaterControls.Clear);
+            Teardown("plant everything", PlantEverything.Clear);
+            Teardown("vfx", VfxSuite.ResetSession);
+            Teardown("inventory capacity", InventoryCapacity.Reset);
+            Teardown("menu", () => Menu?.Dispose());
+            Teardown("patches", () => harmony?.UnpatchAll(HarmonyId));
+            queue.Clear();
+            if (Instance == this) Instance = null;
+        }
+
+        private static void Teardown(string what, Action step)
+        {
+            try { step(); }
+            catch (Exception e) { AppLog.Error("Restoring " + what + " failed: " + e.GetBaseException().Message); }
+        }
+
+        internal void SetOpen(bool open)
+        {
+            if (open == Open) return;
+            if (open)
+            {
+                Menu.Show();
+                Open = true;
+                return;
+            }
+            Open = false;
+            Menu.Hide();
+            Menu.RestoreInput();
+            if (Settings.Data.autoSave) Settings.Save(false);
+        }
+
+        /// <summary>
+        /// Logs the message; the menu shows it on its status line.
+        /// </summary>
+        internal void Report(string message)
+        {
+            AppLog.Info(message ?? "");
+            Menu?.Status(message);
+        }
+
+        internal Player RequirePlayer()
+        {
+            Player player = Player.m_localPlayer;
+            if (!player) throw new InvalidOperationException("No local player.");
+            return player;
+        }
+
+        internal void RequireWorld()
+        {
+            if (!ZNet.instance || !ZNetScene.instance) throw new InvalidOperationException("No world is loaded.");
+        }
+
+        /// <summary>
+        /// Runs the action at the start of a later Update, on the main thread; a failure is
+        /// reported.
+        /// </summary>
+        internal void Enqueue(Action action)
+        {
+            if (action == null) throw new ArgumentNullException(nameof(action));
+            queue.Add(action);
+        }
+
+        private void RunQueued()
+        {
+            if (queue.Count == 0) return;
+            Action[] pending = queue.ToArray();
+            queue.Clear();
+            foreach (Action action in pending)
+            {
+                try { action(); }
+                catch (Exception e) { Report(e.GetBaseException().Message); }
+            }
+        }
+
+        internal void OnEspFiltersChanged()
+        {
+            throw new NotImplementedException();
+        }
+
+        internal void SpawnItemNearPlayer(string id)
+        {
+            throw new NotImplementedException();
+        }
+
+        internal void SpawnEntityNearPlayer(string id)
+        {
+            throw new NotImplementedException();
+        }
+
+        internal void ClearCharacterCheatFlag()
+        {
+            throw new NotImplementedException();
+        }
+    }
 }

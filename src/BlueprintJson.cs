@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+
+namespace ValheimAdminMenu
+{
+    /// <summary>
+    /// The saved blueprint library: every blueprint the user kept.
+    /// </summary>
+    [Serializable]
+    internal sealed class BlueprintLibrary
+    {
+        public int version = 1;
+        public List<BlueprintRecord> blueprints = new List<BlueprintRecord>();
+    }
+
+    /// <summary>
+    /// One blueprint; also the whole content of an exported .vbp file. savedUtc is ISO 8601.
+    /// </summary>
+    [Serializable]
+    internal sealed class BlueprintRecord
+    {
+        public string name = "";
+        public string savedUtc = "";
+        public int pieceCount;
+        public BlueprintPieceDto[] pieces = Array.Empty<BlueprintPieceDto>();
+    }
+
+    /// <summary>
+    /// One piece relative to the copy origin: position, rotation quaternion and scale, where a
+    /// scale component of 0 means 1.
+    /// </summary>
+    [Serializable]
+    internal sealed class BlueprintPieceDto
+    {
+        public string prefab = "";
+        public float x, y, z;
+        public float qx, qy, qz, qw;
+        public float sx, sy, sz;
+    }
+
+    /// <summary>
+    /// Reads and writes blueprints as JSON with invariant-culture numbers. Names match in any
+    /// case, so hand-edited files load too.
+    /// </summary>
+    internal static class BlueprintJson
+    {
+        private static readonly JsonSerializerOptions Options = new JsonSerializerOptions
+        {
+            IncludeFields = true,
+            PropertyNameCaseInsensitive = true,
+            AllowTrailingCommas = true,
+            ReadCommentHandling = JsonCommentHandling.Skip,
+            NumberHandling = JsonNumberHandling.AllowReadingFromString | JsonNumberHandling.AllowNamedFloatingPointLiterals
+        };
+
+        /// <summary>
+        /// Never null: text that is not a library object throws InvalidDataException.
+        /// </summary>
+        internal static BlueprintLibrary ParseLibrary(string json)
+        {
+            BlueprintLibrary library;
+            try
+            {
+                library = JsonSerializer.Deserialize<BlueprintLibrary>(json ?? "", Options);
+            }
+            catch (JsonException e)
+            {
+                throw new InvalidDataException("Blueprint library is not valid JSON: " + e.Message, e);
+            }
+            if (library == null) throw new InvalidDataException("Blueprint library is empty.");
+            return library;
+        }
+
+        internal static string WriteLibrary(BlueprintLibrary library)
+        {
+            if (library == null) throw new ArgumentNullException(nameof(library));
+            return JsonSerializer.Serialize(library, Options);
+        }
+
+        internal static string WriteRecord(BlueprintRecord record)
+        {
+            if (record == null) throw new ArgumentNullException(nameof(record));
+            return JsonSerializer.Serialize(record, Options);
+        }
+
+        /// <summary>
+        /// Null when the text is not a JSON object; never throws, since ImportFile tries every
+        /// format in turn. A library file parses to a record with no name and no pieces.
+        /// </summary>
+        internal static BlueprintRecord ParseRecord(string json)
+        {
+            if (string.IsNullOrWhiteSpace(json)) return null;
+            try
+            {
+                return JsonSerializer.Deserialize<BlueprintRecord>(json, Options);
+            }
+            catch (JsonException)
+            {
+                return null;
+            }
+            catch (NotSupportedException)
+            {
+                return null;
+            }
+        }
+    }
+}

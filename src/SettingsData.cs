@@ -1,0 +1,88 @@
+using System;
+using UnityEngine;
+
+namespace ValheimAdminMenu
+{
+    /// <summary>
+    /// Everything the settings file holds. Arrays are never null; Settings.Load repairs a file that
+    /// leaves them out.
+    /// </summary>
+    [Serializable]
+    internal sealed class SettingsData
+    {
+        // Interface.
+        public string language = LocaleCodes.Auto;
+        public bool tooltips = true;
+        public bool blockGameInputs = true;
+        /// <summary>Saves the settings whenever the menu closes.</summary>
+        public bool autoSave = true;
+        public bool rememberPlayer;
+
+        // Character and world.
+        public float jumpMultiplier = 1f;
+        public bool walkOnWater;
+        public bool alwaysDay;
+        public bool bypassDungeonGates;
+        public bool plantEverything;
+
+        // Camera.
+        public bool fullbright;
+        public float fullbrightIntensity = 1f;
+
+        // Items.
+        public SpawnPreset[] spawnPresets = Array.Empty<SpawnPreset>();
+
+        // ESP overlay.
+        public EspFilter[] espFilters = Array.Empty<EspFilter>();
+        /// <summary>Seconds between scans for nearby objects.</summary>
+        public float espRefresh = 0.5f;
+        /// <summary>Shows the number of stacks beside a container's name.</summary>
+        public bool espContainerCount = true;
+        /// <summary>Lists a container's contents under its name.</summary>
+        public bool espContainerItems;
+        public int espContainerLines = 5;
+        public bool espAvoidOverlap = true;
+        public float espSpacing = 2f;
+        public int espFont = 14;
+        /// <summary>Shows the distance beside each label.</summary>
+        public bool espDistance = true;
+        public bool espOutline = true;
+        public bool espBackground = true;
+        public float espOpacity = 0.5f;
+        /// <summary>Pixels added to a label's screen position, downward.</summary>
+        public float espOffset;
+        public bool espHideInMenu;
+        /// <summary>One colour per Overlay.Kind, in that order.</summary>
+        public Color[] colors = DefaultColors();
+
+        /// <summary>
+        /// Players, creatures, pickables, ore deposits, ground drops, locations, tombstones,
+        /// containers.
+        /// </summary>
+        internal static Color[] DefaultColors()
+        {
+            return new[]
+            {
+                new Color(0.45f, 0.8f, 1f, 1f),
+                new Color(1f, 0.4f, 0.35f, 1f),
+                new Color(0.55f, 1f, 0.45f, 1f),
+                new Color(1f, 0.75f, 0.3f, 1f),
+                new Color(1f, 1f, 0.6f, 1f),
+                new Color(0.8f, 0.6f, 1f, 1f),
+                new Color(0.85f, 0.85f, 0.85f, 1f),
+                new Color(0.95f, 0.65f, 0.35f, 1f)
+            };
+        }
+
+        /// <summary>
+        /// colors itself when it has one entry per kind, else a copy filled up with the defaults.
+        /// </summary>
+        internal static Color[] CompleteColors(Color[] colors)
+        {
+            Color[] defaults = DefaultColors();
+            if (colors != null && colors.Length >= defaults.Length) return colors;
+            if (colors != null) Array.Copy(colors, defaults, colors.Length);
+            return defaults;
+        }
+    }
+}

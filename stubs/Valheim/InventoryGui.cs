@@ -1,0 +1,182 @@
+// Stand-in for the game's InventoryGui: the inventory and crafting window. It lists the recipes the player can make here, crafts the chosen one after m_craftDuration (DoCrafting), and shows an opened container.
+using System.Collections.Generic;
+using UnityEngine;
+
+public partial class InventoryGui : MonoBehaviour
+{
+    public static InventoryGui instance;
+
+    /// <summary>Seconds a craft takes after Craft is pressed.</summary>
+    public float m_craftDuration = 1f;
+
+    private Recipe m_craftRecipe;
+    private readonly List<Recipe> m_availableRecipes = new List<Recipe>();
+    private int m_playerGridRows = 4;
+    private float m_craftTimer = -1f;
+    private bool m_visible;
+    private Container m_currentContainer;
+    private readonly System.Random m_random = new System.Random(12345);
+
+    private void Awake()
+    {
+        instance = this;
+    }
+
+    private void OnDestroy()
+    {
+        if (instance == this) instance = null;
+    }
+
+    private void Update()
+    {
+        if (m_craftTimer < 0f) return;
+        m_craftTimer += Time.deltaTime;
+        if (m_craftTimer < m_craftDuration) return;
+        m_craftTimer = -1f;
+        if (Player.m_localPlayer) DoCrafting(Player.m_localPlayer);
+    }
+
+    public bool IsVisible() => m_visible;
+
+    /// <summary>Opens the window, showing container when one is given.</summary>
+    public void Show(Container container)
+    {
+        m_visible = true;
+        m_currentContainer = container;
+        UpdateCraftingPanel();
+    }
+
+    public void Hide()
+    {
+        m_visible = false;
+        m_currentContainer = null;
+        m_craftTimer = -1f;
+        if (Player.m_localPlayer) Player.m_localPlayer.SetCraftingStation(null);
+    }
+
+    public Container GetCurrentContainer() => m_currentContainer ? m_currentContainer : null;
+
+    /// <summary>Rows of the player grid the window shows.</summary>
+    public void SetInventorySize(int rows)
+    {
+        m_playerGridRows = Mathf.Max(1, rows);
+    }
+
+    public int GetInventoryRows() => m_playerGridRows;
+
+    /// <summary>Rebuilds the recipe list from the player's available recipes; a chosen recipe no
+    /// longer listed is dropped.</summary>
+    public void UpdateCraftingPanel(bool focusView = false)
+    {
+        m_availableRecipes.Clear();
+        Player player = Player.m_localPlayer;
+        if (player) player.GetAvailableRecipes(m_availableRecipes);
+        if (m_craftRecipe != null && !m_availableRecipes.Contains(m_craftRecipe)) m_craftRecipe = null;
+    }
+
+    public List<Recipe> GetAvailableRecipes() => m_availableRecipes;
+
+    public void SetRecipe(Recipe recipe)
+    {
+        m_craftRecipe = recipe;
+    }
+
+    public Recipe GetSelectedRecipe() => m_craftRecipe;
+
+    /// <summary>Starts crafting the chosen recipe; false when nothing is chosen or the player lacks
+    /// what it needs.</summary>
+    public bool OnCraftPressed()
+    {
+        Player player = Player.m_localPlayer;
+        if (!player || m_craftRecipe == null) return false;
+        if (!player.HaveRequirements(m_craftRecipe, false, NextQuality(player, m_craftRecipe), 1))
+        {
+            player.Message(MessageHud.MessageType.Center, "$msg_missingrequirement");
+            return false;
+        }
+        m_craftTimer = 0f;
+        if (m_craftDuration <= 0f)
+        {
+            m_craftTimer = -1f;
+            DoCrafting(player);
+        }
+        return true;
+    }
+
+    public bool IsCrafting() => m_craftTimer >= 0f;
+
+    /// <summary>Makes the chosen recipe: at an upgrader station an owned item of that kind is
+    /// upgraded one quality (success by the upgrade chance of the upgrader resources, else it may
+    /// break by their break chance); elsewhere a new item is made from the resources.</summary>
+    private void DoCrafting(Player player)
+    {
+        Recipe recipe = m_craftRecipe;
+        if (!player || recipe == null || !recipe.m_item) return;
+        CraftingStation station = player.GetCurrentCraftingStation();
+        Inventory inventory = player.GetInventory();
+        ItemDrop.ItemData upgrade = station && station.m_upgrader ? FindUpgradable(inventory, recipe) : null;
+        int quality = upgrade != null ? upgrade.m_quality + 1 : 1;
+        if (!player.HaveRequirements(recipe, false, quality, 1)) return;
+        if (upgrade != null)
+        {
+            float chance = 0f, breakChance = 0f;
+            foreach (Piece.Requirement req in recipe.m_resources)
+            {
+                if (req == null || !req.m_upgraderResource || !req.m_resItem) continue;
+                chance += req.m_resItem.m_itemData.m_shared.m_upgradeChance;
+                breakChance = Mathf.Max(breakChance, req.m_resItem.m_itemData.m_shared.m_breakChance);
+            }
+            player.ConsumeResources(recipe.m_resources, quality, -1, 1);
+            double roll = m_random.NextDouble();
+            if (roll < chance)
+            {
+                upgrade.m_quality = quality;
+                upgrade.m_durability = upgrade.GetMaxDurability();
+                player.Message(MessageHud.MessageType.Center, "Upgraded " + upgrade.m_shared.m_name + " to quality " + quality);
+            }
+            else if (m_random.NextDouble() < breakChance)
+            {
+                player.UnequipItem(upgrade);
+                inventory.RemoveItem(upgrade);
+                player.Message(MessageHud.MessageType.Center, "The upgrade failed and " + upgrade.m_shared.m_name + " broke");
+            }
+            else player.Message(MessageHud.MessageType.Center, "The upgrade failed");
+        }
+        else
+        {
+            ItemDrop.ItemData item = recipe.m_item.m_itemData.Clone();
+            item.m_dropPrefab = recipe.m_item.gameObject;
+            item.m_stack = Mathf.Max(1, recipe.m_amount);
+            item.m_quality = 1;
+            item.m_durability = item.GetMaxDurability();
+            item.m_crafterID = player.GetPlayerID();
+            item.m_crafterName = player.GetPlayerName();
+            item.m_worldLevel = Game.m_worldLevel;
+            item.m_pickedUp = true;
+            if (!inventory.CanAddItem(item, item.m_stack))
+            {
+                player.Message(MessageHud.MessageType.Center, "$inventory_full");
+                return;
+            }
+            player.ConsumeResources(recipe.m_resources, quality, -1, 1);
+            inventory.AddItem(item);
+            player.Message(MessageHud.MessageType.TopLeft, "Crafted " + item.m_shared.m_name, item.m_stack);
+        }
+        player.RaiseSkill(Skills.SkillType.Crafting, 1f);
+        UpdateCraftingPanel();
+    }
+
+    private static ItemDrop.ItemData FindUpgradable(Inventory inventory, Recipe recipe)
+    {
+        foreach (ItemDrop.ItemData item in inventory.GetAllItems())
+            if (item.m_shared.m_name == recipe.m_item.m_itemData.m_shared.m_name && item.m_quality < item.m_shared.m_maxQuality) return item;
+        return null;
+    }
+
+    private static int NextQuality(Player player, Recipe recipe)
+    {
+        CraftingStation station = player.GetCurrentCraftingStation();
+        ItemDrop.ItemData upgrade = station && station.m_upgrader ? FindUpgradable(player.GetInventory(), recipe) : null;
+        return upgrade != null ? upgrade.m_quality + 1 : 1;
+    }
+}

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Host;
 using Xunit;
 
@@ -33,6 +34,28 @@ namespace ValheimAdminMenu.Tests
             string last = "";
             foreach (string c in commands) last = Session.Execute(c);
             return last;
+        }
+
+        /// <summary>Clicks the first control printed after the row caption (a row's button has
+        /// its own caption, such as "Teleport", so the row is found by its label).</summary>
+        internal string ClickRow(string caption, int nth = 0)
+        {
+            return Run("click " + Control(caption, nth));
+        }
+
+        /// <summary>Sets the first control printed after the caption.</summary>
+        internal string SetRow(string caption, string value, int nth = 0)
+        {
+            return Run("set " + Control(caption, nth) + " " + value);
+        }
+
+        int Control(string caption, int nth)
+        {
+            string[] lines = Run("screen").Split('\n');
+            int at = Array.FindIndex(lines, l => l.Contains(caption));
+            Assert.True(at >= 0, "no row \"" + caption + "\" on screen");
+            var found = lines.Skip(at).Select(l => l.Trim()).Where(l => l.StartsWith("[")).ElementAt(nth);
+            return int.Parse(found.Substring(1, found.IndexOf(']') - 1));
         }
 
         public void Dispose()

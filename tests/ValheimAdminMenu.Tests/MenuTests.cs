@@ -1,0 +1,79 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace ValheimAdminMenu.Tests
+{
+    public sealed class MenuTests
+    {
+        static readonly (string tab, string[] subs)[] Tabs =
+        {
+            ("Character", new[] { "Combat", "Survival", "Food", "Movement", "Powers" }),
+            ("Build", new[] { "Placement", "Crafting", "Structure", "Stations", "Loot", "Tools" }),
+            ("Items", null), ("Entities", null), ("VFX", null), ("Equipment", null), ("Farming", null),
+            ("World", new[] { "Terrain" }),
+            ("Teleport", null), ("Camera", null), ("ESP", new[] { "Settings", "Filters" }),
+            ("Hotkeys", null), ("Settings", null), ("Events", null),
+        };
+
+        /// <summary>Controls of the page body: the title bar, the 14 tabs and the sub-tab bar come first.</summary>
+        static int PageControls(TestHost host, int subTabs)
+        {
+            host.Run("screen");
+            return host.Session.Screen.Controls.Count - 2 - 14 - subTabs;
+        }
+
+        [Fact]
+        public void MenuKeyOpensEveryTabAndSubTab()
+        {
+            using var host = TestHost.Start();
+            Assert.Contains("(no menu)", host.Run("screen"));
+            host.Run("key Insert");
+            Assert.Contains("[3] button \"Character\"", host.Run("screen"));
+            int errors = Debug.Lines.Count(l => l.StartsWith("[Error]"));
+            foreach (var (tab, subs) in Tabs)
+            {
+                host.Run("click " + tab, "frames 2");
+                foreach (string sub in subs ?? new[] { "" })
+                {
+                    if (sub.Length > 0) host.Run("click " + sub, "frames 2");
+                    Assert.True(PageControls(host, subs?.Length ?? 0) > 0, tab + " " + sub + " has no control");
+                    Assert.Contains(tab, host.Run("screen"));
+                }
+            }
+            Assert.Equal(errors, Debug.Lines.Count(l => l.StartsWith("[Error]")));
+            host.Run("key Escape");
+            Assert.Contains("(no menu)", host.Run("screen"));
+        }
+
+        [Fact]
+        public void SearchHitOpensItsTab()
+        {
+            using var host = TestHost.Start();
+            host.Run("key Insert", "click Build", "frames 2", "screen", "set 1 god", "frames 2");
+            host.Run("click God mode", "frames 2");
+            string screen = host.Run("screen");
+            Assert.Contains("Character  ·  Combat", screen);
+            Assert.Contains("toggle \"God mode\" off", screen);
+        }
+
+        [Fact]
+        public void HoveredRowShowsItsTooltip()
+        {
+            using var host = TestHost.Start();
+            host.Run("key Insert", "click Settings", "frames 2", "screen", "hover Tooltips", "frames 15");
+            string help = L.T("settings.tooltips.help");
+            Assert.Contains(help.Substring(0, 20), host.Run("screen"));
+        }
+
+        [Fact]
+        public void FailingActionReportsOnTheStatusLine()
+        {
+            using var host = TestHost.Start();
+            host.Run("key Insert", "click Teleport", "frames 2");
+            host.ClickRow("Move to marker");
+            string screen = host.Run("screen");
+            Assert.Contains("Choose a map marker first.", screen.Substring(0, screen.IndexOf("message:")));
+        }
+    }
+}

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
@@ -57,21 +56,20 @@ namespace ValheimAdminMenu
         };
 
         /// <summary>
-        /// Never null: text that is not a library object throws InvalidDataException.
+        /// Null when the text is not a JSON object of a library's shape, so ImportFile can go on
+        /// to "Unrecognized blueprint file format." Other JSON objects parse with no blueprints.
         /// </summary>
         internal static BlueprintLibrary ParseLibrary(string json)
         {
-            BlueprintLibrary library;
+            if (string.IsNullOrWhiteSpace(json)) return null;
             try
             {
-                library = JsonSerializer.Deserialize<BlueprintLibrary>(json ?? "", Options);
+                return JsonSerializer.Deserialize<BlueprintLibrary>(json, Options);
             }
-            catch (JsonException e)
+            catch (JsonException)
             {
-                throw new InvalidDataException("Blueprint library is not valid JSON: " + e.Message, e);
+                return null;
             }
-            if (library == null) throw new InvalidDataException("Blueprint library is empty.");
-            return library;
         }
 
         internal static string WriteLibrary(BlueprintLibrary library)

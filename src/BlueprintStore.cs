@@ -29,7 +29,7 @@ namespace ValheimAdminMenu
             try
             {
                 if (File.Exists(LibraryPath))
-                    store = BlueprintJson.ParseLibrary(File.ReadAllText(LibraryPath));
+                    store = BlueprintJson.ParseLibrary(File.ReadAllText(LibraryPath)) ?? new BlueprintLibrary();
             }
             catch { store = new BlueprintLibrary(); }
             if (store.blueprints == null) store.blueprints = new List<BlueprintRecord>();
@@ -86,6 +86,12 @@ namespace ValheimAdminMenu
             if (Release250.Clipboard.Count > MaxPiecesPerBlueprint)
                 throw new InvalidOperationException($"Clipboard has too many pieces (max {MaxPiecesPerBlueprint}). Shrink the selection.");
 
+            // ToDto returns null for null pieces and blank prefabs, which are dropped here, so the
+            // count can reach zero. That is refused before any record is added or changed.
+            var pieces = Release250.Clipboard.Select(ToDto).Where(p => p != null).ToArray();
+            if (pieces.Length == 0)
+                throw new InvalidOperationException("Clipboard had no valid pieces to save.");
+
             Ensure();
             var rec = Find(name);
             if (rec == null)
@@ -101,15 +107,8 @@ namespace ValheimAdminMenu
             // Find ignores case, so saving under different casing updates the stored spelling.
             rec.name = name;
             rec.savedUtc = DateTime.UtcNow.ToString("o");
-            // ToDto returns null for null pieces and blank prefabs, which are dropped here, so the
-            // count can reach zero.
-            rec.pieces = Release250.Clipboard
-                .Select(ToDto)
-                .Where(p => p != null)
-                .ToArray();
+            rec.pieces = pieces;
             rec.pieceCount = rec.pieces.Length;
-            if (rec.pieceCount == 0)
-                throw new InvalidOperationException("Clipboard had no valid pieces to save.");
 
             SaveDisk();
             Plugin.Instance.Report($"Saved \"{name}\" ({rec.pieceCount} pieces).");
@@ -389,6 +388,11 @@ namespace ValheimAdminMenu
             // count toward it.
             if (incoming.pieces.Length > MaxPiecesPerBlueprint)
                 throw new InvalidOperationException($"Blueprint \"{name}\" exceeds max piece count.");
+            // Pieces with a blank prefab are dropped. The rest are cloned so the library never
+            // shares piece objects with the parsed input. None left is refused before any change.
+            var pieces = ClonePieces(incoming.pieces.Where(p => p != null && !string.IsNullOrWhiteSpace(p.prefab)).ToArray());
+            if (pieces.Length == 0)
+                throw new InvalidOperationException($"Imported blueprint \"{name}\" had no valid pieces.");
             var existing = Find(name);
             if (existing == null)
             {
@@ -401,12 +405,8 @@ namespace ValheimAdminMenu
             existing.name = name;
             // An imported record keeps its own save time when it has one.
             existing.savedUtc = string.IsNullOrEmpty(incoming.savedUtc) ? DateTime.UtcNow.ToString("o") : incoming.savedUtc;
-            // Pieces with a blank prefab are dropped. The rest are cloned so the library never
-            // shares piece objects with the parsed input.
-            existing.pieces = ClonePieces(incoming.pieces.Where(p => p != null && !string.IsNullOrWhiteSpace(p.prefab)).ToArray());
+            existing.pieces = pieces;
             existing.pieceCount = existing.pieces.Length;
-            if (existing.pieceCount == 0)
-                throw new InvalidOperationException($"Imported blueprint \"{name}\" had no valid pieces.");
         }
 
         /// <summary>

@@ -11,10 +11,11 @@ namespace ValheimAdminMenu
     internal static class HotkeyRegistry
     {
         /// <summary>
-        /// Set only once Plugin.Instance exists, so an early call before the plugin is up builds
-        /// nothing and is retried on the next call.
+        /// The plugin the list was built for, set only once Plugin.Instance exists, so an early
+        /// call before the plugin is up builds nothing and is retried on the next call, and a new
+        /// plugin gets features that act on it rather than on the old one.
         /// </summary>
-        private static bool built;
+        private static Plugin built;
         /// <summary>
         /// Tracks how many features hold a key other than KeyCode.None; Poll skips all work while
         /// it is zero.
@@ -28,12 +29,13 @@ namespace ValheimAdminMenu
 
         internal static void Ensure()
         {
-            if (built) return;
             var app = Plugin.Instance;
             // No flag is set here, so the list is not left empty for good when this runs too
             // early.
-            if (app == null) return;
-            built = true;
+            if (app == null || app == built) return;
+            built = app;
+            features.Clear();
+            boundCount = 0;
 
             // Toggles describe their current state so the picker shows a green state indicator.
             Toggle("god", "hotkey.god",
@@ -214,7 +216,8 @@ namespace ValheimAdminMenu
                     // feature changed elsewhere still flips the right way.
                     bool next = !feature.Get();
                     feature.Set(next);
-                    app.Report(feature.Label + ": " + (next ? "ON" : L.T("ui.off")));
+                    // A setter that failed inside Safe has reported why and changed nothing.
+                    if (feature.Get() == next) app.Report(feature.Label + ": " + (next ? "ON" : L.T("ui.off")));
                 }
                 else if (feature.Kind == HotkeyKind.Action && feature.Run != null)
                     app.Enqueue(feature.Run);

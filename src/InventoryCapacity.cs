@@ -71,6 +71,18 @@ namespace ValheimAdminMenu
             RestoreStackSizes();
         }
 
+        /// <summary>Takes the saved capacity settings and applies them.</summary>
+        internal static void Load(SettingsData d)
+        {
+            OverrideBagSize = d.inventoryOverride;
+            PlayerRows = d.inventoryRows;
+            PlayerExtraCols = d.inventoryExtraCols;
+            ChestBonusRows = d.chestBonusRows;
+            StackMult = d.stackMultiplier;
+            StackOverride = d.stackOverride;
+            ApplyAll();
+        }
+
         // Push current values into the game right now, with a status line.
         internal static void ApplyAll(bool notify = false)
         {
@@ -256,8 +268,8 @@ namespace ValheimAdminMenu
                 if (!go) continue;
                 ItemDrop drop = go.GetComponent<ItemDrop>();
                 ItemDrop.ItemData.SharedData shared = drop?.m_itemData?.m_shared;
-                // Items with a max stack of 1 are never scaled or recorded.
-                if (shared == null || shared.m_maxStackSize <= 1) continue; // weapons stay 1
+                // Items whose original max stack is 1 are never scaled or recorded.
+                if (shared == null || (OriginalStacks.TryGetValue(shared, out int seen) ? seen : shared.m_maxStackSize) <= 1) continue; // weapons stay 1
                 if (!OriginalStacks.ContainsKey(shared)) OriginalStacks[shared] = shared.m_maxStackSize;
                 int original = OriginalStacks[shared];
                 int desired = fixedMax > 0
@@ -337,10 +349,11 @@ namespace ValheimAdminMenu
     }
 
     // Stack size: re-apply whenever the item database is built or copied.
-    [HarmonyPatch(typeof(ObjectDB), "Awake")]
-    [HarmonyPatch(typeof(ObjectDB), nameof(ObjectDB.CopyOtherDB))]
+    [HarmonyPatch]
     internal static class InventoryCapacityObjectDbPatch
     {
+        private static IEnumerable<MethodBase> TargetMethods() => new[] { AccessTools.Method(typeof(ObjectDB), "Awake"), AccessTools.Method(typeof(ObjectDB), nameof(ObjectDB.CopyOtherDB)) };
+
         /// <summary>
         /// Items from a rebuilt or copied database get their originals recorded on first sight,
         /// then are scaled.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using HarmonyLib;
 using UnityEngine;
 
 namespace ValheimAdminMenu
@@ -62,6 +63,43 @@ namespace ValheimAdminMenu
             SpawnPresets.ApplyShared(item);
             item.m_durability = Mathf.Clamp(item.m_durability, 0f, item.GetMaxDurability());
             if (Plugin.Instance) Plugin.Instance.Report("Restored the original stats.");
+        }
+    }
+
+    /// <summary>
+    /// An item's stat overrides take effect where the game reads its stats. Explicit values stay
+    /// fixed whatever the quality; weight is per item, so a stack weighs it times the stack.
+    /// </summary>
+    internal static class ItemEditStatPatches
+    {
+        [HarmonyPatch(typeof(ItemDrop.ItemData), nameof(ItemDrop.ItemData.GetWeight)), HarmonyPostfix]
+        static void Weight(ItemDrop.ItemData __instance, ref float __result)
+        {
+            if (ItemEditor.Read(__instance) is { weight: >= 0f } e) __result = e.weight * __instance.m_stack;
+        }
+
+        [HarmonyPatch(typeof(ItemDrop.ItemData), nameof(ItemDrop.ItemData.GetArmor)), HarmonyPostfix]
+        static void Armor(ItemDrop.ItemData __instance, ref float __result)
+        {
+            if (ItemEditor.Read(__instance) is { armor: >= 0f } e) __result = e.armor;
+        }
+
+        [HarmonyPatch(typeof(ItemDrop.ItemData), nameof(ItemDrop.ItemData.GetBlockPower)), HarmonyPostfix]
+        static void Block(ItemDrop.ItemData __instance, ref float __result)
+        {
+            if (ItemEditor.Read(__instance) is { block: >= 0f } e) __result = e.block;
+        }
+
+        [HarmonyPatch(typeof(ItemDrop.ItemData), nameof(ItemDrop.ItemData.GetMaxDurability), new[] { typeof(int) }), HarmonyPostfix]
+        static void MaxDurability(ItemDrop.ItemData __instance, ref float __result)
+        {
+            if (ItemEditor.Read(__instance) is { maxDurability: >= 0f } e) __result = e.maxDurability;
+        }
+
+        [HarmonyPatch(typeof(ItemDrop.ItemData), nameof(ItemDrop.ItemData.GetDamage), new[] { typeof(int) }), HarmonyPostfix]
+        static void Damage(ItemDrop.ItemData __instance, ref HitData.DamageTypes __result)
+        {
+            if (ItemEditor.Read(__instance) is ItemEdits e) __result = SpawnPresets.MergeDamage(__result, e);
         }
     }
 }

@@ -151,7 +151,8 @@ namespace ValheimAdminMenu
                 // Recompute the effective language after the locale files are reloaded, since the
                 // chosen language may now resolve differently.
                 MenuLanguage.RefreshEffective();
-                rebuild = true;
+                // The whole shell, so the tab and sub-tab labels take the reloaded texts too.
+                OnLanguageChanged();
                 app.Report(L.T("toast.locales_reloaded"));
             }, L.T("settings.reload_locales.help"));
 
@@ -175,7 +176,7 @@ namespace ValheimAdminMenu
             {
                 RandomEvent cur = RandEventSystem.instance.GetCurrentRandomEvent();
                 ActionRow(page, Localization.instance.Localize(cur.m_name), L.T("ui.stop"),
-                    delegate { RandEventSystem.instance.ResetRandomEvent(); });
+                    delegate { RandEventSystem.instance.ResetRandomEvent(); rebuild = true; });
             }
             else Note(page, L.T("ui.no_active_event"));
             Section(page, L.T("ui.trigger_specific_event"));
@@ -191,6 +192,7 @@ namespace ValheimAdminMenu
                                 // Position is read when the button is clicked, so the event starts
                                 // where the player stands at that moment.
                                 RandEventSystem.instance.SetRandomEventByName(evt.m_name, Player.m_localPlayer.transform.position);
+                                rebuild = true;
                             });
             }
             else Note(page, L.T("ui.join_a_world_to_see"));

@@ -101,11 +101,12 @@ namespace ValheimAdminMenu
             });
             Group(Col(r, 24, 8, ref i3), "character.power", ref top, r, () =>
             {
-                // Entries that are null, destroyed or have an empty m_name are dropped. The value
+                // Only guardian powers (GP_ names, as EquipPower requires) are offered; entries
+                // that are null, destroyed or have an empty m_name are dropped. The value
                 // stored in powerName is the object name, not m_name, and the list is sorted by
                 // its display label.
                 Dropdown("character.power", () => string.IsNullOrEmpty(powerName) ? "Choose power" : PowerLabel(powerName), () => ObjectDB.instance.m_StatusEffects
-                    .Where(s => s && !string.IsNullOrEmpty(s.m_name))
+                    .Where(s => s && !string.IsNullOrEmpty(s.m_name) && s.name.StartsWith("GP_", StringComparison.Ordinal))
                     .OrderBy(s => PowerLabel(s.name))
                     .Select(s => { string name = s.name; return Choice(PowerLabel(name), () => { powerName = name; }); }));
                 Action("character.equip_power", () => e.EquipPower(powerName));
@@ -117,8 +118,10 @@ namespace ValheimAdminMenu
         void Build(Rect r)
         {
             r = FitRect(r);
-            PlayerFeatures f = app.Features; PhaseFeatures p = app.Phase;
+            PlayerFeatures f = app.Features; PhaseFeatures p = app.Phase; SettingsData d = app.Settings.Data;
             int i0 = 0; int i1 = 0; int i2 = 0; float top = r.y + 2f;
+            // A capacity edit goes into the saved settings and is applied at once, with a status line.
+            void Capacity(System.Action set) { set(); Run(() => InventoryCapacity.ApplyAll(true)); }
             Group(Col(r, 24, 8, ref i0), "build.building", ref top, r, () =>
             {
                 Toggle("build.no_cost", () => global::Player.m_localPlayer && global::Player.m_localPlayer.NoCostCheat(), v => Run(() => f.NoCost(v)));
@@ -182,7 +185,18 @@ namespace ValheimAdminMenu
                 Slider("build.distance", () => f.Distance, 1f, 100f, v => f.Distance = v);
                 Action("build.deposit_nearby", () => ChestInventory.DepositNearby(app));
                 Action("build.withdraw_nearby", () => ChestInventory.WithdrawNearby(app));
+                Slider("build.chest_radius", () => ChestInventory.Radius, 1f, 50f, v => ChestInventory.Radius = v);
+                Toggle("build.deposit_skip_equipped", () => ChestInventory.DepositSkipEquipped, v => ChestInventory.DepositSkipEquipped = v);
+                Toggle("build.deposit_materials_only", () => ChestInventory.DepositMaterialsOnly, v => ChestInventory.DepositMaterialsOnly = v);
+                TextField("build.withdraw_search", ChestInventory.WithdrawSearch, v => ChestInventory.WithdrawSearch = v);
+                Action("build.deposit_junk", Release250.DepositJunk);
                 Toggle("build.auto_pickup_filter", () => p.AutoPickupFilter, v => p.AutoPickupFilter = v);
+                Toggle("build.custom_bag", () => InventoryCapacity.OverrideBagSize, v => Capacity(() => d.inventoryOverride = InventoryCapacity.OverrideBagSize = v));
+                Slider("build.bag_rows", () => InventoryCapacity.PlayerRows, InventoryCapacity.MinRows, InventoryCapacity.MaxRows, v => Capacity(() => d.inventoryRows = InventoryCapacity.PlayerRows = Mathf.RoundToInt(v)));
+                Slider("build.bag_extra_cols", () => InventoryCapacity.PlayerExtraCols, 0f, InventoryCapacity.MaxExtraCols, v => Capacity(() => d.inventoryExtraCols = InventoryCapacity.PlayerExtraCols = Mathf.RoundToInt(v)));
+                Slider("build.chest_bonus_rows", () => InventoryCapacity.ChestBonusRows, 0f, InventoryCapacity.MaxChestBonusRows, v => Capacity(() => d.chestBonusRows = InventoryCapacity.ChestBonusRows = Mathf.RoundToInt(v)));
+                Slider("build.stack_multiplier", () => InventoryCapacity.StackMult, 1f, InventoryCapacity.MaxStackMult, v => Capacity(() => d.stackMultiplier = InventoryCapacity.StackMult = v));
+                Slider("build.stack_override", () => InventoryCapacity.StackOverride, 0f, InventoryCapacity.MaxStackOverride, v => Capacity(() => d.stackOverride = InventoryCapacity.StackOverride = Mathf.RoundToInt(v)));
             });
         }
 

@@ -364,6 +364,7 @@ namespace ValheimAdminMenu
                     case 0:
                         rectGroups = CharacterGroups[sub];
                         PlayerPage(rect);
+                        CharacterPage(sub);
                         break;
                     case 1:
                         if (sub == 5) BuildToolsPage(page);
@@ -375,12 +376,12 @@ namespace ValheimAdminMenu
                         break;
                     case 5: EquipmentPage(page); break;
                     case FarmingTab: FarmingPage(page); break;
-                    // Environment and creatures have no page yet; their title shows alone.
-                    case 7: if (sub == 2) TerrainPage(page); break;
-                    case 8:
-                        Coordinates(page, false);
-                        MarkerSelector(page, false);
+                    case 7:
+                        if (sub == 0) EnvironmentPage(page);
+                        else if (sub == 1) CreaturesPage(page);
+                        else TerrainPage(page);
                         break;
+                    case 8: TeleportPage(page); break;
                     case 9: CameraPage(page); break;
                     case 10:
                         if (sub == 1) EspFiltersPage(page);

@@ -50,9 +50,9 @@ internal sealed partial class MenuView : IDisposable
             // SetTextWithoutNotify updates the fields without firing their change callbacks, which
             // would write x/y/z again. Fields may be null, so each is checked.
             if(fx)fx.SetTextWithoutNotify(x); if(fy)fy.SetTextWithoutNotify(y); if(fz)fz.SetTextWithoutNotify(z);},"Copies your position into the coordinate fields.");
-        // Bounds passed to Number: X and Z within ±20000, Y within ±10000. remote only changes the
-        // row label here.
-        ActionRow(page,remote?"Move selected player":"Move to coordinates","Teleport",()=>{var v=new Vector3(Number(x,"X",-20000,20000),Number(y,"Y",-10000,10000),Number(z,"Z",-20000,20000));app.Features.Teleport(v);},"Moves to the entered coordinates. Check the altitude before teleporting.");
+        // Bounds passed to Number: X and Z within ±20000, Y within ±10000. remote moves the chosen
+        // player instead of the local one.
+        ActionRow(page,remote?"Move selected player":"Move to coordinates","Teleport",()=>{var v=new Vector3(Number(x,"X",-20000,20000),Number(y,"Y",-10000,10000),Number(z,"Z",-20000,20000));MoveTo(v,remote);},"Moves to the entered coordinates. Check the altitude before teleporting.");
     }
 
     private void MarkerSelector(RectTransform page, bool remote)
@@ -64,7 +64,7 @@ internal sealed partial class MenuView : IDisposable
         SelectRow(page,"Destination",()=>markerName,()=>app.World.Pins().Select(pin=>{Vector3 pos=pin.m_pos+Vector3.up*2f;var name=string.IsNullOrEmpty(pin.m_name)?pin.m_pos.ToString("0"):Rules.Text(pin.m_name,60);return Choice(name,()=>{marker=pos;markerName=name;});}));
         // marker stays null until a choice is made, so teleporting first raises an
         // ArgumentException.
-        ActionRow(page,"Move to marker","Teleport",()=>{if(marker==null)throw new ArgumentException("Choose a map marker first.");app.Features.Teleport(marker.Value);},"Teleports to the chosen map marker.");
+        ActionRow(page,remote?"Move selected player to marker":"Move to marker","Teleport",()=>{if(marker==null)throw new ArgumentException("Choose a map marker first.");MoveTo(marker.Value,remote);},"Teleports to the chosen map marker.");
     }
 
     private void TerrainPage(RectTransform page)

@@ -308,7 +308,7 @@ namespace ValheimAdminMenu
                     Field("Creature level", level, v => level = v, "1", 3);
                 Fixed(ActionButton(details, "Spawn entity", () =>
                     Confirm("Spawn " + entry.Name + "?", "Entities can take effect immediately. Use operator judgment before boss fights and co-op play.", () =>
-                        app.SpawnEntityNearPlayer(entry.Id))).transform, 38);
+                        app.SpawnEntityNearPlayer(entry.Id, CatalogRules.Parse(quantity, 1), CatalogRules.Parse(level, 1)))).transform, 38);
                 needsLayout = true;
                 return;
             }
@@ -335,14 +335,14 @@ namespace ValheimAdminMenu
             {
                 var captured = mode;
                 Fixed(ActionButton(details, (app.Phase.ItemSpawnMode == captured.Value ? "Selected: " : "") + captured.Key,
-                    () => app.Phase.ItemSpawnMode = captured.Value).transform, 30);
+                    () => { app.Phase.ItemSpawnMode = captured.Value; Rebuild(); }).transform, 30);
             }
             if (app.Phase.ItemSpawnMode == 3)
                 ToggleRow(details, L.T("ui.every_kill"), () => app.Phase.RepeatItemDrops,
                     v => app.Phase.SetRepeatItemDrops(v), null);
             Fixed(ActionButton(details,
                 app.Phase.ItemSpawnMode == 3 ? "Queue item drop" : "Spawn item",
-                () => app.SpawnItemNearPlayer(entry.Id)).transform, 40);
+                () => { app.SpawnItemNearPlayer(entry.Id, CatalogRules.Parse(quantity, 1)); Rebuild(); }).transform, 40);
             if (app.Phase.OnKillDrops.Count > 0)
                 Fixed(ActionButton(details, "Clear queued drops",
                     () => Confirm(L.T("ui.clear_death_drops"), L.T("ui.remove_the_queued_item_rules"),
@@ -367,6 +367,7 @@ namespace ValheimAdminMenu
                     }[name], (float)field.GetValue(e), v =>
                     {
                         field.SetValue(e, v);
+                        e.extraStats = true;
                         SpawnPresets.Save();
                     });
                 }
@@ -392,6 +393,7 @@ namespace ValheimAdminMenu
                                 e.damage = (HitData.DamageTypes)damage;
                                 e.damageMask |= 1 << index;
                             }
+                            e.damageOverride = e.damageMask != 0;
                             SpawnPresets.Save();
                         });
                 }

@@ -29,7 +29,7 @@ internal sealed class WorldTools(Plugin app)
 	/// Tries to claim ownership when it is not held. Returns false for a missing or invalid view,
 	/// or if the claim does not take.
 	/// </summary>
-	private static bool Own(GameObject obj) { ZNetView view = obj.GetComponent<ZNetView>(); if (!view || !view.IsValid()) return false; if (!view.IsOwner()) view.ClaimOwnership(); return view.IsOwner(); }
+	internal static bool Own(GameObject obj) { ZNetView view = obj.GetComponent<ZNetView>(); if (!view || !view.IsValid()) return false; if (!view.IsOwner()) view.ClaimOwnership(); return view.IsOwner(); }
 	/// <summary>
 	/// Prefabs that also carry creature, piece, container, terrain-op or projectile components are
 	/// rejected even if they have an ItemDrop.

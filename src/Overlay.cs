@@ -45,6 +45,7 @@ namespace ValheimAdminMenu
                 return;
             loadedFilters = filters;
             ignored.Clear();
+            hiddenSets.Clear();
             foreach (var filter in filters)
                 if (filter != null && filter.prefab != null)
                     ignored.Add(FilterKey((Kind)filter.category, filter.prefab));
@@ -94,7 +95,8 @@ namespace ValheimAdminMenu
                 Id = id,
                 Label = Name(raw),
                 Category = kind,
-                Group = group
+                Group = group,
+                Tags = new[] { raw, group }
             };
         }
         internal List<FilterOption> Catalog(Kind kind)
@@ -139,10 +141,11 @@ namespace ValheimAdminMenu
         /// <summary>
         /// Indexed by Kind: Player, Monster, Pickable, Deposit, Drop, POI, Tombstone, Container.
         /// </summary>
-        internal bool[] Categories = { true, true, false, true, false, false, true, false };
-        internal float Radius = 150f;
-        internal int MaxLabels = 100;
-        internal bool Enabled, AutoPin;
+        internal bool[] Categories;
+        internal float Radius { get => app.Settings.Data.espRadius; set => app.Settings.Data.espRadius = value; }
+        internal int MaxLabels { get => app.Settings.Data.espMaxLabels; set => app.Settings.Data.espMaxLabels = value; }
+        internal bool Enabled { get => app.Settings.Data.espEnabled; set => app.Settings.Data.espEnabled = value; }
+        internal bool AutoPin { get => app.Settings.Data.espAutoPin; set => app.Settings.Data.espAutoPin = value; }
         private readonly Plugin app;
         private readonly List<Entry> entries = new List<Entry>();
         private readonly List<Rect> occupied = new List<Rect>();
@@ -613,8 +616,13 @@ namespace ValheimAdminMenu
         /// </summary>
         internal ISet<string> HiddenIn(Kind kind)
         {
-            throw new NotImplementedException();
+            SyncFilters();
+            if (!hiddenSets.TryGetValue(kind, out var set))
+                hiddenSets[kind] = set = new HashSet<string>(loadedFilters
+                    .Where(f => f != null && f.prefab != null && f.category == (int)kind).Select(f => f.prefab), StringComparer.Ordinal);
+            return set;
         }
+        private readonly Dictionary<Kind, HashSet<string>> hiddenSets = new Dictionary<Kind, HashSet<string>>();
 
         /// <summary>
         /// Gives the saved colours one entry per kind again, filling missing ones with defaults.
@@ -625,9 +633,21 @@ namespace ValheimAdminMenu
             data.colors = SettingsData.CompleteColors(data.colors);
         }
 
+        /// <summary>
+        /// Points Categories at the saved switches (one per kind, missing ones from the defaults);
+        /// Enabled, Radius, MaxLabels and AutoPin read and write the saved settings directly.
+        /// </summary>
         internal void RelinkSettings()
         {
-            throw new NotImplementedException();
+            SettingsData data = app.Settings.Data;
+            bool[] defaults = new SettingsData().espCategories;
+            if (data.espCategories == null || data.espCategories.Length < defaults.Length)
+            {
+                if (data.espCategories != null) Array.Copy(data.espCategories, defaults, data.espCategories.Length);
+                data.espCategories = defaults;
+            }
+            Categories = data.espCategories;
+            RebuildColors();
         }
     }
 }

@@ -7,7 +7,7 @@ namespace ValheimAdminMenu
     /// The rule switches and multipliers that the menu, the hotkeys and the Harmony patches share.
     /// Every multiplier starts at 1, which the patches treat as vanilla; every switch starts off.
     /// </summary>
-    internal sealed class PhaseFeatures
+    internal sealed partial class PhaseFeatures
     {
         // Combat and survival.
         internal bool OneHitKill, OneHitCreatures, OneHitStructures, MeleeTargetLock;
@@ -86,11 +86,6 @@ namespace ValheimAdminMenu
         internal void ClearOnKillDrops()
         {
             OnKillDrops.Clear();
-        }
-
-        internal void RepairNearby()
-        {
-            throw new NotImplementedException();
         }
     }
 }

@@ -84,4 +84,15 @@ namespace ValheimAdminMenu
     [HarmonyPatch(typeof(Player),"UseEitr")]internal static class EitrPatch{static bool Prefix(Player __instance){return!Plugin.Instance||__instance!=Player.m_localPlayer||!Plugin.Instance.Features.Eitr;}}
     [HarmonyPatch(typeof(Player),"RPC_UseEitr")]internal static class EitrRpcPatch{static bool Prefix(Player __instance){return!Plugin.Instance||__instance!=Player.m_localPlayer||!Plugin.Instance.Features.Eitr;}}
     [HarmonyPatch(typeof(Player),"HaveEitr")]internal static class HaveEitrPatch{static void Postfix(Player __instance,ref bool __result){if(Plugin.Instance&&__instance==Player.m_localPlayer&&Plugin.Instance.Features.Eitr)__result=true;}}
+    /// <summary>
+    /// Unlimited carry weight lifts the local player's limit altogether; teleport with any item
+    /// lets the local player through portals whatever the bag holds.
+    /// </summary>
+    [HarmonyPatch(typeof(Player),nameof(Player.GetMaxCarryWeight))]internal static class WeightPatch{static void Postfix(Player __instance,ref float __result){if(Plugin.Instance&&__instance==Player.m_localPlayer&&Plugin.Instance.Features.Weight)__result=float.PositiveInfinity;}}
+    [HarmonyPatch(typeof(Humanoid),nameof(Humanoid.IsTeleportable))]internal static class PortalItemsPatch{static void Postfix(Humanoid __instance,ref bool __result){if(Plugin.Instance&&__instance==Player.m_localPlayer&&Plugin.Instance.Features.PortalItems)__result=true;}}
+    /// <summary>
+    /// Fast crafting: the craft time is zero while the window updates, so a started craft finishes
+    /// on the next frame. The Finalizer puts the time back even if the update throws.
+    /// </summary>
+    [HarmonyPatch(typeof(InventoryGui),"Update")]internal static class FastCraftPatch{static void Prefix(InventoryGui __instance,out float __state){__state=__instance.m_craftDuration;if(Plugin.Instance&&Plugin.Instance.Features.FastCraft)__instance.m_craftDuration=0f;}static void Finalizer(InventoryGui __instance,float __state){__instance.m_craftDuration=__state;}}
 }

@@ -187,14 +187,29 @@ internal static class TeleportBookmarks {
         {
             Instance = this;
             Settings = new Settings();
-            Settings.Load();
             Features = new PlayerFeatures(this);
             Phase = new PhaseFeatures();
             Expansion = new ExpansionFeatures(this);
             Overlay = new Overlay(this);
             World = new WorldTools(this);
             Menu = new MenuView(this);
+            // After the objects the saved menu key, window position and switches go into.
+            Settings.Load();
+            if (Settings.Data.rememberPlayer) Settings.ApplyCharacterToggles();
             ApplyPatches();
+            UnityEngine.SceneManagement.SceneManager.activeSceneChanged += OnSceneChanged;
+        }
+
+        /// <summary>
+        /// The world went: effects and the overlay's finds go with it, the saved VFX choices are
+        /// preselected again.
+        /// </summary>
+        private void OnSceneChanged(UnityEngine.SceneManagement.Scene old, UnityEngine.SceneManagement.Scene now)
+        {
+            VfxSuite.ResetSession();
+            VfxSuite.LoadPrefs(Settings.Data.vfxWeapon, Settings.Data.vfxFeet, Settings.Data.vfxSelected);
+            Overlay.Clear();
+            Menu.ResetScene();
         }
 
         /// <summary>
@@ -234,7 +249,7 @@ internal static class TeleportBookmarks {
         {
             RunQueued();
             Player player = Player.m_localPlayer;
-            // A key pressed while a bind is being captured belongs to the bind, not to the menu.
+            // A key pressed while a bind is being captured belongs to the bind, not to the menu or a hotkey.
             bool binding = Menu.BindingKey;
             Menu.PollKeybind();
             if (!binding)
@@ -243,15 +258,21 @@ internal static class TeleportBookmarks {
                 else if (Open && Input.GetKeyDown(KeyCode.Escape) && !Menu.DismissOverlay()) SetOpen(false);
             }
             if (Open) Menu.Tick();
-            HotkeyRegistry.Poll(this);
+            if (!binding) HotkeyRegistry.Poll(this);
             Features.Tick(player);
+            Phase.Tick(player);
+            Phase.TickFarm(player);
+            Settings.Tick(player);
             Expansion.Tick();
             Overlay.Tick();
             ViewControls.Tick();
             WaterControls.Tick();
             PlantEverything.Tick();
             VfxSuite.Tick(player);
+            Release250.TickPastePreview();
             if (Phase.KeepRested) FeatureSuite.MaintainRested(player);
+            Phase.TickLoot(player);
+            Phase.TickCamera(player);
         }
 
         private void OnGUI()
@@ -266,12 +287,16 @@ internal static class TeleportBookmarks {
         private void OnDestroy()
         {
             Teardown("features", () => Features?.Restore());
+            Teardown("phase", () => Phase?.Restore());
             Teardown("expansion", () => Expansion?.Reset());
             Teardown("overlay", () => Overlay?.Clear());
             Teardown("fullbright", ViewControls.Clear);
             Teardown("walk on water", WaterControls.Clear);
             Teardown("plant everything", PlantEverything.Clear);
             Teardown("vfx", VfxSuite.ResetSession);
+            Teardown("camera", () => Phase?.RestoreCamera());
+            UnityEngine.SceneManagement.SceneManager.activeSceneChanged -= OnSceneChanged;
+            Teardown("paste preview", () => Release250.CancelPastePreview());
             Teardown("inventory capacity", InventoryCapacity.Reset);
             Teardown("menu", () => Menu?.Dispose());
             Teardown("patches", () => harmony?.UnpatchAll(HarmonyId));
@@ -343,24 +368,66 @@ internal static class TeleportBookmarks {
             }
         }
 
+        /// <summary>
+        /// Writes the hidden sets of every kind into a new espFilters array (Overlay rereads only
+        /// a new array), rescans at once and saves.
+        /// </summary>
         internal void OnEspFiltersChanged()
         {
-            throw new NotImplementedException();
+            Settings.Data.espFilters = ((Overlay.Kind[])Enum.GetValues(typeof(Overlay.Kind)))
+                .SelectMany(kind => Overlay.HiddenIn(kind).Select(id => new EspFilter { category = (int)kind, prefab = id })).ToArray();
+            Overlay.Clear();
+            Settings.Save(false);
         }
 
-        internal void SpawnItemNearPlayer(string id)
+        /// <summary>
+        /// Gives amount of the item with its preset by Phase.ItemSpawnMode: 0 the inventory, 1 the
+        /// nearest chest, 2 the ground, 3 queued for the next kill (every kill while persistent).
+        /// </summary>
+        internal void SpawnItemNearPlayer(string id, int amount)
         {
-            throw new NotImplementedException();
+            Player player = RequirePlayer();
+            GameObject prefab = ObjectDB.instance ? ObjectDB.instance.GetItemPrefab(id) : null;
+            if (!WorldTools.IsInventoryItem(prefab)) throw new ArgumentException("Select an inventory item.");
+            amount = Mathf.Clamp(amount, 1, 9999);
+            SpawnPreset p = SpawnPresets.Get(id);
+            ItemEdits edits = SpawnPresets.Snapshot(p);
+            switch (Phase.ItemSpawnMode)
+            {
+                case 0:
+                    World.Give(id, amount, p.quality, p.crafter, p.noCrafter, edits);
+                    return;
+                case 1:
+                    Container chest = ChestInventory.NearbyAccessible(player, ChestInventory.Radius)
+                        .OrderBy(c => (c.transform.position - player.transform.position).sqrMagnitude).FirstOrDefault();
+                    if (!chest) throw new InvalidOperationException("No chest you can use within " + ChestInventory.Radius + " m.");
+                    int added = SpawnPresets.Add(chest.GetInventory(), prefab, amount, p.quality, p.crafter, p.noCrafter, edits);
+                    Report("Added " + added + "/" + amount + " " + id + " to " + chest.GetHoverName() + ".");
+                    return;
+                case 2:
+                    SpawnPresets.Drop(prefab, player.transform.position + player.transform.forward * 1.5f, amount, p.quality, p.crafter, p.noCrafter, edits);
+                    Report("Dropped " + amount + " " + id + ".");
+                    return;
+                default:
+                    Phase.OnKillDrops.Add(new OnKillDrop { Prefab = id, Amount = amount, Quality = p.quality, Crafter = p.crafter, NoCrafter = p.noCrafter, Edits = edits });
+                    Report("Queued " + amount + " " + id + (Phase.PersistentOnKillDrops ? " for every kill." : " for the next kill."));
+                    return;
+            }
         }
 
-        internal void SpawnEntityNearPlayer(string id)
+        internal void SpawnEntityNearPlayer(string id, int count, int level)
         {
-            throw new NotImplementedException();
+            World.Spawn(id, count, level);
         }
 
+        /// <summary>
+        /// The game marks a character that turned a cheat on with the unique key "cheated".
+        /// </summary>
         internal void ClearCharacterCheatFlag()
         {
-            throw new NotImplementedException();
+            Player player = RequirePlayer();
+            player.RemoveUniqueKeyValue("cheated");
+            Report(L.Tf("toast.cheat_flag_cleared", player.GetPlayerName()));
         }
     }
 }

@@ -8,7 +8,7 @@ namespace ValheimAdminMenu
     /// Farming, copy and paste, building, camera and movement helpers the menu and the hotkeys
     /// call. The values are the menu's sliders and switches.
     /// </summary>
-    internal static class Release250
+    internal static partial class Release250
     {
         /// <summary>
         /// One piece on the clipboard, relative to the copy origin.
@@ -49,26 +49,5 @@ namespace ValheimAdminMenu
             return VfxSuite.Enumerate();
         }
 
-        internal static void GrowNearbyPlants() => throw new NotImplementedException();
-        internal static void TameNearby() => throw new NotImplementedException();
-        internal static void HealTames() => throw new NotImplementedException();
-        internal static void SpeedBreeding() => throw new NotImplementedException();
-        internal static void SetCornerA() => throw new NotImplementedException();
-        internal static void SetCornerB() => throw new NotImplementedException();
-        internal static void ClearCopyCorners() => throw new NotImplementedException();
-        internal static void FitSelectionToNearbyLocation() => throw new NotImplementedException();
-        internal static void GrowCopyToOverlapping() => throw new NotImplementedException();
-        internal static void CopyStructureVolume() => throw new NotImplementedException();
-        internal static void BeginPastePreview(bool atCrosshair) => throw new NotImplementedException();
-        internal static void CancelPastePreview(bool restoreOwnership = false) => throw new NotImplementedException();
-        internal static void ConfirmPaste() => throw new NotImplementedException();
-        internal static void PasteStructure(bool atCrosshair) => throw new NotImplementedException();
-        internal static void ScaleLookPiece(float scale) => throw new NotImplementedException();
-        internal static int RepairAoe(Player player, float radius, bool silent) => throw new NotImplementedException();
-        internal static void DepositJunk() => throw new NotImplementedException();
-        internal static void TeleportToTombstone() => throw new NotImplementedException();
-        internal static void SitAnywhere() => throw new NotImplementedException();
-        internal static void SetFreecam(bool on) => throw new NotImplementedException();
-        internal static void SetPhotoMode(bool on) => throw new NotImplementedException();
     }
 }

@@ -11,10 +11,13 @@ namespace ValheimAdminMenu
     {
         internal SettingsData Data { get; private set; } = new SettingsData();
 
+        private bool characterPending;
+
         private static string FilePath => Path.Combine(AppPaths.Root, "settings.json");
 
         /// <summary>
-        /// A missing or unreadable file gives the defaults. The saved menu language is applied.
+        /// A missing or unreadable file gives the defaults. The saved menu language is applied,
+        /// and so is what Apply puts into the running mod.
         /// </summary>
         internal void Load()
         {
@@ -30,6 +33,8 @@ namespace ValheimAdminMenu
             }
             Data = Repair(data);
             MenuLanguage.ApplyPreference(Data.language);
+            Apply();
+            InventoryCapacity.Load(Data);
         }
 
         /// <summary>
@@ -38,6 +43,7 @@ namespace ValheimAdminMenu
         /// </summary>
         internal void Save(bool notify = false)
         {
+            Capture();
             string path = FilePath;
             string tmp = path + ".tmp";
             File.WriteAllText(tmp, JsonUtility.ToJson(Data, true));
@@ -53,11 +59,67 @@ namespace ValheimAdminMenu
         {
             Data = new SettingsData();
             MenuLanguage.ApplyPreference(Data.language);
+            Apply();
+            InventoryCapacity.Load(Data);
         }
 
+        /// <summary>
+        /// Puts the saved character switches back once a local player exists (Tick waits for
+        /// one), after PlayerFeatures has recorded that player's own values.
+        /// </summary>
         internal void ApplyCharacterToggles()
         {
-            throw new NotImplementedException();
+            characterPending = true;
+            Tick(Player.m_localPlayer);
+        }
+
+        /// <summary>Per frame (Plugin.Update), after PlayerFeatures.Tick.</summary>
+        internal void Tick(Player player)
+        {
+            if (!characterPending || !player) return;
+            characterPending = false;
+            Plugin.Instance.Features.Tick(player);
+            Data.character.Apply(Plugin.Instance);
+        }
+
+        /// <summary>
+        /// The menu key, scale, window position, hotkeys, VFX choices and ESP state into the running mod. The
+        /// VFX choices preselect the effect and attach mode; nothing is attached until the user
+        /// attaches it again.
+        /// </summary>
+        private void Apply()
+        {
+            Plugin app = Plugin.Instance;
+            if (!app) return;
+            app.Hotkey = Rules.ValidHotkey((KeyCode)Data.menuKey) ? (KeyCode)Data.menuKey : KeyCode.Insert;
+            app.UiScale = Data.uiScale;
+            app.Menu?.SetPosition(Data.windowX, Data.windowY);
+            HotkeyRegistry.ApplyBinds(Data.binds);
+            VfxSuite.LoadPrefs(Data.vfxWeapon, Data.vfxFeet, Data.vfxSelected);
+            app.Overlay?.RelinkSettings();
+        }
+
+        /// <summary>
+        /// The running mod's state into Data. The character switches are read only while
+        /// rememberPlayer is on and a player exists whose saved switches are not still waiting.
+        /// </summary>
+        private void Capture()
+        {
+            Plugin app = Plugin.Instance;
+            if (!app) return;
+            Data.menuKey = (int)app.Hotkey;
+            Data.uiScale = app.UiScale;
+            if (app.Menu != null)
+            {
+                Data.windowX = app.Menu.Position.x;
+                Data.windowY = app.Menu.Position.y;
+            }
+            Data.binds = HotkeyRegistry.CaptureBinds();
+            Data.vfxWeapon = VfxSuite.WeaponId;
+            Data.vfxFeet = VfxSuite.FeetMovingId;
+            Data.vfxSelected = VfxSuite.SelectedId;
+            if (Data.rememberPlayer && Player.m_localPlayer && !characterPending)
+                Data.character = CharacterToggles.Capture(app, Player.m_localPlayer);
         }
 
         private static SettingsData Repair(SettingsData data)
@@ -66,6 +128,7 @@ namespace ValheimAdminMenu
             if (data.spawnPresets == null) data.spawnPresets = Array.Empty<SpawnPreset>();
             if (data.espFilters == null) data.espFilters = Array.Empty<EspFilter>();
             data.colors = SettingsData.CompleteColors(data.colors);
+            if (data.character == null) data.character = new CharacterToggles();
             return data;
         }
     }

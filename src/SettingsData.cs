@@ -17,6 +17,17 @@ namespace ValheimAdminMenu
         /// <summary>Saves the settings whenever the menu closes.</summary>
         public bool autoSave = true;
         public bool rememberPlayer;
+        /// <summary>The menu key as its KeyCode number.</summary>
+        public int menuKey = (int)KeyCode.Insert;
+        public float uiScale = 1f;
+        /// <summary>The window's top-left in canvas units; -1, -1 centres it.</summary>
+        public float windowX = -1f, windowY = -1f;
+        public HotkeyBindData[] binds = Array.Empty<HotkeyBindData>();
+        /// <summary>The character switches put back while rememberPlayer is on.</summary>
+        public CharacterToggles character = new CharacterToggles();
+
+        // VFX choices (VfxSuite.LoadPrefs).
+        public string vfxWeapon = "", vfxFeet = "", vfxSelected = "";
 
         // Character and world.
         public float jumpMultiplier = 1f;
@@ -29,11 +40,25 @@ namespace ValheimAdminMenu
         public bool fullbright;
         public float fullbrightIntensity = 1f;
 
+        // Inventory capacity (InventoryCapacity).
+        public bool inventoryOverride;
+        public int inventoryRows = InventoryCapacity.DefaultRows;
+        public int inventoryExtraCols;
+        public int chestBonusRows;
+        public float stackMultiplier = 1f;
+        public int stackOverride;
+
         // Items.
         public SpawnPreset[] spawnPresets = Array.Empty<SpawnPreset>();
 
         // ESP overlay.
         public EspFilter[] espFilters = Array.Empty<EspFilter>();
+        /// <summary>The overlay's own switches (Overlay reads them through RelinkSettings).</summary>
+        public bool espEnabled, espAutoPin;
+        public float espRadius = 150f;
+        public int espMaxLabels = 100;
+        /// <summary>One switch per Overlay.Kind, in that order.</summary>
+        public bool[] espCategories = { true, true, false, true, false, false, true, false };
         /// <summary>Seconds between scans for nearby objects.</summary>
         public float espRefresh = 0.5f;
         /// <summary>Shows the number of stacks beside a container's name.</summary>

@@ -217,7 +217,7 @@ namespace ValheimAdminMenu
                 localized.IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
-        private static bool TryMoveToChests(Inventory from, ItemDrop.ItemData item,
+        internal static bool TryMoveToChests(Inventory from, ItemDrop.ItemData item,
             List<Container> chests, bool preferExisting)
         {
             if (item == null || item.m_stack <= 0) return false;

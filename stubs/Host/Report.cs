@@ -19,7 +19,7 @@ public static class Report
     static string Loc(string s) => Localization.instance.Localize(s ?? "");
     static string PrefabOf(ItemDrop.ItemData item) => item.m_dropPrefab ? item.m_dropPrefab.name : Loc(item.m_shared.m_name);
 
-    /// <summary>One item: prefab "display name" xN qN, durability, crafter and custom data.</summary>
+    /// <summary>One item: prefab "display name" xN qN, durability, crafter, custom data, weight and damage by type.</summary>
     public static string Item(ItemDrop.ItemData item)
     {
         var sb = new StringBuilder(PrefabOf(item));
@@ -29,6 +29,9 @@ public static class Report
         if (item.m_customData != null && item.m_customData.Count > 0)
             sb.Append(" {").Append(string.Join(", ", item.m_customData.Select(p => p.Key + "=" + p.Value))).Append('}');
         if (item.m_equipped) sb.Append(" equipped");
+        sb.Append(" weight ").Append(N(item.GetWeight(), "0.##"));
+        var damage = item.GetDamage();
+        foreach (var f in typeof(HitData.DamageTypes).GetFields()) if (f.GetValue(damage) is float v && v > 0f) sb.Append(' ').Append(f.Name.Substring(2)).Append(' ').Append(N(v, "0.#"));
         return sb.ToString();
     }
 
@@ -45,7 +48,7 @@ public static class Report
             .Append("  stamina ").Append(N(p.GetStamina())).Append('/').Append(N(p.GetMaxStamina()))
             .Append("  eitr ").Append(N(p.GetEitr())).Append('/').AppendLine(N(p.GetMaxEitr()));
         sb.Append("god ").Append(OnOff(p.InGodMode())).Append(", ghost ").Append(OnOff(p.InGhostMode())).Append(", fly ").Append(OnOff(p.IsDebugFlying()))
-            .Append(", no placement cost ").Append(OnOff(p.NoCostCheat())).Append(", dead ").Append(p.IsDead() ? "yes" : "no")
+            .Append(", no placement cost ").Append(OnOff(p.NoCostCheat())).Append(", cheated ").Append(p.HaveUniqueKey("cheated") ? "yes" : "no").Append(", dead ").Append(p.IsDead() ? "yes" : "no")
             .Append(", swimming ").Append(p.IsSwimming() ? "yes" : "no").Append(", on ground ").AppendLine(p.IsOnGround() ? "yes" : "no");
         var inv = p.GetInventory();
         sb.Append("carry weight ").Append(N(inv.GetTotalWeight())).Append('/').Append(N(p.GetMaxCarryWeight()))
@@ -68,6 +71,14 @@ public static class Report
         foreach (var item in inv.GetAllItems().OrderBy(i => i.m_gridPos.y).ThenBy(i => i.m_gridPos.x))
             sb.Append("  (").Append(item.m_gridPos.x).Append(',').Append(item.m_gridPos.y).Append(") ").AppendLine(Item(item));
         sb.Append("equipped: ").Append(string.Join(", ", p.GetEquippedItems().Select(PrefabOf)));
+        if (GameCamera.instance is GameCamera cam)
+            sb.AppendLine().Append("camera ").Append(GameCamera.InFreeFly() ? "free-fly" : "follow").Append(" at ").Append(V(cam.transform.position))
+                .Append(" fov ").Append(N(cam.m_fov)).Append(" distance ").Append(N(cam.m_distance)).Append('/').Append(N(cam.m_maxDistance))
+                .Append(" boat ").Append(N(cam.m_maxDistanceBoat)).Append(", hud ").Append(Hud.IsHudVisible() ? "visible" : "hidden")
+                .Append(", time scale ").Append(N(Time.timeScale, "0.####"));
+        if (Minimap.instance is Minimap map)
+            sb.AppendLine().Append("minimap zoom ").Append(N(map.m_smallZoom, "0.####")).Append(" large ").Append(N(map.m_largeZoom, "0.####"))
+                .Append(" (").Append(N(map.m_minZoom, "0.####")).Append("..").Append(N(map.m_maxZoom, "0.####")).Append(')');
         return sb.ToString();
     }
 
@@ -94,6 +105,10 @@ public static class Report
         sb.Append("objects within ").Append(N(WorldRadius, "0")).Append(" m (").Append(near.Count).AppendLine("):");
         foreach (var view in near)
             sb.Append("  ").Append(N(Vector3.Distance(view.transform.position, center), "0.0").PadLeft(4)).Append(" m  ").AppendLine(Describe(view));
+        var effects = UnityEngine.Object.FindObjectsByType<ParticleSystem>(FindObjectsSortMode.InstanceID)
+            .Where(e => e && Vector3.Distance(e.transform.position, center) <= WorldRadius).ToList();
+        sb.Append("effects: ").AppendLine(string.Join("; ", effects.Select(e => Utils.GetPrefabName(e.gameObject) + " " + V(e.transform.position)
+            + (e.transform.parent && e.transform.parent.parent ? " on " + Utils.GetPrefabName(e.transform.parent.parent.gameObject) : ""))));
         if (Minimap.instance)
             sb.Append("pins: ").AppendLine(string.Join("; ", Minimap.instance.GetPins().Select(pin => Loc(pin.m_name) + " " + V(pin.m_pos) + " " + pin.m_type)));
         if (ZoneSystem.instance)
@@ -117,7 +132,8 @@ public static class Report
                     Hp(ch.GetHealth(), ch.GetMaxHealth());
                     parts.Add("level " + ch.GetLevel() + (ch.IsTamed() ? " tamed" : " wild") + (ch.IsDead() ? " dead" : ""));
                     break;
-                case Tameable t when !t.GetComponent<Character>().IsTamed(): parts.Add("tameness " + N(t.GetTameness() * 100f, "0") + "%" + (t.IsHungry() ? " hungry" : " fed")); break;
+                case Tameable t: parts.Add((t.GetComponent<Character>().IsTamed() ? "" : "tameness " + N(t.GetTameness() * 100f, "0") + "% ") + (t.IsHungry() ? "hungry" : "fed")); break;
+                case Procreation pr when pr.IsPregnant(): parts.Add("pregnant"); break;
                 case BaseAI ai when ai.GetTargetCreature() is Character target:
                     parts.Add("target " + (target is Player tp ? tp.GetPlayerName() : Utils.GetPrefabName(target.gameObject)));
                     break;
@@ -150,7 +166,7 @@ public static class Report
                     break;
                 case Pickable pk: parts.Add((pk.IsPicked() ? "picked" : "ready") + " (" + (pk.m_itemPrefab ? pk.m_itemPrefab.name : "?") + " x" + pk.m_amount + ")"); break;
                 case ItemDrop d: parts.Add("item " + Item(d.m_itemData)); break;
-                case Ship s: parts.Add("ship sail " + s.GetSpeedSetting() + " rudder " + N(s.GetRudderValue())); break;
+                case Ship s: parts.Add("ship sail " + s.GetSpeedSetting() + " rudder " + N(s.GetRudderValue()) + " speed " + N(s.GetComponent<Rigidbody>().linearVelocity.magnitude, "0.00")); break;
                 case Vagon v: parts.Add(v.IsAttached() ? "cart attached" : "cart loose"); break;
             }
         if (go.transform.localScale != Vector3.one) parts.Add("scale " + go.transform.localScale.ToString("0.##"));

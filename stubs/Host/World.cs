@@ -103,7 +103,8 @@ public sealed class World
         foreach (var (key, text) in new[] { ("msg_nomore", "You can't eat more"), ("msg_full", "You are full"), ("msg_powernotready", "Power not ready"),
             ("msg_cantremovenow", "Can't remove that now"), ("msg_invalidplacement", "Invalid placement"), ("msg_missingrequirement", "Missing requirements"),
             ("msg_staminarequired", "Not enough stamina"), ("msg_eitrrequired", "Not enough eitr"), ("msg_outof", "Out of"), ("inventory_full", "Inventory full"),
-            ("hud_death", "Death"), ("msg_stationneedroof", "The station needs a roof"), ("ammo_arrows", "arrows"), ("location_start", "Start temple") })
+            ("hud_death", "Death"), ("msg_noteleport", "You can't teleport with that"), ("msg_stationneedroof", "The station needs a roof"), ("ammo_arrows", "arrows"), ("location_start", "Start temple"),
+            ("msg_doesnotneedrepair", "Doesn't need repair") })
             Token(key, text);
     }
 
@@ -246,6 +247,7 @@ public sealed class World
             ("TrollHide", "Troll hide", 50, 2f), ("NeckTail", "Neck tail", 20, 0.5f), ("RawMeat", "Boar meat", 20, 1f),
             ("MeadBaseTasty", "Mead base: Tasty", 10, 1f), ("CarrotSeeds", "Carrot seeds", 100, 0.1f), ("BeechSeeds", "Beech seeds", 100, 0.1f) })
             Item(name, text, Type.Material, stack, weight);
+        foreach (string metal in new[] { "CopperOre", "TinOre", "Copper", "Tin", "Bronze" }) items[metal].m_itemData.m_shared.m_teleportable = false;
         Item("TrophyBoar", "Boar trophy", Type.Trophy, 20, 2f);
         foreach (var (name, text, health, stamina, burn) in new[] { ("Honey", "Honey", 8f, 35f, 900f), ("Raspberry", "Raspberries", 7f, 20f, 600f),
             ("CookedMeat", "Cooked boar meat", 30f, 10f, 1200f), ("Carrot", "Carrot", 10f, 32f, 900f) })
@@ -341,9 +343,13 @@ public sealed class World
         var chest = Build<Container>("piece_chest_wood", "Chest", Piece.PieceCategory.Furniture, new Vector3(1.2f, 0.8f, 0.8f), workbench, 200f, ("Wood", 10));
         chest.m_name = "$piece_chest_wood";
         chest.m_width = 5;
+        Build<TeleportWorld>("portal_wood", "Portal", Piece.PieceCategory.Misc, new Vector3(2f, 3f, 0.4f), workbench, 500f, ("Wood", 20)).m_tag = "home";
 
+        var repair = Prefab("piece_repair", net: false, register: false).AddComponent<Piece>();
+        repair.m_name = Token("piece_repair", "Repair");
+        repair.m_repairPiece = true;
         Tool("Hammer", "Hammer", "piece_workbench", "forge", "wood_floor", "wood_wall", "wood_roof", "stone_floor", "stone_wall",
-            "smelter", "fermenter", "piece_cookingstation", "fire_pit", "piece_chest_wood");
+            "smelter", "fermenter", "piece_cookingstation", "fire_pit", "piece_chest_wood", "piece_repair");
         Recipe("Hammer", 1, null, ("Wood", 3), ("Stone", 2));
         Recipe("Club", 1, workbench, ("Wood", 6));
         Recipe("ArrowWood", 20, workbench, ("Wood", 8), ("Flint", 2));
@@ -475,6 +481,7 @@ public sealed class World
         boar.GetComponent<MonsterAI>().m_consumeItems.AddRange(new[] { items["Raspberry"], items["Carrot"] });
         var tame = boar.AddComponent<Tameable>();
         tame.m_fedDuration = 60f;
+        boar.AddComponent<Procreation>().m_offspring = Creature("Piglet", 10f, 0.5f, 0.3f, 2f, 1f, 1f, ("RawMeat", 1, 1, 1f));
         Creature("Greyling", 20f, 1.3f, 0.4f, 10f, 4f, 1.5f, ("Resin", 1, 2, 1f));
         Creature("Neck", 5f, 0.8f, 0.4f, 6f, 3f, 1.5f, ("NeckTail", 1, 1, 1f));
         Creature("Troll", 600f, 4f, 1f, 20f, 40f, 3.5f, ("TrollHide", 5, 5, 1f));
@@ -576,6 +583,8 @@ public sealed class World
         var chest = Place<Container>("Chest", "piece_chest_wood", -2f, 3f, 180f).GetInventory();
         foreach (var (name, stack) in new[] { ("Wood", 10), ("Stone", 15), ("Flint", 3), ("Bronze", 2) }) Give(chest, name, stack);
         Place("Cart", "Cart", -3f, -3f);
+        Place("Portal", "portal_wood", 8f, -12f);
+        Place("FarPortal", "portal_wood", 20f, 40f);
 
         Place("Boar1", "Boar", -4f, 10f, 180f);
         Place<Character>("Boar2", "Boar", 1f, 12f, 180f).SetLevel(2);

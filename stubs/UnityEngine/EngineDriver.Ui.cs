@@ -34,6 +34,7 @@ namespace UnityEngine
 
             var pressed = Press(system, target, data);
             if (!pressed) return false;
+            bool taken = Reacts(pressed) && CanvasGroup.Allows(pressed, false);
             EventDispatch.Execute<IPointerUpHandler>(pressed, h => h.OnPointerUp(data));
             if (pressed == EventDispatch.GetHandler<IPointerClickHandler>(target))
             {
@@ -42,7 +43,7 @@ namespace UnityEngine
                 EventDispatch.Execute<IPointerClickHandler>(pressed, h => h.OnPointerClick(data));
             }
             data.pointerPress = null;
-            return Reacts(pressed) && CanvasGroup.Allows(pressed, false);
+            return taken;
         }
 
         /// <summary>Moves the pointer onto target: pointer-exit to what it leaves, pointer-enter to

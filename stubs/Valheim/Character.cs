@@ -5,8 +5,8 @@ using UnityEngine;
 /// <summary>
 /// Each FixedUpdate the owner moves it: walking (jog, walk, run, crouch speeds), swimming below
 /// the water line, or debug flying; gravity, with the ground found by a downward raycast against
-/// colliders (stepping up to StepHeight); fall damage on landing; a jump only shortly after
-/// touching ground; and a check that lifts it back out from under the terrain.
+/// colliders (stepping up to StepHeight; only the terrain while its own collider is off); fall
+/// damage on landing; a pulled cart's drag; a jump only shortly after touching ground; and a check that lifts it back out from under the terrain.
 /// </summary>
 public partial class Character : MonoBehaviour
 {
@@ -155,6 +155,7 @@ public partial class Character : MonoBehaviour
         if (m_crouch) speed = m_crouchSpeed;
         else if (m_run && m_moveDir.sqrMagnitude > 0.01f && CheckRun(dt)) speed = m_runSpeed;
         if (IsEncumbered()) speed = Mathf.Min(speed, m_walkSpeed);
+        speed *= Vagon.PullFactor(gameObject);
         if (IsStaggering() || IsDead()) speed = 0f;
         Vector3 v = m_moveDir * speed;
         m_currentVel = new Vector3(v.x, m_currentVel.y - Gravity * dt, v.z);
@@ -189,6 +190,8 @@ public partial class Character : MonoBehaviour
         {
             if (to.y < groundY) to.y = groundY;
             m_onGround = to.y <= groundY + 0.01f;
+            // The floor stops a sinking body.
+            if (m_onGround) m_currentVel.y = Mathf.Max(m_currentVel.y, 0f);
         }
         else if (hit && m_currentVel.y <= 0.01f)
         {
@@ -224,6 +227,14 @@ public partial class Character : MonoBehaviour
     private bool RaycastGround(Vector3 origin, float distance, out float groundY)
     {
         groundY = 0f;
+        // A body whose collider is switched off passes through everything but the terrain.
+        Collider own = GetComponent<Collider>();
+        if (own && !own.enabled)
+        {
+            if (!ZoneSystem.instance) return false;
+            groundY = ZoneSystem.instance.GetGroundHeight(origin);
+            return origin.y - groundY <= distance;
+        }
         if (!Raycast(origin, Vector3.down, distance, gameObject, out RaycastHit hit, true)) return false;
         groundY = hit.point.y;
         return true;

@@ -1,4 +1,4 @@
-// Stand-in for the game's EnvMan: the time of day, turning with the world clock, and the current weather, which changes on a fixed schedule unless forced.
+// Stand-in for the game's EnvMan: the time of day, turning with the world clock, the current weather, which changes on a fixed schedule unless forced, and a steady wind.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -17,6 +17,8 @@ public partial class EnvMan : MonoBehaviour
     public bool m_debugTimeOfDay;
     public float m_debugTime = 0.5f;
     public string m_debugEnv = "";
+    /// <summary>Where the wind blows to, on the ground plane.</summary>
+    public Vector3 m_windDir = new Vector3(0f, 0f, -1f);
 
     private EnvSetup m_currentEnv;
     private EnvSetup m_pendingEnv;
@@ -77,6 +79,8 @@ public partial class EnvMan : MonoBehaviour
         foreach (EnvSetup e in m_environments) if (e != null && e.m_name == name) return e;
         return null;
     }
+
+    public Vector3 GetWindDir() => m_windDir.normalized;
 
     public EnvSetup GetCurrentEnvironment() => m_currentEnv ?? GetWantedEnvironment();
 

@@ -75,6 +75,7 @@ public partial class Humanoid : Character
     }
 
     public Inventory GetInventory() => m_inventory;
+    public bool IsTeleportable() => m_inventory.IsTeleportable();
 
     public List<ItemDrop.ItemData> GetEquippedItems()
     {

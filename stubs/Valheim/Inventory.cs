@@ -177,6 +177,23 @@ public partial class Inventory
 
     public bool RemoveOneItem(ItemDrop.ItemData item) => RemoveItem(item, 1);
 
+    /// <summary>Moves amount of the stack into a new stack in the first free slot; false when
+    /// amount is not 1..stack-1 or no slot is free.</summary>
+    public bool SplitStack(ItemDrop.ItemData item, int amount)
+    {
+        if (item == null || !m_inventory.Contains(item) || amount < 1 || amount >= item.m_stack || !FindEmptySlot(out Vector2i slot)) return false;
+        ItemDrop.ItemData part = item.Clone();
+        part.m_stack = amount;
+        part.m_gridPos = slot;
+        item.m_stack -= amount;
+        m_inventory.Add(part);
+        Changed(true, false);
+        return true;
+    }
+
+    /// <summary>False while any item may not pass through a portal.</summary>
+    public bool IsTeleportable() => m_inventory.TrueForAll(i => i.m_shared.m_teleportable);
+
     public void RemoveAll()
     {
         m_inventory.Clear();

@@ -1,6 +1,8 @@
-// Stand-in for the game's InventoryGui: the inventory and crafting window. It lists the recipes the player can make here, crafts the chosen one after m_craftDuration (DoCrafting), and shows an opened container.
+// Stand-in for the game's InventoryGui: the inventory and crafting window. It lists the recipes the player can make here, crafts the chosen one after m_craftDuration (DoCrafting), splits the player's stacks, and shows an opened container.
 using System.Collections.Generic;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 
 public partial class InventoryGui : MonoBehaviour
 {
@@ -16,6 +18,7 @@ public partial class InventoryGui : MonoBehaviour
     private bool m_visible;
     private Container m_currentContainer;
     private readonly System.Random m_random = new System.Random(12345);
+    private GameObject m_panel;
 
     private void Awake()
     {
@@ -51,6 +54,7 @@ public partial class InventoryGui : MonoBehaviour
         m_visible = false;
         m_currentContainer = null;
         m_craftTimer = -1f;
+        if (m_panel) Destroy(m_panel);
         if (Player.m_localPlayer) Player.m_localPlayer.SetCraftingStation(null);
     }
 
@@ -72,6 +76,34 @@ public partial class InventoryGui : MonoBehaviour
         Player player = Player.m_localPlayer;
         if (player) player.GetAvailableRecipes(m_availableRecipes);
         if (m_craftRecipe != null && !m_availableRecipes.Contains(m_craftRecipe)) m_craftRecipe = null;
+        if (m_visible) BuildPanel();
+    }
+
+    /// <summary>The open window as uGUI buttons: a recipe each (the chosen one marked), Craft, Split
+    /// (half) for each of the player's stacks, Close.</summary>
+    private void BuildPanel()
+    {
+        if (m_panel) Destroy(m_panel);
+        m_panel = new GameObject("InventoryGui panel");
+        m_panel.AddComponent<Canvas>();
+        foreach (Recipe recipe in m_availableRecipes)
+            AddButton((recipe == m_craftRecipe ? "> " : "") + "Recipe " + Localization.instance.Localize(recipe.m_item.m_itemData.m_shared.m_name), () => SetRecipe(recipe));
+        AddButton("Craft", () => OnCraftPressed());
+        Inventory inventory = Player.m_localPlayer ? Player.m_localPlayer.GetInventory() : null;
+        if (inventory != null)
+            foreach (ItemDrop.ItemData item in inventory.GetAllItems())
+                if (item.m_stack > 1) AddButton("Split " + Localization.instance.Localize(item.m_shared.m_name) + " x" + item.m_stack, () => { if (inventory.SplitStack(item, item.m_stack / 2)) BuildPanel(); });
+        AddButton("Close", Hide);
+    }
+
+    private void AddButton(string caption, UnityEngine.Events.UnityAction click)
+    {
+        var button = new GameObject(caption).AddComponent<Button>();
+        button.transform.SetParent(m_panel.transform, false);
+        button.onClick.AddListener(click);
+        var text = new GameObject("Text").AddComponent<TextMeshProUGUI>();
+        text.transform.SetParent(button.transform, false);
+        text.text = caption;
     }
 
     public List<Recipe> GetAvailableRecipes() => m_availableRecipes;
@@ -79,6 +111,7 @@ public partial class InventoryGui : MonoBehaviour
     public void SetRecipe(Recipe recipe)
     {
         m_craftRecipe = recipe;
+        if (m_visible) BuildPanel();
     }
 
     public Recipe GetSelectedRecipe() => m_craftRecipe;

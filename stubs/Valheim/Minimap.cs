@@ -1,4 +1,4 @@
-// Stand-in for the game's Minimap: the explored-area grid around the player, the map pins, and a saved copy of both.
+// Stand-in for the game's Minimap: the explored-area grid around the player, the map pins, the local player's ping, and a saved copy of grid and pins.
 using System.Collections.Generic;
 using Splatform;
 using UnityEngine;
@@ -43,11 +43,15 @@ public partial class Minimap : MonoBehaviour
     public float m_maxZoom = 1f;
     public float m_largeZoom = 0.1f;
     public float m_smallZoom = 0.01f;
+    /// <summary>Seconds a ping stays on the map.</summary>
+    public float m_pingDuration = 8f;
 
     private readonly List<PinData> m_pins = new List<PinData>();
     private bool[] m_explored;
     private byte[] m_mapData;
     private float m_exploreTimer;
+    private PinData m_ping;
+    private float m_pingTimer;
 
     private void Awake()
     {
@@ -63,6 +67,7 @@ public partial class Minimap : MonoBehaviour
     /// <summary>Once a second the area around the local player becomes explored.</summary>
     private void Update()
     {
+        UpdatePing(Time.deltaTime);
         m_exploreTimer += Time.deltaTime;
         if (m_exploreTimer < 1f) return;
         m_exploreTimer = 0f;
@@ -79,6 +84,29 @@ public partial class Minimap : MonoBehaviour
     }
 
     public List<PinData> GetPins() => m_pins;
+
+    /// <summary>The game pings where the big map is clicked; having no map view, the MapPing
+    /// button pings the point the crosshair aims at. The ping goes after m_pingDuration.</summary>
+    private void UpdatePing(float dt)
+    {
+        if (m_ping != null && (m_pingTimer -= dt) <= 0f)
+        {
+            RemovePin(m_ping);
+            m_ping = null;
+        }
+        Player player = Player.m_localPlayer;
+        Transform view = Attack.ViewTransform();
+        if (player && view && ZInput.GetButtonDown("MapPing") && Character.Raycast(view.position, view.forward, 1000f, player.gameObject, out RaycastHit hit))
+            Ping(hit.point);
+    }
+
+    /// <summary>The local player's ping at pos: a Ping pin named after the player, not saved.</summary>
+    public void Ping(Vector3 pos)
+    {
+        if (m_ping != null) RemovePin(m_ping);
+        m_ping = AddPin(pos, PinType.Ping, Player.m_localPlayer ? Player.m_localPlayer.GetPlayerName() : "", false, false);
+        m_pingTimer = m_pingDuration;
+    }
 
     public void RemovePin(PinData pin)
     {

@@ -53,6 +53,8 @@ public partial class Piece : MonoBehaviour
     public bool m_canBeRemoved = true;
     public bool m_notOnWood;
     public bool m_vegetationGroundOnly;
+    /// <summary>The build tool's repair entry: using it repairs the piece under the crosshair instead of placing.</summary>
+    public bool m_repairPiece;
 
     private ZNetView m_nview;
 

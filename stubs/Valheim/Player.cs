@@ -435,25 +435,31 @@ public partial class Player : Humanoid
     // ---- Cheats ----
 
     public override bool InGodMode() => m_godMode;
-    public void SetGodMode(bool godMode) => m_godMode = godMode;
+    public void SetGodMode(bool godMode) => MarkCheated(m_godMode = godMode);
     public override bool InGhostMode() => m_ghostMode;
-    public void SetGhostMode(bool ghostmode) => m_ghostMode = ghostmode;
+    public void SetGhostMode(bool ghostmode) => MarkCheated(m_ghostMode = ghostmode);
     public override bool IsDebugFlying() => m_debugFly;
 
     public void ToggleDebugFly()
     {
-        m_debugFly = !m_debugFly;
+        MarkCheated(m_debugFly = !m_debugFly);
         ResetMotion();
     }
 
     public bool NoCostCheat() => m_noPlacementCost;
+
+    /// <summary>A cheat turned on marks the character with the unique key "cheated", kept until removed.</summary>
+    private void MarkCheated(bool on)
+    {
+        if (on) AddUniqueKeyValue("cheated", "1");
+    }
 
     public bool PlacementCostDisabled => m_noPlacementCost;
 
     public void SetNoPlacementCost(bool value)
     {
         if (m_noPlacementCost == value) return;
-        m_noPlacementCost = value;
+        MarkCheated(m_noPlacementCost = value);
         UpdateAvailablePiecesList();
     }
 
@@ -813,6 +819,12 @@ public partial class Player : Humanoid
         if (!ZInput.GetButtonDown("Attack") || Time.time - m_lastPlaceTime < m_placeDelay) return;
         Piece piece = GetSelectedPiece();
         if (!piece) return;
+        if (piece.m_repairPiece)
+        {
+            Repair(m_rightItem, piece);
+            m_lastPlaceTime = Time.time;
+            return;
+        }
         if (m_placementStatus != PlacementStatus.Valid)
         {
             Message(MessageHud.MessageType.Center, "$msg_invalidplacement " + m_placementStatus);
@@ -872,6 +884,19 @@ public partial class Player : Humanoid
         if (!NoCostCheat()) ConsumeResources(piece.m_resources, 1, -1, 1);
         Message(MessageHud.MessageType.TopLeft, "Placed " + piece.m_name);
         return true;
+    }
+
+    /// <summary>Restores the health of the damaged piece under the crosshair within reach.</summary>
+    private void Repair(ItemDrop.ItemData toolItem, Piece repairPiece)
+    {
+        Transform view = Attack.ViewTransform();
+        if (!view) return;
+        Vector3 eye = m_eye ? m_eye.position : transform.position;
+        if (!Raycast(view.position, view.forward, m_maxPlaceDistance + Vector3.Distance(view.position, eye), gameObject, out RaycastHit hit)) return;
+        Piece piece = hit.collider.GetComponentInParent<Piece>();
+        WearNTear wear = piece ? piece.GetComponent<WearNTear>() : null;
+        if (!wear || !PrivateArea.CheckAccess(piece.transform.position, 0f, true, false)) return;
+        Message(MessageHud.MessageType.TopLeft, wear.Repair() ? "Repaired " + piece.m_name : "$msg_doesnotneedrepair");
     }
 
     /// <summary>Removes the piece under the crosshair (its materials drop); false when nothing removable is there.</summary>

@@ -1,4 +1,4 @@
-// Stand-in for the game's Ship: a boat on its Rigidbody that floats at the water level and is driven by its sail setting and rudder while a player steers it.
+// Stand-in for the game's Ship: a boat on its Rigidbody that floats at the water level and is driven by its sail setting (with the wind) and rudder while a player steers it.
 using UnityEngine;
 
 public partial class Ship : MonoBehaviour
@@ -80,8 +80,10 @@ public partial class Ship : MonoBehaviour
         float sideSpeed = Vector3.Dot(v, side);
         if (inWater)
         {
-            float thrust = m_speed == Speed.Full ? m_sailForceFactor
-                : m_speed == Speed.Half ? m_sailForceFactor * 0.5f
+            // A sail gets the whole force with the wind straight behind, a fifth against it.
+            float wind = Mathf.Lerp(0.2f, 1f, (1f + Vector3.Dot(EnvMan.instance ? EnvMan.instance.GetWindDir() : forward, forward)) * 0.5f);
+            float thrust = m_speed == Speed.Full ? m_sailForceFactor * wind
+                : m_speed == Speed.Half ? m_sailForceFactor * 0.5f * wind
                 : m_speed == Speed.Slow ? m_backwardForce
                 : m_speed == Speed.Back ? -m_backwardForce : 0f;
             forwardSpeed += thrust * fixedDeltaTime;

@@ -1,4 +1,4 @@
-// Stand-in for the game's Tameable: a creature that becomes tame after being fed and spending m_tamingTime near a player while fed; tame, it can be petted, or ridden when it has a saddle.
+// Stand-in for the game's Tameable: a creature that becomes tame after being fed and spending m_tamingTime near a player while fed (a meal lasts m_fedDuration, tame or not); tame, it can be petted, or ridden when it has a saddle.
 using UnityEngine;
 
 public partial class Tameable : MonoBehaviour
@@ -22,12 +22,13 @@ public partial class Tameable : MonoBehaviour
 
     private void Update()
     {
-        if (!m_character || m_character.IsTamed() || m_character.IsDead()) return;
+        if (!m_character || m_character.IsDead()) return;
         if (m_nview && (!m_nview.IsValid() || !m_nview.IsOwner())) return;
         float dt = Time.deltaTime;
         if (m_fedTimer <= 0f) return;
+        // A meal runs out for tame creatures too; they get hungry again.
         m_fedTimer -= dt;
-        if (!PlayerNear()) return;
+        if (m_character.IsTamed() || !PlayerNear()) return;
         m_tameProgress += dt;
         if (m_tameProgress >= m_tamingTime) Tame();
     }

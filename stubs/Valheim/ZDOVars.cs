@@ -19,6 +19,7 @@ public static partial class ZDOVars
     public static readonly int s_permitted = Hash("permitted");
     public static readonly int s_operations = Hash("operations");
     public static readonly int s_scaleHash = Hash("scale");
+    public static readonly int s_pregnant = Hash("pregnant");
 
     static int Hash(string name) => StringExtensionMethods.GetStableHashCode(name);
 }

@@ -24,6 +24,7 @@ public partial class ZInput
             ["Use"] = KeyCode.E,
             ["AltPlace"] = KeyCode.LeftShift,
             ["GP"] = KeyCode.F,
+            ["MapPing"] = KeyCode.G,
             ["RotateLeft"] = KeyCode.Z,
             ["RotateRight"] = KeyCode.X,
         };

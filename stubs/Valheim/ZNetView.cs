@@ -36,10 +36,15 @@ public partial class ZNetView : MonoBehaviour
         if (!m_initDone && gameObject.activeInHierarchy) Init();
     }
 
-    /// <summary>The owner's pose is written to the ZDO, as the game does each network tick.</summary>
+    /// <summary>The owner's pose is written to the ZDO, as the game does each network tick; another peer's object takes the pose its ZDO holds.</summary>
     private void LateUpdate()
     {
-        if (m_ghost || m_zdo == null || !m_zdo.IsValid() || !m_zdo.IsOwner()) return;
+        if (m_ghost || m_zdo == null || !m_zdo.IsValid()) return;
+        if (!m_zdo.IsOwner())
+        {
+            transform.SetPositionAndRotation(m_zdo.GetPosition(), m_zdo.GetRotation());
+            return;
+        }
         m_zdo.SetPosition(transform.position);
         m_zdo.SetRotation(transform.rotation);
     }

@@ -1,0 +1,81 @@
+using System.Linq;
+using Xunit;
+
+namespace ValheimAdminMenu.Tests
+{
+    public sealed class BuildTests
+    {
+        static TestHost OpenBuild(string sub)
+        {
+            var host = TestHost.Start();
+            host.Run("key Insert", "click Build", "click " + sub, "frames 1");
+            return host;
+        }
+
+        static int Count(Inventory inv, string prefab) => inv.GetAllItems().Where(i => i.m_dropPrefab.name == prefab).Sum(i => i.m_stack);
+
+        /// <summary>Closes the menu, opens the workbench and crafts a club there.</summary>
+        static string CraftClub(TestHost host)
+        {
+            host.Run("key Insert", "goto -10 -4", "look -11 33 -7", "key E", "click Recipe Club", "click Craft", "frames 25");
+            return host.Run("state");
+        }
+
+        [Fact]
+        public void FreeCraftMakesARecipeFromAnEmptyBag()
+        {
+            using var host = OpenBuild("Crafting");
+            host.ClickRow("Free crafting");
+            host.Session.LocalPlayer.GetInventory().GetAllItems().RemoveAll(i => !i.m_equipped);
+            Assert.Contains("Club \"Club\" x1 q1", CraftClub(host));
+        }
+
+        [Fact]
+        public void ItemMagnetPullsDropsToThePlayer()
+        {
+            using var host = OpenBuild("Loot");
+            host.ClickRow("Item magnet");
+            host.Run("key Insert", "frames 40");
+            Assert.Contains("Club \"Club\" x1 q2 dur 100/150 {rune=fire}", host.Run("state"));
+        }
+
+        [Fact]
+        public void CraftFromChestsTakesTheChestOnlyForWhatTheBagLacks()
+        {
+            using var host = OpenBuild("Crafting");
+            host.ClickRow("Craft from chests");
+            Inventory bag = host.Session.LocalPlayer.GetInventory(), chest = host.Session.World.Named["Chest"].GetComponent<Container>().GetInventory();
+            CraftClub(host);
+            Assert.Equal((14, 10), (Count(bag, "Wood"), Count(chest, "Wood")));
+            bag.RemoveItem("$item_wood", 12);
+            host.Run("click Craft", "frames 25");
+            Assert.Equal((0, 6, 2), (Count(bag, "Wood"), Count(chest, "Wood"), Count(bag, "Club")));
+        }
+
+        [Fact]
+        public void DepositSkipsEquippedItemsAndWithdrawMatchesTheSearch()
+        {
+            using var host = OpenBuild("Loot");
+            Inventory bag = host.Session.LocalPlayer.GetInventory();
+            Assert.Contains("Deposited 143 items (20 stacks) into 3 chest(s) within 15 m; skipped 4.", host.ClickRow("Deposit to nearby") + host.Run("screen"));
+            Assert.True(bag.GetAllItems().All(i => i.m_equipped) && bag.NrOfItems() == 4);
+            host.SetRow("Withdraw only items matching", "wood");
+            Assert.Contains("Withdrew 70 items (2 stacks) from 3 chest(s) within 15 m matching \"wood\".", host.ClickRow("Withdraw from nearby") + host.Run("screen"));
+            host.SetRow("Withdraw only items matching", "\"\"");
+        }
+
+        [Fact]
+        public void CapacityChangesKeepTheItems()
+        {
+            using var host = OpenBuild("Loot");
+            Inventory bag = host.Session.LocalPlayer.GetInventory(), chest = host.Session.World.Named["Chest"].GetComponent<Container>().GetInventory();
+            host.ClickRow("Custom inventory size");
+            host.SetRow("Inventory rows", "6");
+            host.SetRow("Extra inventory columns", "2");
+            host.SetRow("Extra chest rows", "3");
+            Assert.Contains("Inventory 6 x 10, chests +3 rows, stacks vanilla.", host.Run("screen"));
+            host.Run("key Insert", "goto -2 1", "look -2 32.5 3", "key E");
+            Assert.Equal((10, 6, 24, 5, 4), (bag.GetWidth(), bag.GetHeight(), bag.NrOfItems(), chest.GetHeight(), chest.NrOfItems()));
+        }
+    }
+}

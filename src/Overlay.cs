@@ -161,7 +161,7 @@ namespace ValheimAdminMenu
             internal float Distance;
         }
 
-        internal Overlay(Plugin app) { this.app = app; }
+        internal Overlay(Plugin app) { this.app = app; RelinkSettings(); }
 
         private static string Name(string raw)
         {

@@ -111,7 +111,7 @@ namespace ValheimAdminMenu
         private static void Prefix(Player __instance, ref bool takeInput)
         {
             PhaseFeatures ph = Plugin.Instance?.Phase;
-            if (ph != null && ph.Freecam && ph.FreecamBuild && __instance == Player.m_localPlayer && GameCamera.InFreeFly() && !Plugin.Capturing) takeInput = true;
+            if (ph != null && ph.Freecam && ph.FreecamBuild && __instance == Player.m_localPlayer && GameCamera.InFreeFly()) takeInput = true;
         }
     }
 }

@@ -143,11 +143,13 @@ namespace ValheimAdminMenu
         /// </summary>
         internal static void CancelPastePreview(bool restoreOwnership = false)
         {
+            bool cancelled = PastePreviewActive;
             foreach (GameObject ghost in ghosts)
                 if (ghost) UnityEngine.Object.Destroy(ghost);
             ghosts.Clear();
             PastePreviewActive = false;
             if (restoreOwnership) ZNetView.m_forceDisableInit = false;
+            if (cancelled && Plugin.Instance) Plugin.Instance.Report("Paste preview cancelled.");
         }
 
         internal static void ConfirmPaste()

@@ -19,7 +19,7 @@ public sealed class HostSession
 {
     public const string ModAssembly = "ValheimAdminMenu", ModType = "ValheimAdminMenu.Plugin";
     public const int StartFrames = 5;
-    public const string Commands = "key K, hold K, release K, frames N, screen, click N|text, hover N|text, set N value, look x y z, goto x y z, state, world, quit";
+    public const string Commands = "key K, hold K, release K, frames N, screen, click N|text, hover N|text, drag text dx dy, set N value, look x y z, goto x y z, state, world, quit";
 
     readonly string dataDir;
     readonly ScreenView screen = new ScreenView();
@@ -120,6 +120,7 @@ public sealed class HostSession
             case "screen": return screen.Print();
             case "click": return Click(rest);
             case "hover": return Hover(rest);
+            case "drag": return Drag(args);
             case "set": return Set(args, rest);
             case "look": return Look(Point(args, "look x y z"));
             case "goto": return Goto(args);
@@ -156,6 +157,23 @@ public sealed class HostSession
         string name = c.ToString();
         if (!EngineDriver.Click(c.Target.gameObject)) return "error: " + name + " did not take the click (disabled, or no active event system)";
         return "clicked " + (c.Target ? c.ToString() : name);
+    }
+
+    /// <summary>Drags what holds the text (a title bar, say) by dx, dy pixels and tells where the
+    /// panel it belongs to (the canvas's child) now stands.</summary>
+    string Drag(string[] args)
+    {
+        const string usage = "drag text dx dy";
+        if (args.Length < 3) throw new ArgumentException("usage: " + usage);
+        string text = string.Join(" ", args.Take(args.Length - 2)).Trim('"');
+        var delta = new Vector2(Number(args[args.Length - 2], usage), Number(args[args.Length - 1], usage));
+        var label = UnityEngine.Object.FindObjectsByType<TMPro.TMP_Text>(FindObjectsSortMode.InstanceID)
+            .FirstOrDefault(t => ScreenView.Clean(t.text).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)
+            ?? throw new ArgumentException("no visible text matches \"" + text + "\"");
+        if (!EngineDriver.Drag(label.gameObject, delta)) return "error: nothing there can be dragged";
+        var panel = label.transform;
+        while (panel.parent && !panel.parent.GetComponent<Canvas>()) panel = panel.parent;
+        return "dragged to " + ((RectTransform)panel).anchoredPosition.ToString("F0");
     }
 
     string Hover(string what)

@@ -1,6 +1,5 @@
-// Stand-in for UnityEngine.Component, Behaviour and MonoBehaviour: the component searches, the
-// enabled flag and the messages (Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnGUI,
-// OnDisable, OnDestroy) that EngineDriver's frame loop sends.
+// Stand-in for UnityEngine.Component, Behaviour and MonoBehaviour: component searches, the enabled flag, coroutines
+// and the messages (Awake, OnEnable, Start, Update...) that EngineDriver's frame loop sends.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,25 +12,15 @@ namespace UnityEngine
         internal GameObject owner;
         public GameObject gameObject => owner;
         public Transform transform => owner?.transform;
-        public string tag { get => owner.tag; set => owner.tag = value; }
         public override string name { get => owner != null ? owner.name : base.name; set { if (owner != null) owner.name = value; else base.name = value; } }
         public bool CompareTag(string t) => owner.tag == t;
         public T GetComponent<T>() => owner.GetComponent<T>();
-        public Component GetComponent(Type type) => owner.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => owner.TryGetComponent(out component);
         public T[] GetComponents<T>() => owner.GetComponents<T>();
-        public void GetComponents<T>(List<T> results) => owner.GetComponents(results);
         public T GetComponentInChildren<T>() => owner.GetComponentInChildren<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => owner.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => owner.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => owner.GetComponentsInChildren<T>(includeInactive);
-        public void GetComponentsInChildren<T>(List<T> results) => owner.GetComponentsInChildren(results);
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => owner.GetComponentsInChildren(includeInactive, results);
         public T GetComponentInParent<T>() => owner.GetComponentInParent<T>();
-        public T GetComponentInParent<T>(bool includeInactive) => owner.GetComponentInParent<T>(includeInactive);
-        public T[] GetComponentsInParent<T>() => owner.GetComponentsInParent<T>();
-        public void SendMessage(string method) => owner.SendMessage(method);
-        public void SendMessage(string method, object value) => owner.SendMessage(method, value);
 
         internal override void DestroyNow()
         {
@@ -118,29 +107,15 @@ namespace UnityEngine
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
         }
 
-        internal void Receive(string method, object value)
-        {
-            for (var t = GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-            {
-                var m = t.GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (m == null) continue;
-                try { m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value }); }
-                catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
-                return;
-            }
-        }
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null) return null;
             coroutines.Add(routine);
             StepCoroutine(routine);
-            return new Coroutine(routine);
+            return new Coroutine();
         }
-        public void StopCoroutine(Coroutine routine) { if (routine != null) coroutines.Remove(routine.routine); }
-        public void StopAllCoroutines() => coroutines.Clear();
 
-        /// <summary>One step per frame; a WaitForSeconds holds the routine until its time.</summary>
+        /// <summary>One step per frame.</summary>
         internal void StepCoroutines()
         {
             foreach (var r in coroutines.ToArray()) StepCoroutine(r);
@@ -148,22 +123,12 @@ namespace UnityEngine
 
         void StepCoroutine(IEnumerator r)
         {
-            if (r.Current is WaitForSeconds w && Time.time < w.until) return;
-            if (r.Current is WaitForSecondsRealtime wr && Time.realtimeSinceStartup < wr.until) return;
             bool more;
             try { more = r.MoveNext(); }
             catch (Exception e) { Debug.LogException(e); more = false; }
             if (!more) coroutines.Remove(r);
         }
-
-        public void Invoke(string method, float time) => EngineDriver.Later(time, () => { if (this) Receive(method, null); });
-        public void CancelInvoke() { }
-        public static void print(object message) => Debug.Log(message);
     }
 
-    public sealed class Coroutine { internal readonly IEnumerator routine; internal Coroutine(IEnumerator r) { routine = r; } }
-    public class YieldInstruction { }
-    public sealed class WaitForSeconds : YieldInstruction { internal readonly float until; public WaitForSeconds(float seconds) { until = Time.time + seconds; } }
-    public sealed class WaitForSecondsRealtime : YieldInstruction { internal readonly float until; public WaitForSecondsRealtime(float seconds) { until = Time.realtimeSinceStartup + seconds; } }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
+    public sealed class Coroutine { }
 }

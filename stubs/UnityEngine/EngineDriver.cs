@@ -1,10 +1,8 @@
-// The stand-in's own driver (not a Unity name), used only by the host and the tests: runs
-// frames (FixedUpdate, Start, Update, LateUpdate, OnGUI, then end-of-frame destroys), presses,
-// holds and releases keys, aims the main camera, marks prefab assets and clears the scene.
+// The stand-in's own driver (not a Unity name), used only by the host and the tests: runs frames, presses, holds and
+// releases keys, aims the main camera, makes prefab assets and clears the scene.
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -16,18 +14,10 @@ namespace UnityEngine
         static readonly List<(float at, Action action)> timers = new List<(float, Action)>();
         /// <summary>Called once per frame during the OnGUI phase, after the behaviours drew.</summary>
         public static event Action AfterGui;
-        /// <summary>Hooks written in EngineDriver.Physics.cs: Rigidbody motion after FixedUpdate,
-        /// particle-system stop actions at the end of the frame, and their reset.</summary>
-        static partial void StepPhysics();
-        static partial void StepEffects();
-        static partial void ResetPhysicsAndEffects();
 
         public static void Press(KeyCode key) => pressOnce.Add(key);
         public static void Hold(KeyCode key) { holding.Add(key); pressOnce.Add(key); }
         public static void Release(KeyCode key) { holding.Remove(key); releasing.Add(key); }
-        public static void SetAxis(string name, float value) => Input.axes[name] = value;
-        public static void Type(string text) => pendingText = text ?? "";
-        static string pendingText = "";
 
         /// <summary>Points the main camera at a world point from where it stands.</summary>
         public static void Aim(Vector3 point)
@@ -40,10 +30,8 @@ namespace UnityEngine
         /// Resources.FindObjectsOfTypeAll but not by FindObjectsByType.</summary>
         public static GameObject Prefab(string name)
         {
-            return new GameObject(name, asset: true, activeSelf: true, awake: false);
+            return new GameObject(name, asset: true, activeSelf: true);
         }
-        public static void MakeAsset(GameObject go) { go.transform.SetParentRaw(null); go.asset = true; }
-        public static bool IsAsset(GameObject go) => go.IsAsset;
 
         internal static void Later(float seconds, Action action) => timers.Add((Time.time + seconds, action));
 
@@ -56,7 +44,6 @@ namespace UnityEngine
         {
             float step = FrameStep;
             Time.frameCount++;
-            Time.unscaledDeltaTime = step;
             Time.unscaledTime += step;
             Time.realtimeSinceStartup += step;
             Time.deltaTime = step * Time.timeScale;
@@ -70,14 +57,12 @@ namespace UnityEngine
             foreach (var k in pressOnce) if (!holding.Contains(k)) releasing.Add(k);
             releasing.RemoveWhere(k => Input.up.Contains(k));
             pressOnce.Clear();
-            Input.inputString = pendingText;
-            pendingText = "";
 
             foreach (var t in timers.Where(t => t.at <= Time.time).ToList()) { timers.Remove(t); Run(t.action); }
 
             Time.fixedDeltaTime = Time.deltaTime;
             Phase("FixedUpdate");
-            StepPhysics();
+            Physics.Step(Time.fixedDeltaTime);
             foreach (var b in Behaviours()) if (!b.started && b.isActiveAndEnabled) { b.started = true; b.Send("Start"); }
             Phase("Update");
             foreach (var b in Behaviours()) if (b.isActiveAndEnabled) b.StepCoroutines();
@@ -85,7 +70,7 @@ namespace UnityEngine
             GUI.BeginFrame();
             Phase("OnGUI");
             Run(AfterGui);
-            StepEffects();
+            ParticleSystem.StepAll();
             Object.FlushDestroyQueue();
         }
 
@@ -107,13 +92,13 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Unloads the scene: scene objects are destroyed (DontDestroyOnLoad ones stay),
-        /// then sceneUnloaded and sceneLoaded fire for the named scene.</summary>
+        /// <summary>Unloads the scene: its objects are destroyed (DontDestroyOnLoad ones stay), then
+        /// activeSceneChanged fires.</summary>
         public static void LoadScene(string name)
         {
             foreach (var go in Object.Live.OfType<GameObject>().Where(g => !g.destroyed && g.transform.parent == null && !g.asset && !g.keepOnLoad).ToList())
                 go.DestroyNow();
-            SceneManager.Switch(name);
+            SceneManagement.SceneManager.Switch(name);
         }
 
         /// <summary>Destroys every object, assets included, and resets time and input (for tests).</summary>
@@ -124,12 +109,11 @@ namespace UnityEngine
             Object.PendingDestroy.Clear();
             timers.Clear();
             pressOnce.Clear(); holding.Clear(); releasing.Clear();
-            Input.held.Clear(); Input.down.Clear(); Input.up.Clear(); Input.axes.Clear();
+            Input.held.Clear(); Input.down.Clear(); Input.up.Clear();
             Time.time = Time.unscaledTime = Time.realtimeSinceStartup = 0f;
             Time.frameCount = 0;
             Time.timeScale = 1f;
             AfterGui = null;
-            ResetPhysicsAndEffects();
             GUI.BeginFrame();
         }
     }
@@ -140,27 +124,17 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name { get; internal set; }
-        public int buildIndex { get; internal set; }
-        public bool isLoaded => true;
-        public bool IsValid() => name != null;
     }
-    public enum LoadSceneMode { Single, Additive }
 
     public static class SceneManager
     {
         static Scene active = new Scene { name = "main" };
-        public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
         public static event Action<Scene, Scene> activeSceneChanged;
-        public static Scene GetActiveScene() => active;
-        public static void LoadScene(string name) => EngineDriver.LoadScene(name);
         internal static void Switch(string name)
         {
             var old = active;
-            active = new Scene { name = name, buildIndex = old.buildIndex + 1 };
-            sceneUnloaded?.Invoke(old);
+            active = new Scene { name = name };
             activeSceneChanged?.Invoke(old, active);
-            sceneLoaded?.Invoke(active, LoadSceneMode.Single);
         }
     }
 }

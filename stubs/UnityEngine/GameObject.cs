@@ -1,31 +1,30 @@
-// Stand-in for UnityEngine.GameObject: components, activation, hierarchy searches and the
-// prefab (asset) flag the host uses for objects that live outside the scene.
+// Stand-in for UnityEngine.GameObject: components, activation, hierarchy searches and the prefab (asset) flag.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+    public enum PrimitiveType { Cube = 3 }
 
     public sealed class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
         bool active = true;
-        internal bool keepOnLoad;
         /// <summary>A prefab: outside the scene, its behaviours get no messages.</summary>
         internal bool asset;
+        internal bool keepOnLoad;
         public int layer;
         public string tag = "Untagged";
 
         public GameObject() : this("New Game Object") { }
-        public GameObject(string name) : this(name, false, true, true) { }
-        public GameObject(string name, params Type[] components) : this(name, false, true, true)
+        public GameObject(string name) : this(name, false, true) { }
+        public GameObject(string name, params Type[] components) : this(name, false, true)
         {
             foreach (var t in components) AddComponent(t);
         }
 
-        internal GameObject(string name, bool asset, bool activeSelf, bool awake)
+        internal GameObject(string name, bool asset, bool activeSelf)
         {
             this.name = name;
             this.asset = asset;
@@ -34,7 +33,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)components[0];
-        public GameObject gameObject => this;
         public bool activeSelf => active;
         public bool activeInHierarchy
         {
@@ -46,22 +44,8 @@ namespace UnityEngine
             }
         }
         internal bool IsAsset { get { var t = transform; while (t.parent != null) t = t.parent; return t.gameObject.asset; } }
-        public bool isStatic { get; set; }
-        public bool CompareTag(string t) => tag == t;
 
-        public static GameObject CreatePrimitive(PrimitiveType type)
-        {
-            var go = new GameObject(type.ToString());
-            go.AddComponent<MeshFilter>();
-            go.AddComponent<MeshRenderer>();
-            switch (type)
-            {
-                case PrimitiveType.Sphere: go.AddComponent<SphereCollider>(); break;
-                case PrimitiveType.Capsule: go.AddComponent<CapsuleCollider>(); break;
-                default: go.AddComponent<BoxCollider>(); break;
-            }
-            return go;
-        }
+        public static GameObject CreatePrimitive(PrimitiveType type) => new GameObject(type.ToString(), typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider));
 
         public void SetActive(bool value)
         {
@@ -120,17 +104,11 @@ namespace UnityEngine
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type type) => components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null && !(component is Object o && !o); }
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed && c is T).Cast<T>().ToArray();
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-        public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
-        public Component GetComponentInChildren(Type type, bool includeInactive) => Walk(includeInactive).SelectMany(g => g.components).FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => Walk(includeInactive).SelectMany(g => g.components).Where(c => !c.destroyed && c is T).Cast<T>().ToArray();
-        public void GetComponentsInChildren<T>(List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>()); }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
         public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive)
         {
@@ -141,13 +119,6 @@ namespace UnityEngine
                 if (c != null && !(c is Object o && !o)) return c;
             }
             return default;
-        }
-        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            var list = new List<T>();
-            for (var t = transform; t != null; t = t.parent) list.AddRange(t.gameObject.GetComponents<T>());
-            return list.ToArray();
         }
 
         /// <summary>This object and its descendants, depth first; inactive ones only when asked
@@ -162,14 +133,6 @@ namespace UnityEngine
                 if (!includeInactive && !child.gameObject.activeSelf) continue;
                 foreach (var g in child.gameObject.Walk(includeInactive)) yield return g;
             }
-        }
-
-        public static GameObject Find(string name) => Live.OfType<GameObject>().FirstOrDefault(g => !g.destroyed && g.activeInHierarchy && g.name == name);
-
-        public void SendMessage(string method) => SendMessage(method, null);
-        public void SendMessage(string method, object value)
-        {
-            foreach (var c in components.ToArray()) if (c is MonoBehaviour m) m.Receive(method, value);
         }
 
         internal override void DestroyNow()

@@ -1,6 +1,5 @@
-// Stand-in for UnityEngine.JsonUtility: the engine serializer's field rules (public and
-// [SerializeField] fields of [Serializable] types, arrays and List<T>, enums as numbers, no
-// properties or dictionaries), with System.Text.Json reading and writing the text.
+// Stand-in for UnityEngine.JsonUtility: public and [SerializeField] fields of [Serializable] types, arrays and List<T>,
+// enums as numbers, no properties or dictionaries; System.Text.Json reads and writes the text.
 using System;
 using System.Buffers;
 using System.Collections;
@@ -43,22 +42,20 @@ namespace UnityEngine
             return Encoding.UTF8.GetString(buffer.WrittenSpan);
         }
 
-        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
-
         /// <summary>A new instance (its constructor and field initializers run) with the fields
         /// the text names overwritten; null (or a default struct) for empty text. Text that is
         /// not a JSON object throws ArgumentException.</summary>
-        public static object FromJson(string json, Type type)
+        public static T FromJson<T>(string json)
         {
-            if (type == null) throw new ArgumentNullException(nameof(type));
+            var type = typeof(T);
             if (typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
             if (!IsObjectType(type)) throw new ArgumentException("Cannot deserialize JSON to a value of type '" + type.Name + "'; it must be a class or struct.");
-            if (string.IsNullOrEmpty(json)) return type.IsValueType ? Activator.CreateInstance(type) : null;
+            if (string.IsNullOrEmpty(json)) return default;
             using (var doc = Parse(json))
             {
                 var target = CreateInstance(type);
                 ReadInto(doc.RootElement, target, type, 0);
-                return target;
+                return (T)target;
             }
         }
 
@@ -89,8 +86,6 @@ namespace UnityEngine
             }
             return doc;
         }
-
-        // ---- which fields and types take part ----
 
         static bool IsEngineBase(Type t) => t == typeof(Object) || t == typeof(ScriptableObject) || t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour);
 
@@ -127,7 +122,7 @@ namespace UnityEngine
 
         static bool Supported(Type t, bool allowCollection)
         {
-            if (t.IsPrimitive || t.IsEnum || t == typeof(string)) return t != typeof(IntPtr) && t != typeof(UIntPtr);
+            if (t.IsPrimitive || t.IsEnum || t == typeof(string)) return true;
             if (typeof(Object).IsAssignableFrom(t)) return true;
             if (t.IsArray) return allowCollection && t.GetArrayRank() == 1 && Supported(t.GetElementType(), false);
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return allowCollection && Supported(t.GetGenericArguments()[0], false);
@@ -146,8 +141,6 @@ namespace UnityEngine
 
         static Type ElementType(Type t) => t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
         static bool IsCollection(Type t) => t.IsArray || (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>));
-
-        // ---- writing ----
 
         static void WriteObject(Utf8JsonWriter w, object obj, Type type, int depth)
         {
@@ -169,18 +162,9 @@ namespace UnityEngine
             if (type == typeof(bool)) { w.WriteBooleanValue((bool)value); return; }
             if (type == typeof(float)) { WriteReal(w, (float)value); return; }
             if (type == typeof(double)) { WriteReal(w, (double)value); return; }
-            if (type == typeof(char)) { w.WriteNumberValue((char)value); return; }
-            if (type == typeof(ulong)) { w.WriteNumberValue((ulong)value); return; }
-            if (type.IsEnum)
-            {
-                if (Enum.GetUnderlyingType(type) == typeof(ulong)) w.WriteNumberValue(Convert.ToUInt64(value, CultureInfo.InvariantCulture));
-                else w.WriteNumberValue(Convert.ToInt64(value, CultureInfo.InvariantCulture));
-                return;
-            }
-            if (type.IsPrimitive) { w.WriteNumberValue(Convert.ToInt64(value, CultureInfo.InvariantCulture)); return; }
+            if (type.IsPrimitive || type.IsEnum) { w.WriteNumberValue(Convert.ToInt64(value, CultureInfo.InvariantCulture)); return; }
             if (typeof(Object).IsAssignableFrom(type))
             {
-                // References to engine objects are not carried over; the id is written as the engine does.
                 var o = value as Object;
                 w.WriteStartObject();
                 w.WriteNumber("instanceID", o != null ? o.GetInstanceID() : 0);
@@ -214,8 +198,6 @@ namespace UnityEngine
             if (!float.IsFinite(v)) WriteReal(w, (double)v);
             else w.WriteNumberValue(v);
         }
-
-        // ---- reading ----
 
         static void ReadInto(JsonElement e, object target, Type type, int depth)
         {
@@ -325,16 +307,10 @@ namespace UnityEngine
         static bool TryInteger(JsonElement e, Type t, out object value)
         {
             value = null;
-            if (t == typeof(ulong))
-            {
-                if (e.TryGetUInt64(out ulong u)) { value = u; return true; }
-                return false;
-            }
             decimal n;
             if (e.TryGetInt64(out long l)) n = l;
             else if (e.TryGetDouble(out double d) && !double.IsInfinity(d) && Math.Abs(d) < 9.2e18) n = (decimal)Math.Truncate(d);
             else return false;
-            if (t == typeof(char)) { value = (char)(ushort)n; return n >= 0 && n <= ushort.MaxValue; }
             value = Convert.ChangeType(n, t, CultureInfo.InvariantCulture);
             return true;
         }

@@ -1,6 +1,5 @@
-// Stand-in for UnityEngine.Object: the object registry, null-equality of destroyed objects,
-// end-of-frame Destroy, Instantiate (a copy of a GameObject with its children and its
-// components' serialized fields) and the object searches the mod and the game call.
+// Stand-in for UnityEngine.Object: the object registry, null-equality of destroyed objects, end-of-frame Destroy,
+// Instantiate (a GameObject with its children and its components' serialized fields) and the object searches.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,14 +9,10 @@ using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideInHierarchy = 1, DontSave = 52, HideAndDontSave = 61 }
     public enum FindObjectsSortMode { None, InstanceID }
     public enum FindObjectsInactive { Exclude, Include }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class RequireComponent : Attribute { public RequireComponent(Type t) { } }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
 
     public class Object
     {
@@ -27,7 +22,6 @@ namespace UnityEngine
         readonly int id;
         internal bool destroyed;
         string objectName = "";
-        public HideFlags hideFlags;
 
         public Object()
         {
@@ -64,9 +58,9 @@ namespace UnityEngine
             if (IsNull(obj)) return;
             obj.DestroyNow();
         }
-        public static void DontDestroyOnLoad(Object target) { if (target is GameObject g) g.keepOnLoad = true; else if (target is Component c) c.gameObject.keepOnLoad = true; }
+        /// <summary>Nothing here unloads a scene.</summary>
+        public static void DontDestroyOnLoad(Object target) { var go = target as GameObject ?? (target as Component)?.gameObject; if (go) go.keepOnLoad = true; }
 
-        /// <summary>Runs the object's teardown; GameObject and Component override it.</summary>
         internal virtual void DestroyNow()
         {
             destroyed = true;
@@ -87,9 +81,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, false, null, null);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Clone(original, parent, worldPositionStays, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Clone(original, null, false, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Clone(original, parent, false, position, rotation);
-        public static Object Instantiate(Object original) => Clone(original, null, false, null, null);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Clone(original, null, false, position, rotation);
 
         static Object Clone(Object original, Transform parent, bool worldStays, Vector3? position, Quaternion? rotation)
         {
@@ -117,7 +108,7 @@ namespace UnityEngine
 
         static GameObject CopyHierarchy(GameObject source, Dictionary<Object, Object> map)
         {
-            var copy = new GameObject(source.name, asset: false, activeSelf: source.activeSelf, awake: false);
+            var copy = new GameObject(source.name, asset: false, activeSelf: source.activeSelf);
             if (source.transform is RectTransform) copy.AddComponent(typeof(RectTransform));
             copy.layer = source.layer;
             copy.tag = source.tag;
@@ -163,10 +154,10 @@ namespace UnityEngine
         static void CopyFields(object from, object to, Dictionary<Object, Object> map)
         {
             foreach (var f in SerializedFields(from.GetType()))
-                f.SetValue(to, DeepCopy(f.GetValue(from), f.FieldType, map, 0));
+                f.SetValue(to, DeepCopy(f.GetValue(from), map, 0));
         }
 
-        static object DeepCopy(object value, Type declared, Dictionary<Object, Object> map, int depth)
+        static object DeepCopy(object value, Dictionary<Object, Object> map, int depth)
         {
             if (value == null) return null;
             if (value is Object uo) return map.TryGetValue(uo, out var mapped) ? mapped : uo;
@@ -177,42 +168,32 @@ namespace UnityEngine
             {
                 var src = (Array)value;
                 var dst = Array.CreateInstance(type.GetElementType(), src.Length);
-                for (int i = 0; i < src.Length; i++) dst.SetValue(DeepCopy(src.GetValue(i), type.GetElementType(), map, depth + 1), i);
+                for (int i = 0; i < src.Length; i++) dst.SetValue(DeepCopy(src.GetValue(i), map, depth + 1), i);
                 return dst;
             }
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
             {
                 var src = (IList)value;
                 var dst = (IList)Activator.CreateInstance(type);
-                var element = type.GetGenericArguments()[0];
-                foreach (var item in src) dst.Add(DeepCopy(item, element, map, depth + 1));
+                foreach (var item in src) dst.Add(DeepCopy(item, map, depth + 1));
                 return dst;
             }
             if (type.IsValueType)
             {
-                object boxed = value;
-                var fields = SerializedFields(type);
-                if (fields.Length == 0) return value;
-                object copy = value;
-                foreach (var f in fields) f.SetValue(copy, DeepCopy(f.GetValue(boxed), f.FieldType, map, depth + 1));
-                return copy;
+                foreach (var f in SerializedFields(type)) f.SetValue(value, DeepCopy(f.GetValue(value), map, depth + 1));
+                return value;
             }
             if (type.IsSerializable && !(value is Delegate))
             {
                 object copy;
                 try { copy = Activator.CreateInstance(type, true); }
                 catch { copy = RuntimeHelpers.GetUninitializedObject(type); }
-                foreach (var f in SerializedFields(type)) f.SetValue(copy, DeepCopy(f.GetValue(value), f.FieldType, map, depth + 1));
+                foreach (var f in SerializedFields(type)) f.SetValue(copy, DeepCopy(f.GetValue(value), map, depth + 1));
                 return copy;
             }
             return value;
         }
 
-        public static T FindObjectOfType<T>() where T : Object => FindObjectsByType<T>(FindObjectsSortMode.None).FirstOrDefault();
-        public static T FindFirstObjectByType<T>() where T : Object => FindObjectsByType<T>(FindObjectsSortMode.InstanceID).FirstOrDefault();
-        public static T FindAnyObjectByType<T>() where T : Object => FindObjectOfType<T>();
-        public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsByType<T>(FindObjectsSortMode.None);
-        public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => FindObjectsByType<T>(includeInactive ? FindObjectsInactive.Include : FindObjectsInactive.Exclude, FindObjectsSortMode.None);
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => FindObjectsByType<T>(FindObjectsInactive.Exclude, sortMode);
 
         /// <summary>Scene objects only: prefab assets are never returned.</summary>

@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.Resources (the search over every live object) and AssetBundle (a
-// bundle file opened from disk; the stand-in reads no bundle format, so a bundle holds no assets).
+// Stand-in for UnityEngine.Resources and AssetBundle (no bundle format is read, so a bundle holds no assets).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,8 +10,6 @@ namespace UnityEngine
     {
         /// <summary>Every live object of the type: scene objects, inactive ones and prefab assets.</summary>
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.Live.OfType<T>().Where(o => !o.destroyed).ToArray();
-
-        public static Object[] FindObjectsOfTypeAll(Type type) => Object.Live.Where(o => !o.destroyed && type.IsInstanceOfType(o)).ToArray();
     }
 
     public sealed class AssetBundle : Object
@@ -40,24 +37,6 @@ namespace UnityEngine
             return bundle;
         }
 
-        public static AssetBundle[] GetAllLoadedAssetBundles()
-        {
-            loaded.RemoveAll(b => !b);
-            return loaded.ToArray();
-        }
-
-        public Object[] LoadAllAssets() => assets.Where(a => a).ToArray();
         public T[] LoadAllAssets<T>() where T : Object => assets.OfType<T>().Where(a => a).ToArray();
-        public T LoadAsset<T>(string name) where T : Object => assets.OfType<T>().FirstOrDefault(a => a && string.Equals(a.name, name, StringComparison.OrdinalIgnoreCase));
-        public string[] GetAllAssetNames() => assets.Where(a => a).Select(a => a.name).ToArray();
-
-        /// <summary>Closes the bundle; with unloadAllLoadedObjects its assets are destroyed too.</summary>
-        public void Unload(bool unloadAllLoadedObjects)
-        {
-            if (unloadAllLoadedObjects) foreach (var a in assets.ToArray()) if (a) DestroyImmediate(a);
-            assets.Clear();
-            loaded.Remove(this);
-            DestroyImmediate(this);
-        }
     }
 }

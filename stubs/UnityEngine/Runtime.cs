@@ -11,40 +11,19 @@ namespace UnityEngine
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
         public static float unscaledTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
-        public static float fixedTime => time;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float realtimeSinceStartup { get; internal set; }
-        public static double timeAsDouble => time;
         public static int frameCount { get; internal set; }
         public static float timeScale { get; set; } = 1f;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
     }
 
     public static class Input
     {
         internal static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
-        internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         public static Vector3 mousePosition { get; set; } = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
-        public static Vector2 mouseScrollDelta { get; internal set; }
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
         public static bool GetKey(KeyCode key) => held.Contains(key) || down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => up.Contains(key);
-        public static bool GetKeyDown(string name) => Enum.TryParse(name, true, out KeyCode k) && GetKeyDown(k);
-        public static bool GetKey(string name) => Enum.TryParse(name, true, out KeyCode k) && GetKey(k);
-        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-        public static float GetAxis(string name) => axes.TryGetValue(name, out var v) ? v : 0f;
-        public static float GetAxisRaw(string name) => GetAxis(name);
-        public static bool GetButtonDown(string name) => false;
-        public static bool GetButton(string name) => false;
-        public static bool anyKey => held.Count > 0 || down.Count > 0;
-        public static bool anyKeyDown => down.Count > 0;
-        public static string inputString { get; internal set; } = "";
-        public static bool mousePresent => true;
-        public static bool touchSupported => false;
-        public static int touchCount => 0;
     }
 
     public enum KeyCode
@@ -67,8 +46,6 @@ namespace UnityEngine
         JoystickButton0 = 330, JoystickButton1, JoystickButton2, JoystickButton3, JoystickButton4, JoystickButton5, JoystickButton6, JoystickButton7, JoystickButton8, JoystickButton9,
     }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
-
     public static class Debug
     {
         /// <summary>Every line logged, for the host and the tests.</summary>
@@ -84,36 +61,17 @@ namespace UnityEngine
         public static void LogWarning(object message) => Write("Warning", message);
         public static void LogError(object message) => Write("Error", message);
         public static void LogException(Exception e) => Write("Error", e);
-        public static void LogFormat(string format, params object[] args) => Write("Info", string.Format(format, args));
-        public static void LogWarningFormat(string format, params object[] args) => Write("Warning", string.Format(format, args));
-        public static void LogErrorFormat(string format, params object[] args) => Write("Error", string.Format(format, args));
-        public static void DrawLine(Vector3 a, Vector3 b) { }
-        public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
-        public static void DrawLine(Vector3 a, Vector3 b, Color c, float d) { }
     }
 
     public static class Screen
     {
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
-        public static float dpi => 96f;
     }
-
-    public enum RuntimePlatform { WindowsPlayer = 2, LinuxPlayer = 13 }
 
     public static class Application
     {
         public static string persistentDataPath { get; set; } = Path.GetFullPath("userdata");
         public static string dataPath { get; set; } = Path.GetFullPath("gamedata");
-        public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
-        public static bool isPlaying => true;
-        public static bool isFocused => true;
-        public static bool isBatchMode => false;
-        public static string version => "0.0.0";
-        public static string productName => "Valheim";
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static int targetFrameRate { get; set; } = -1;
-        public static event Action quitting;
-        internal static void Quit() => quitting?.Invoke();
     }
 }

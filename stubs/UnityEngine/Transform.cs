@@ -1,6 +1,5 @@
-// Stand-in for UnityEngine.Transform and RectTransform: the parent/child hierarchy with local and
-// world pose, and the RectTransform's anchors, pivot, size and position kept as plain values
-// (no layout engine; rect is worked out from the parent's rect and the anchors).
+// Stand-in for UnityEngine.Transform and RectTransform: the hierarchy with local and world pose; anchors, pivot, size
+// and position as plain values (no layout engine; rect comes from the parent's rect and the anchors).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -8,8 +7,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum Space { World, Self }
-
     public class Transform : Component, IEnumerable
     {
         Transform parentT;
@@ -17,11 +14,9 @@ namespace UnityEngine
         public Vector3 localPosition = Vector3.zero;
         Quaternion localRot = Quaternion.identity;
         public Vector3 localScale = Vector3.one;
-        public bool hasChanged { get; set; }
 
         public Quaternion localRotation { get => localRot; set => localRot = value.normalized; }
         public Transform parent { get => parentT; set => SetParent(value, true); }
-        public Transform root { get { var t = this; while (t.parentT != null) t = t.parentT; return t; } }
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
@@ -38,11 +33,8 @@ namespace UnityEngine
             set => localRotation = parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value;
         }
         public Vector3 lossyScale => parentT == null ? localScale : Vector3.Scale(parentT.lossyScale, localScale);
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => localRot.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
         public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
 
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
         public Vector3 InverseTransformPoint(Vector3 p)
@@ -51,23 +43,10 @@ namespace UnityEngine
             var local = Quaternion.Inverse(rotation) * (p - position);
             return new Vector3(s.x == 0 ? 0 : local.x / s.x, s.y == 0 ? 0 : local.y / s.y, s.z == 0 ? 0 : local.z / s.z);
         }
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v) => rotation * Vector3.Scale(lossyScale, v);
 
         public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
-        public void Rotate(Vector3 euler) => Rotate(euler, Space.Self);
-        public void Rotate(Vector3 euler, Space space)
-        {
-            var q = Quaternion.Euler(euler);
-            if (space == Space.Self) localRotation = localRot * q; else rotation = q * rotation;
-        }
-        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
-        public void Translate(Vector3 d) => position += rotation * d;
         public void LookAt(Vector3 target) { var d = target - position; if (d.sqrMagnitude > 1e-10f) rotation = Quaternion.LookRotation(d); }
-        public void LookAt(Transform target) => LookAt(target.position);
 
-        public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (p == this) return;
@@ -96,7 +75,6 @@ namespace UnityEngine
 
         internal virtual void OnParentChanged() { }
 
-        public int GetSiblingIndex() => parentT == null ? 0 : parentT.children.IndexOf(this);
         public void SetSiblingIndex(int index)
         {
             if (parentT == null) return;
@@ -104,20 +82,7 @@ namespace UnityEngine
             parentT.children.Insert(Mathf.Clamp(index, 0, parentT.children.Count), this);
         }
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null); }
         public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentT) if (t == p) return true; return false; }
-
-        public Transform Find(string path)
-        {
-            Transform t = this;
-            foreach (var part in path.Split('/'))
-            {
-                t = t.children.FirstOrDefault(c => c.gameObject.name == part);
-                if (t == null) return null;
-            }
-            return t;
-        }
 
         internal void CopyPoseTo(Transform other)
         {
@@ -148,7 +113,6 @@ namespace UnityEngine
         public Vector2 pivot { get => piv; set { piv = value; Changed(); } }
         public Vector2 sizeDelta { get => size; set { size = value; Changed(); } }
         public Vector2 anchoredPosition { get => pos; set => pos = value; }
-        public Vector3 anchoredPosition3D { get => new Vector3(pos.x, pos.y, localPosition.z); set { anchoredPosition = value; } }
 
         /// <summary>Lower-left corner offset from the lower-left anchor.</summary>
         public Vector2 offsetMin
@@ -177,23 +141,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetSizeWithCurrentAnchors(Axis axis, float value)
-        {
-            var pr = ParentRect;
-            if (axis == Axis.Horizontal) sizeDelta = new Vector2(value - pr.width * (aMax.x - aMin.x), size.y);
-            else sizeDelta = new Vector2(size.x, value - pr.height * (aMax.y - aMin.y));
-        }
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float s)
-        {
-            bool horizontal = edge == Edge.Left || edge == Edge.Right;
-            bool far = edge == Edge.Right || edge == Edge.Top;
-            float anchor = far ? 1 : 0;
-            var p = pos;
-            if (horizontal) { aMin.x = aMax.x = anchor; size.x = s; p.x = far ? -inset - s * (1 - piv.x) : inset + s * piv.x; }
-            else { aMin.y = aMax.y = anchor; size.y = s; p.y = far ? -inset - s * (1 - piv.y) : inset + s * piv.y; }
-            pos = p;
-            Changed();
-        }
         public void GetWorldCorners(Vector3[] corners)
         {
             var r = rect;
@@ -202,9 +149,6 @@ namespace UnityEngine
             corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax));
             corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin));
         }
-
-        public enum Axis { Horizontal, Vertical }
-        public enum Edge { Left, Right, Top, Bottom }
 
         internal void CopyRectTo(RectTransform o) { o.aMin = aMin; o.aMax = aMax; o.piv = piv; o.size = size; }
 

@@ -77,5 +77,15 @@ namespace ValheimAdminMenu.Tests
             host.Run("key Insert", "goto -2 1", "look -2 32.5 3", "key E");
             Assert.Equal((10, 6, 24, 5, 4), (bag.GetWidth(), bag.GetHeight(), bag.NrOfItems(), chest.GetHeight(), chest.NrOfItems()));
         }
+
+        [Fact]
+        public void StackMultiplierScalesTheOriginalSizeAfterAFixedSize()
+        {
+            using var host = OpenBuild("Loot");
+            host.SetRow("Fixed stack size", "1");
+            host.SetRow("Stack size multiplier", "2");
+            host.SetRow("Fixed stack size", "0");
+            Assert.Equal(100, host.Session.World.Prefabs["Wood"].GetComponent<ItemDrop>().m_itemData.m_shared.m_maxStackSize);
+        }
     }
 }

@@ -11,7 +11,7 @@ namespace ValheimAdminMenu.Tests
             ("Character", new[] { "Combat", "Survival", "Food", "Movement", "Powers" }),
             ("Build", new[] { "Placement", "Crafting", "Structure", "Stations", "Loot", "Tools" }),
             ("Items", null), ("Entities", null), ("VFX", null), ("Equipment", null), ("Farming", null),
-            ("World", new[] { "Terrain" }),
+            ("World", new[] { "Environment", "Creatures", "Terrain" }),
             ("Teleport", null), ("Camera", null), ("ESP", new[] { "Settings", "Filters" }),
             ("Hotkeys", null), ("Settings", null), ("Events", null),
         };
@@ -64,6 +64,15 @@ namespace ValheimAdminMenu.Tests
             host.Run("key Insert", "click Settings", "frames 2", "screen", "hover Tooltips", "frames 15");
             string help = L.T("settings.tooltips.help");
             Assert.Contains(help.Substring(0, 20), host.Run("screen"));
+        }
+
+        [Fact]
+        public void DraggedWindowStaysOnScreen()
+        {
+            using var host = TestHost.Start();
+            host.Run("key Insert");
+            Assert.Equal("dragged to (550, -220)", host.Run("drag Valheim Admin Menu 100 -40"));
+            Assert.Equal("dragged to (900, -220)", host.Run("drag Valheim Admin Menu 5000 0"));
         }
 
         [Fact]

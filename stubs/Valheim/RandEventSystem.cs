@@ -83,13 +83,13 @@ public partial class RandEventSystem : MonoBehaviour
         ev.m_pos = pos;
         ev.m_time = 0f;
         m_randomEvent = ev;
-        if (!string.IsNullOrEmpty(ev.m_startMessage)) Debug.Log(ev.m_startMessage);
+        if (!string.IsNullOrEmpty(ev.m_startMessage)) Debug.Log(Localization.instance.Localize(ev.m_startMessage));
     }
 
     void EndEvent()
     {
         if (m_randomEvent == null) return;
-        if (!string.IsNullOrEmpty(m_randomEvent.m_endMessage)) Debug.Log(m_randomEvent.m_endMessage);
+        if (!string.IsNullOrEmpty(m_randomEvent.m_endMessage)) Debug.Log(Localization.instance.Localize(m_randomEvent.m_endMessage));
         m_randomEvent = null;
         m_eventTimer = 0f;
     }

@@ -34,6 +34,7 @@ public partial class Ship : MonoBehaviour
     private Rigidbody m_body;
     private ZNetView m_nview;
     private Speed m_speed = Speed.Stop;
+    static readonly Speed[] Order = { Speed.Back, Speed.Stop, Speed.Slow, Speed.Half, Speed.Full };
     private float m_rudderValue;
     private Player m_controller;
 
@@ -47,9 +48,10 @@ public partial class Ship : MonoBehaviour
     private void Update()
     {
         if (!m_controller || m_controller != Player.m_localPlayer) return;
-        if (Input.GetKeyDown(KeyCode.W) && m_speed < Speed.Full) m_speed++;
-        if (Input.GetKeyDown(KeyCode.S) && m_speed > Speed.Stop) m_speed--;
-        m_rudderValue = Input.GetKey(KeyCode.A) ? 1f : Input.GetKey(KeyCode.D) ? -1f : 0f;
+        // W steps Back → Stop → Slow → Half → Full, S the other way.
+        int step = ZInput.GetButtonDown("Forward") ? 1 : ZInput.GetButtonDown("Backward") ? -1 : 0;
+        if (step != 0) m_speed = Order[Mathf.Clamp(System.Array.IndexOf(Order, m_speed) + step, 0, Order.Length - 1)];
+        m_rudderValue = ZInput.GetButton("Left") ? 1f : ZInput.GetButton("Right") ? -1f : 0f;
     }
 
     private void FixedUpdate()

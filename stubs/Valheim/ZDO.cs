@@ -1,14 +1,12 @@
 // Stand-in for the game's ZDO: one networked object's data, typed values by hashed key, its pose and its owner.
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using UnityEngine;
 
 public partial class ZDO
 {
     static readonly Dictionary<int, string> s_names = new Dictionary<int, string>();
-    static bool s_varNamesAdded;
 
     public ZDOID m_uid;
     long m_owner;
@@ -76,26 +74,17 @@ public partial class ZDO
     internal bool Has(int hash) => m_floats.ContainsKey(hash) || m_ints.ContainsKey(hash) || m_longs.ContainsKey(hash)
         || m_strings.ContainsKey(hash) || m_vectors.ContainsKey(hash);
 
-    static int Key(string name)
+    internal static int Key(string name)
     {
         int hash = StringExtensionMethods.GetStableHashCode(name);
         lock (s_names) s_names[hash] = name;
         return hash;
     }
 
-    /// <summary>Key names known for printing: the ZDOVars keys and every name passed as a string.</summary>
+    /// <summary>Key names known for printing: every name passed as a string (ZDOVars' too).</summary>
     static string Name(int hash)
     {
-        lock (s_names)
-        {
-            if (!s_varNamesAdded)
-            {
-                s_varNamesAdded = true;
-                foreach (FieldInfo f in typeof(ZDOVars).GetFields(BindingFlags.Public | BindingFlags.Static))
-                    if (f.FieldType == typeof(int) && f.Name.StartsWith("s_")) s_names[(int)f.GetValue(null)] = f.Name.Substring(2);
-            }
-            return s_names.TryGetValue(hash, out string n) ? n : hash.ToString();
-        }
+        lock (s_names) return s_names.TryGetValue(hash, out string n) ? n : hash.ToString();
     }
 
     /// <summary>Every value as "name=value", sorted by name.</summary>

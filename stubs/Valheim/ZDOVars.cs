@@ -21,5 +21,5 @@ public static partial class ZDOVars
     public static readonly int s_scaleHash = Hash("scale");
     public static readonly int s_pregnant = Hash("pregnant");
 
-    static int Hash(string name) => StringExtensionMethods.GetStableHashCode(name);
+    static int Hash(string name) => ZDO.Key(name);
 }

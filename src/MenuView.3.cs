@@ -289,12 +289,20 @@ namespace ValheimAdminMenu
             ActionRow(page, "Cancel preview", "Cancel", delegate { Release250.CancelPastePreview(); },
                 "Clears the paste ghost without placing.");
             // "0.#" is applied to each component of the corner, so each coordinate shows at most
-            // one decimal.
-            string boxA = Release250.CornerA.HasValue ? Release250.CornerA.Value.ToString("0.#") : "unset";
-            string boxB = Release250.CornerB.HasValue ? Release250.CornerB.Value.ToString("0.#") : "unset";
-            Note(page, "A: " + boxA + "  ·  B: " + boxB + "  ·  Clipboard pieces: " + Release250.Clipboard.Count +
-                (Release250.PastePreviewActive ? "  ·  Preview ON" : "") +
-                (Release250.IncludeWorldStructures ? "  ·  World ON" : "  ·  World OFF"));
+            // one decimal. A refresher keeps the line current as the actions above change it.
+            TextMeshProUGUI copyStatus = Label(page, "", 15f, Muted);
+            Fixed(copyStatus.rectTransform, 44);
+            Action showCopyStatus = () =>
+            {
+                if (!copyStatus) return;
+                string boxA = Release250.CornerA.HasValue ? Release250.CornerA.Value.ToString("0.#") : "unset";
+                string boxB = Release250.CornerB.HasValue ? Release250.CornerB.Value.ToString("0.#") : "unset";
+                copyStatus.text = "A: " + boxA + "  ·  B: " + boxB + "  ·  Clipboard pieces: " + Release250.Clipboard.Count +
+                    (Release250.PastePreviewActive ? "  ·  Preview ON" : "") +
+                    (Release250.IncludeWorldStructures ? "  ·  World ON" : "  ·  World OFF");
+            };
+            showCopyStatus();
+            refreshers.Add(showCopyStatus);
 
             Section(page, "Saved blueprints");
             Note(page, "Saved across worlds and characters. Export a .vbp file to share a full build (pieces included).");

@@ -315,7 +315,7 @@ namespace ValheimAdminMenu
             var preset = SpawnPresets.Get(entry.Id);
             // Quality is clamped to 1–6; entering 9 stores 6.
             Field(L.T("ui.quality_scales_stats_without_overrides"), preset.quality.ToString(),
-                v => preset.quality = Mathf.Clamp(CatalogRules.Parse(v, preset.quality), 1, 6),
+                v => { preset.quality = Mathf.Clamp(CatalogRules.Parse(v, preset.quality), 1, 6); SpawnPresets.Save(); },
                 "1", 5);
             Note(details, L.T("ui.explicit_overrides_stay_fixed_vanilla"));
             ToggleRow(details, L.T("ui.no_crafter"), () => preset.noCrafter,

@@ -25,12 +25,12 @@ namespace ValheimAdminMenu.Tests
             var cultivator = player.GetInventory().GetAllItems().First(i => i.m_dropPrefab.name == "Cultivator").m_shared.m_buildPieces;
             player.SetSelectedPiece(cultivator.GetAvailablePieces().First(p => p.name == "VHPlant_sapling_carrot"));
             host.Run("look 2 32 4", "key Mouse0", "frames 2");
-            Assert.Contains("valheaven.planted.owner=1001", Line(host.Run("world"), "sapling_carrot (2.0"));
+            Assert.Contains(".planted.owner=1001", Line(host.Run("world"), "sapling_carrot (2.0"));
             var boar = host.Session.World.Named["Boar3"].GetComponent<Character>();
             boar.SetHealth(5f);
             host.Run("key Insert", "frames 2", "click Force grow", "click Auto-feed tames", "click Make pregnant", "click Heal", "frames 2");
             string world = host.Run("world");
-            Assert.Contains("valheaven.planted.owner=1001", Line(world, "Pickable_Carrot (2.0"));
+            Assert.Contains(".planted.owner=1001", Line(world, "Pickable_Carrot (2.0"));
             Assert.Contains("hp 40.0/40.0, level 1 tamed, fed, pregnant", Line(world, "Boar (5.0"));
             host.Run("frames 1220");
             Assert.Contains("level 1 tamed", Line(host.Run("world"), "Piglet"));

@@ -59,18 +59,7 @@ namespace ValheimAdminMenu
         /// Null when the text is not a JSON object of a library's shape, so ImportFile can go on
         /// to "Unrecognized blueprint file format." Other JSON objects parse with no blueprints.
         /// </summary>
-        internal static BlueprintLibrary ParseLibrary(string json)
-        {
-            if (string.IsNullOrWhiteSpace(json)) return null;
-            try
-            {
-                return JsonSerializer.Deserialize<BlueprintLibrary>(json, Options);
-            }
-            catch (JsonException)
-            {
-                return null;
-            }
-        }
+        internal static BlueprintLibrary ParseLibrary(string json) => Parse<BlueprintLibrary>(json);
 
         internal static string WriteLibrary(BlueprintLibrary library)
         {
@@ -88,12 +77,14 @@ namespace ValheimAdminMenu
         /// Null when the text is not a JSON object; never throws, since ImportFile tries every
         /// format in turn. A library file parses to a record with no name and no pieces.
         /// </summary>
-        internal static BlueprintRecord ParseRecord(string json)
+        internal static BlueprintRecord ParseRecord(string json) => Parse<BlueprintRecord>(json);
+
+        private static T Parse<T>(string json) where T : class
         {
             if (string.IsNullOrWhiteSpace(json)) return null;
             try
             {
-                return JsonSerializer.Deserialize<BlueprintRecord>(json, Options);
+                return JsonSerializer.Deserialize<T>(json, Options);
             }
             catch (JsonException)
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Linq;
 
 namespace ValheimAdminMenu
 {
@@ -10,13 +11,14 @@ namespace ValheimAdminMenu
     {
         /// <summary>
         /// A blank query matches everything. Otherwise every word of the query must appear, in any
-        /// case, in the id or the name.
+        /// case, in the id, the name or one of the tags.
         /// </summary>
-        internal static bool Matches(string id, string name, string query)
+        internal static bool Matches(string id, string name, string query, string[] tags = null)
         {
             if (string.IsNullOrWhiteSpace(query)) return true;
             foreach (string word in query.Split((char[])null, StringSplitOptions.RemoveEmptyEntries))
-                if (!Contains(id, word) && !Contains(name, word)) return false;
+                if (!Contains(id, word) && !Contains(name, word) && (tags == null || !tags.Any(tag => Contains(tag, word))))
+                    return false;
             return true;
         }
 

@@ -268,10 +268,11 @@ namespace ValheimAdminMenu
                 if (!go) continue;
                 ItemDrop drop = go.GetComponent<ItemDrop>();
                 ItemDrop.ItemData.SharedData shared = drop?.m_itemData?.m_shared;
+                if (shared == null) continue;
                 // Items whose original max stack is 1 are never scaled or recorded.
-                if (shared == null || (OriginalStacks.TryGetValue(shared, out int seen) ? seen : shared.m_maxStackSize) <= 1) continue; // weapons stay 1
-                if (!OriginalStacks.ContainsKey(shared)) OriginalStacks[shared] = shared.m_maxStackSize;
-                int original = OriginalStacks[shared];
+                int original = OriginalStacks.TryGetValue(shared, out int seen) ? seen : shared.m_maxStackSize;
+                if (original <= 1) continue; // weapons stay 1
+                OriginalStacks[shared] = original;
                 int desired = fixedMax > 0
                     ? Mathf.Clamp(fixedMax, 1, MaxStackOverride)
                     : Mathf.Clamp(Mathf.RoundToInt(original * mult), 1, MaxStackOverride);

@@ -58,11 +58,7 @@ namespace ValheimAdminMenu
         /// Translates text that is a known key; anything else (plain English, a name) is returned
         /// unchanged.
         /// </summary>
-        internal static string TValue(string text)
-        {
-            if (string.IsNullOrEmpty(text)) return text ?? "";
-            return TryText(text, out string translated) ? translated : text;
-        }
+        internal static string TValue(string text) => T(text);
 
         internal static void SetActiveCode(string code)
         {

@@ -301,8 +301,7 @@ namespace ValheimAdminMenu
                     (Release250.PastePreviewActive ? "  ·  Preview ON" : "") +
                     (Release250.IncludeWorldStructures ? "  ·  World ON" : "  ·  World OFF");
             };
-            showCopyStatus();
-            refreshers.Add(showCopyStatus);
+            Repeat(showCopyStatus);
 
             Section(page, "Saved blueprints");
             Note(page, "Saved across worlds and characters. Export a .vbp file to share a full build (pieces included).");

@@ -454,7 +454,7 @@ namespace ValheimAdminMenu
             int shown = 0;
             foreach (MenuSearchHit hit in MenuSearchIndex.All)
             {
-                if (!Holds(hit.ResolvedLabel, query) && !Holds(hit.ResolvedKeywords, query)) continue;
+                if (!CatalogRules.Contains(hit.ResolvedLabel, query) && !CatalogRules.Contains(hit.ResolvedKeywords, query)) continue;
                 MenuSearchHit target = hit;
                 var button = ActionButton(page, hit.ResolvedLabel, () => OpenHit(target));
                 Fixed(button.transform, 42f);
@@ -468,9 +468,6 @@ namespace ValheimAdminMenu
             }
             if (shown == 0) Note(page, L.T("chrome.search_none"));
         }
-
-        static bool Holds(string text, string query) =>
-            !string.IsNullOrEmpty(text) && text.IndexOf(query, StringComparison.OrdinalIgnoreCase) >= 0;
 
         /// <summary>
         /// Scales the window by app.UiScale and keeps it on screen; position is its top-left in

@@ -630,24 +630,16 @@ namespace ValheimAdminMenu
         internal void RebuildColors()
         {
             SettingsData data = app.Settings.Data;
-            data.colors = SettingsData.CompleteColors(data.colors);
+            data.colors = SettingsData.Complete(data.colors, SettingsData.DefaultColors());
         }
 
         /// <summary>
-        /// Points Categories at the saved switches (one per kind, missing ones from the defaults);
+        /// Points Categories at the saved switches (Settings.Load gives them one per kind);
         /// Enabled, Radius, MaxLabels and AutoPin read and write the saved settings directly.
         /// </summary>
         internal void RelinkSettings()
         {
-            SettingsData data = app.Settings.Data;
-            bool[] defaults = new SettingsData().espCategories;
-            if (data.espCategories == null || data.espCategories.Length < defaults.Length)
-            {
-                if (data.espCategories != null) Array.Copy(data.espCategories, defaults, data.espCategories.Length);
-                data.espCategories = defaults;
-            }
-            Categories = data.espCategories;
-            RebuildColors();
+            Categories = app.Settings.Data.espCategories;
         }
     }
 }

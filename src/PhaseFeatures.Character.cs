@@ -30,7 +30,7 @@ namespace ValheimAdminMenu
             string power = player.GetGuardianPowerName();
             if (HoldGuardianPower && !string.IsNullOrEmpty(power)) effects.GetStatusEffect(power.GetStableHashCode())?.ResetTime();
             Character mount = player.GetRidingCreature();
-            if (FlyingMount && mount) Reflection.Set(mount, "m_flyUp", !Plugin.Capturing && ZInput.GetButton("Jump"));
+            if (FlyingMount && mount) Reflection.Set(mount, "m_flyUp", ZInput.GetButton("Jump"));
         }
 
         /// <summary>Gives the noclip player its collider back (unload, another player, noclip off).</summary>

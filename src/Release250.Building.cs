@@ -182,7 +182,7 @@ namespace ValheimAdminMenu
             Piece piece = LookHit().collider.GetComponentInParent<Piece>();
             if (!piece) throw new InvalidOperationException("Aim at a building piece.");
             if (piece.GetCreator() != player.GetPlayerID()) throw new InvalidOperationException("You can only scale pieces you built.");
-            if (!Own(piece.gameObject)) throw new InvalidOperationException("Could not claim ownership of that piece.");
+            if (!WorldTools.Own(piece.gameObject)) throw new InvalidOperationException("Could not claim ownership of that piece.");
             scale = Mathf.Clamp(scale, 0.25f, 4f);
             piece.GetComponent<ZNetView>().SetLocalScale(Vector3.one * scale);
             Plugin.Instance.Report($"Scaled {Utils.GetPrefabName(piece.gameObject)} to {scale:0.##}x.");
@@ -197,7 +197,7 @@ namespace ValheimAdminMenu
             if (!player) throw new InvalidOperationException("No local player.");
             radius = Mathf.Clamp(radius, 1f, 40f);
             int repaired = WorldTools.Loaded<WearNTear>().Count(w => WorldTools.Nearby(w, player.transform.position, radius)
-                && w.GetHealth() < w.m_health && Own(w.gameObject) && w.Repair());
+                && w.GetHealth() < w.m_health && WorldTools.Own(w.gameObject) && w.Repair());
             if (!silent) Plugin.Instance.Report($"Repaired {repaired} damaged pieces within {radius:0} m.");
             return repaired;
         }
@@ -308,14 +308,6 @@ namespace ValheimAdminMenu
         {
             if (TryLook(out RaycastHit hit)) return hit;
             throw new InvalidOperationException("No surface under the crosshair within 250 m.");
-        }
-
-        private static bool Own(GameObject obj)
-        {
-            ZNetView view = obj.GetComponent<ZNetView>();
-            if (!view || !view.IsValid()) return false;
-            if (!view.IsOwner()) view.ClaimOwnership();
-            return view.IsOwner();
         }
 
         private static Bounds WorldBounds(GameObject go)

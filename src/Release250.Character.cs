@@ -31,7 +31,7 @@ namespace ValheimAdminMenu
         internal static void TeleportToTombstone()
         {
             Player player = Plugin.Instance.RequirePlayer();
-            TombStone grave = UnityEngine.Object.FindObjectsByType<TombStone>(FindObjectsSortMode.None)
+            TombStone grave = WorldTools.Loaded<TombStone>()
                 .Where(t => t && t.GetOwner() == player.GetPlayerID())
                 .OrderBy(t => Vector3.Distance(t.transform.position, player.transform.position)).FirstOrDefault();
             if (!grave) throw new InvalidOperationException("You have no tombstone.");

@@ -16,8 +16,8 @@ namespace ValheimAdminMenu
         private static string FilePath => Path.Combine(AppPaths.Root, "settings.json");
 
         /// <summary>
-        /// A missing or unreadable file gives the defaults. The saved menu language is applied,
-        /// and so is what Apply puts into the running mod.
+        /// A missing or unreadable file gives the defaults. Apply puts what was read into the
+        /// running mod.
         /// </summary>
         internal void Load()
         {
@@ -32,9 +32,7 @@ namespace ValheimAdminMenu
                 data = new SettingsData();
             }
             Data = Repair(data);
-            MenuLanguage.ApplyPreference(Data.language);
             Apply();
-            InventoryCapacity.Load(Data);
         }
 
         /// <summary>
@@ -58,9 +56,7 @@ namespace ValheimAdminMenu
         internal void Reset()
         {
             Data = new SettingsData();
-            MenuLanguage.ApplyPreference(Data.language);
             Apply();
-            InventoryCapacity.Load(Data);
         }
 
         /// <summary>
@@ -83,12 +79,15 @@ namespace ValheimAdminMenu
         }
 
         /// <summary>
-        /// The menu key, scale, window position, hotkeys, VFX choices and ESP state into the running mod. The
+        /// The menu language, the inventory capacity and, once the plugin is up, the menu key,
+        /// scale, window position, hotkeys, VFX choices and ESP state into the running mod. The
         /// VFX choices preselect the effect and attach mode; nothing is attached until the user
         /// attaches it again.
         /// </summary>
         private void Apply()
         {
+            MenuLanguage.ApplyPreference(Data.language);
+            InventoryCapacity.Load(Data);
             Plugin app = Plugin.Instance;
             if (!app) return;
             app.Hotkey = Rules.ValidHotkey((KeyCode)Data.menuKey) ? (KeyCode)Data.menuKey : KeyCode.Insert;
@@ -127,7 +126,8 @@ namespace ValheimAdminMenu
             data.language = LocaleCodes.NormalizePreference(data.language);
             if (data.spawnPresets == null) data.spawnPresets = Array.Empty<SpawnPreset>();
             if (data.espFilters == null) data.espFilters = Array.Empty<EspFilter>();
-            data.colors = SettingsData.CompleteColors(data.colors);
+            data.colors = SettingsData.Complete(data.colors, SettingsData.DefaultColors());
+            data.espCategories = SettingsData.Complete(data.espCategories, new SettingsData().espCategories);
             if (data.character == null) data.character = new CharacterToggles();
             return data;
         }

@@ -53,7 +53,7 @@ namespace ValheimAdminMenu
 
         // ESP overlay.
         public EspFilter[] espFilters = Array.Empty<EspFilter>();
-        /// <summary>The overlay's own switches (Overlay reads them through RelinkSettings).</summary>
+        /// <summary>The overlay's own switches (Overlay.Enabled and Overlay.AutoPin read and write them).</summary>
         public bool espEnabled, espAutoPin;
         public float espRadius = 150f;
         public int espMaxLabels = 100;
@@ -100,13 +100,13 @@ namespace ValheimAdminMenu
         }
 
         /// <summary>
-        /// colors itself when it has one entry per kind, else a copy filled up with the defaults.
+        /// values itself when it has an entry for each default, else the defaults with values
+        /// copied over their start.
         /// </summary>
-        internal static Color[] CompleteColors(Color[] colors)
+        internal static T[] Complete<T>(T[] values, T[] defaults)
         {
-            Color[] defaults = DefaultColors();
-            if (colors != null && colors.Length >= defaults.Length) return colors;
-            if (colors != null) Array.Copy(colors, defaults, colors.Length);
+            if (values != null && values.Length >= defaults.Length) return values;
+            if (values != null) Array.Copy(values, defaults, values.Length);
             return defaults;
         }
     }

@@ -35,7 +35,6 @@ public sealed class HostSession
     public MonoBehaviour Mod { get; private set; }
     public Player LocalPlayer => Player.m_localPlayer;
     public ScreenView Screen => screen;
-    public string DataPath => Application.persistentDataPath;
 
     public void Start()
     {

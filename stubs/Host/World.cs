@@ -223,11 +223,9 @@ public sealed class World
         var axe = Gear("AxeFlint", "Flint axe", Type.OneHandedWeapon, Skill.Axes, 100f);
         axe.m_damages.m_slash = 15f;
         axe.m_damages.m_chop = 25f;
-        axe.m_toolTier = 1;
         var pick = Gear("PickaxeAntler", "Antler pickaxe", Type.TwoHandedWeapon, Skill.Pickaxes, 100f);
         pick.m_damages.m_pickaxe = 20f;
         pick.m_damages.m_blunt = 5f;
-        pick.m_toolTier = 1;
         var bow = Gear("Bow", "Crude bow", Type.Bow, Skill.Bows, 100f);
         bow.m_damages.m_pierce = 22f;
         bow.m_ammoType = "$ammo_arrows";
@@ -263,7 +261,7 @@ public sealed class World
     Piece.Requirement[] Cost((string item, int amount)[] cost) =>
         cost.Select(c => new Piece.Requirement { m_resItem = items[c.item], m_amount = c.amount, m_amountPerLevel = c.amount }).ToArray();
 
-    /// <summary>A building piece (with WearNTear when health is given) and its component T, whose m_name-like fields the caller sets.</summary>
+    /// <summary>A building piece (with WearNTear when health is given) and its component T.</summary>
     T Build<T>(string name, string text, Piece.PieceCategory category, Vector3 size, CraftingStation station, float health, params (string, int)[] cost) where T : Component
     {
         var go = Prefab(name, "piece");
@@ -323,22 +321,18 @@ public sealed class World
         Build<Piece>("stone_wall", "Stone wall", build, new Vector3(2f, 2f, 0.5f), workbench, 1500f, ("Stone", 8));
 
         var smelter = Build<Smelter>("smelter", "Smelter", craft, new Vector3(1.5f, 2f, 1.5f), workbench, 1500f, ("Stone", 20), ("Coal", 5));
-        smelter.m_name = "$piece_smelter";
         smelter.m_fuelItem = items["Coal"];
         smelter.m_fuelPerProduct = 1;
         smelter.m_secPerProduct = 10f;
         smelter.m_conversion.Add(new Smelter.ItemConversion { m_from = items["CopperOre"], m_to = items["Copper"] });
         smelter.m_conversion.Add(new Smelter.ItemConversion { m_from = items["TinOre"], m_to = items["Tin"] });
         var fermenter = Build<Fermenter>("fermenter", "Fermenter", craft, new Vector3(1.2f, 1.5f, 1.2f), forge, 800f, ("Wood", 30), ("Bronze", 5));
-        fermenter.m_name = "$piece_fermenter";
         fermenter.m_fermentationDuration = 30f;
         fermenter.m_conversion.Add(new Fermenter.ItemConversion { m_from = items["MeadBaseTasty"], m_to = items["MeadTasty"], m_producedItems = 6 });
         var cook = Build<CookingStation>("piece_cookingstation", "Cooking station", craft, new Vector3(1.5f, 0.3f, 0.3f), null, 100f, ("Wood", 2));
-        cook.m_name = "$piece_cookingstation";
         cook.m_overCookedItem = items["Coal"];
         cook.m_conversion.Add(new CookingStation.ItemConversion { m_from = items["RawMeat"], m_to = items["CookedMeat"], m_cookTime = 15f });
         var fire = Build<Fireplace>("fire_pit", "Campfire", Piece.PieceCategory.Misc, new Vector3(1.2f, 0.3f, 1.2f), null, 200f, ("Stone", 5), ("Wood", 2));
-        fire.m_name = "$piece_fire_pit";
         fire.m_fuelItem = items["Wood"];
         var chest = Build<Container>("piece_chest_wood", "Chest", Piece.PieceCategory.Furniture, new Vector3(1.2f, 0.8f, 0.8f), workbench, 200f, ("Wood", 10));
         chest.m_name = "$piece_chest_wood";
@@ -383,7 +377,7 @@ public sealed class World
     void Sapling(string name, string text, string seed, GameObject grown, float grow, float growMax, bool cultivated, float radius)
     {
         var plant = Build<Plant>(name, text, Piece.PieceCategory.Misc, new Vector3(0.3f, 0.5f, 0.3f), null, 0f, (seed, 1));
-        plant.GetComponent<Piece>().m_cultivatedGroundOnly = plant.m_needCultivatedGround = cultivated;
+        plant.m_needCultivatedGround = cultivated;
         plant.m_name = Token("plant_" + name.ToLowerInvariant(), text);
         plant.m_grownPrefabs = new[] { grown };
         plant.m_growTime = grow;
@@ -403,11 +397,9 @@ public sealed class World
         trunk.m_logPrefab = log.gameObject;
         trunk.m_dropWhenDestroyed = Drops("Wood", 2, 3, 1);
         var copper = Thing<MineRock>("MineRock_Copper", 2f, 1.5f, 2f);
-        copper.m_name = Token("piece_deposit_copper", "Copper deposit");
         copper.m_health = 60f;
         copper.m_dropItems = Drops("CopperOre", 1, 2, 2);
         var tin = Thing<MineRock5>("MineRock_Tin", 1.5f, 1f, 1.5f);
-        tin.m_name = Token("piece_deposit_tin", "Tin deposit");
         tin.m_health = 80f;
         tin.m_dropItems = Drops("TinOre", 1, 2, 2);
         Bush("RaspberryBush", "Raspberry", 5f);
@@ -442,9 +434,8 @@ public sealed class World
 
         foreach (string name in new[] { "StartTemple", "Eikthyrnir", "ForgeOfPotential" })
         {
-            var go = Prefab(name, net: false, register: false);
-            go.AddComponent<Location>();
-            ZoneSystem.instance.m_locations.Add(new ZoneSystem.ZoneLocation { m_prefabName = name, m_prefab = go });
+            Prefab(name, net: false, register: false).AddComponent<Location>();
+            ZoneSystem.instance.m_locations.Add(new ZoneSystem.ZoneLocation { m_prefabName = name });
         }
     }
 

@@ -18,10 +18,7 @@ public partial class Aoe : MonoBehaviour
         foreach (Character character in Character.GetAllCharacters().ToArray())
         {
             if (!character || character.IsDead() || Vector3.Distance(character.transform.position, transform.position) > m_radius) continue;
-            var hit = new HitData();
-            hit.m_damage = m_damage;
-            hit.m_point = character.transform.position;
-            character.Damage(hit);
+            character.Damage(new HitData { m_damage = m_damage });
         }
     }
 }

@@ -1,13 +1,8 @@
-// Stand-in for the game's Attack: one use of a weapon: it costs stamina (and eitr), then a melee, area or projectile hit, or none.
+// Stand-in for the game's Attack: one use of a weapon: it costs stamina (and eitr), then a melee hit at the aim, an area hit around, projectiles (using one ammo item), or only wear.
 using System;
 using System.Reflection;
 using UnityEngine;
 
-/// <summary>
-/// A melee swing hits what the attacker aims at (the camera's crosshair for the local player), an
-/// area attack hits everyone around, a projectile attack fires its projectile (a drawn bow
-/// faster) using one ammo item, and a non-attack only wears the item.
-/// </summary>
 [Serializable]
 public partial class Attack
 {
@@ -65,14 +60,11 @@ public partial class Attack
         return true;
     }
 
-    /// <summary>Advances the attack; true when it is over.</summary>
     public bool Update(float dt)
     {
         m_time += dt;
         return m_time >= m_attackDuration;
     }
-
-    public Humanoid GetCharacter() => m_character;
 
     private void OnAttackTrigger()
     {
@@ -95,13 +87,12 @@ public partial class Attack
         return true;
     }
 
-    /// <summary>Hits the first thing in front within range.</summary>
     private void DoMeleeAttack()
     {
         if (!m_character || m_weapon == null) return;
         WearWeapon();
-        if (!FindMeleeTarget(out GameObject target, out Vector3 point, out Vector3 dir)) return;
-        if (DamageTarget(target, MakeHit(point, dir), m_character)) m_character.RaiseSkill(m_weapon.m_shared.m_skillType, 1f);
+        GameObject target = FindMeleeTarget(out Vector3 dir);
+        if (DamageTarget(target, MakeHit(dir), m_character)) m_character.RaiseSkill(m_weapon.m_shared.m_skillType, 1f);
     }
 
     /// <summary>Hits every character within range: a player's attack hits creatures, a creature's hits players.</summary>
@@ -116,13 +107,12 @@ public partial class Attack
             if (!c || c == m_character || c.IsDead() || (c is Player) == (m_character is Player)) continue;
             if (Vector3.Distance(c.transform.position, center) > m_attackRange) continue;
             Vector3 dir = (c.transform.position - center).normalized;
-            c.Damage(MakeHit(c.GetCenterPoint(), dir));
+            c.Damage(MakeHit(dir));
             hitAny = true;
         }
         if (hitAny) m_character.RaiseSkill(m_weapon.m_shared.m_skillType, 1f);
     }
 
-    /// <summary>An item use that hits nothing; it only wears the item.</summary>
     private void DoNonAttack()
     {
         if (!m_character || m_weapon == null) return;
@@ -160,7 +150,7 @@ public partial class Attack
             GameObject go = UnityEngine.Object.Instantiate(prefab, origin + dir * 0.5f, Quaternion.LookRotation(dir));
             Projectile projectile = go.GetComponent<Projectile>();
             if (!projectile) continue;
-            HitData hit = MakeHit(origin, dir);
+            HitData hit = MakeHit(dir);
             if (ammo != null) hit.m_damage.Add(ammo.GetDamage());
             projectile.Setup(m_character, dir * speed, -1f, hit, m_weapon, ammo);
         }
@@ -171,16 +161,13 @@ public partial class Attack
         if (m_weapon.m_shared.m_useDurability) m_weapon.m_durability = Mathf.Max(0f, m_weapon.m_durability - m_weapon.m_shared.m_useDurabilityDrain);
     }
 
-    private HitData MakeHit(Vector3 point, Vector3 dir)
+    private HitData MakeHit(Vector3 dir)
     {
         var hit = new HitData();
         hit.m_damage = m_weapon.GetDamage();
         hit.m_damage.Modify(m_damageMultiplier);
         hit.m_pushForce = m_weapon.m_shared.m_attackForce;
-        hit.m_backstabBonus = m_weapon.m_shared.m_backstabBonus;
-        hit.m_toolTier = m_weapon.m_shared.m_toolTier;
         hit.m_skill = m_weapon.m_shared.m_skillType;
-        hit.m_point = point;
         hit.m_dir = dir;
         hit.SetAttacker(m_character);
         return hit;
@@ -210,19 +197,13 @@ public partial class Attack
 
     /// <summary>The collider hit along the aim within range; failing that, the nearest character in
     /// range within 45 degrees of the aim.</summary>
-    private bool FindMeleeTarget(out GameObject target, out Vector3 point, out Vector3 dir)
+    private GameObject FindMeleeTarget(out Vector3 dir)
     {
         Aim(out Vector3 origin, out dir);
-        Vector3 eye = m_character.m_eye ? m_character.m_eye.position : m_character.transform.position;
+        Vector3 eye = m_character.EyePoint();
         float reach = m_attackRange + Vector3.Distance(origin, eye);
-        if (Character.Raycast(origin, dir, reach, m_character.gameObject, out RaycastHit hit))
-        {
-            target = hit.collider.gameObject;
-            point = hit.point;
-            return true;
-        }
-        target = null;
-        point = Vector3.zero;
+        if (Character.Raycast(origin, dir, reach, m_character.gameObject, out RaycastHit hit)) return hit.collider.gameObject;
+        GameObject target = null;
         float best = float.MaxValue;
         foreach (Character c in Character.GetAllCharacters())
         {
@@ -233,7 +214,6 @@ public partial class Attack
             if (Vector3.Angle(new Vector3(dir.x, 0f, dir.z), new Vector3(to.x, 0f, to.z)) > 45f) continue;
             best = distance;
             target = c.gameObject;
-            point = c.GetCenterPoint();
         }
         return target;
     }

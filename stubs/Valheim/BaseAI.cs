@@ -38,8 +38,6 @@ public partial class BaseAI : MonoBehaviour
 
     public Character GetTargetCreature() => m_targetCreature ? m_targetCreature : null;
 
-    public bool IsAlerted() => GetTargetCreature() != null;
-
     /// <summary>Being hit makes it turn on the attacker.</summary>
     public virtual void OnDamaged(Character attacker)
     {
@@ -62,7 +60,6 @@ public partial class BaseAI : MonoBehaviour
 
     protected void LookAt(Vector3 point)
     {
-        Vector3 from = m_character.m_eye ? m_character.m_eye.position : m_character.transform.position;
-        m_character.SetLookDir(point - from);
+        m_character.SetLookDir(point - m_character.EyePoint());
     }
 }

@@ -48,7 +48,6 @@ public partial class Character : MonoBehaviour
     protected bool m_dead;
     /// <summary>Set by the controls; the next FixedUpdate jumps.</summary>
     internal bool m_jumpRequested;
-    /// <summary>The player riding this character, if any.</summary>
     internal Player m_rider;
 
     private HitData m_lastHit;
@@ -72,7 +71,7 @@ public partial class Character : MonoBehaviour
         m_body = GetComponent<Rigidbody>();
         // The body is moved by this class; a Rigidbody only reports the velocity.
         if (m_body) m_body.isKinematic = true;
-        m_seman = new SEMan(this, m_nview);
+        m_seman = new SEMan();
         if (!m_eye)
         {
             var eye = new GameObject("EyePos");
@@ -217,7 +216,7 @@ public partial class Character : MonoBehaviour
     {
         float fall = m_maxAirAltitude - groundY;
         if (fall <= FallDamageHeight || IsDebugFlying()) return;
-        var hit = new HitData { m_hitType = HitData.HitType.Fall, m_point = transform.position, m_dir = Vector3.down, m_dodgeable = false, m_blockable = false };
+        var hit = new HitData { m_hitType = HitData.HitType.Fall, m_dir = Vector3.down };
         hit.m_damage.m_damage = Mathf.Min(100f, (fall - FallDamageHeight) * 2f);
         Damage(hit);
     }
@@ -304,7 +303,6 @@ public partial class Character : MonoBehaviour
         m_moveDir = dir.sqrMagnitude > 1f ? dir.normalized : dir;
     }
 
-    public Vector3 GetMoveDir() => m_moveDir;
     public void SetRun(bool run) => m_run = run;
     public void SetWalk(bool walk) => m_walk = walk;
 
@@ -317,10 +315,9 @@ public partial class Character : MonoBehaviour
     public Vector3 GetVelocity() => m_currentVel;
     public bool IsOnGround() => m_onGround;
     public bool IsSwimming() => m_swimming;
-    public bool InWater() => ZoneSystem.instance && transform.position.y < WaterLevel();
-    public bool IsCrouching() => m_crouch;
     public bool IsRunning() => m_run && m_onGround && !m_crouch && new Vector3(m_currentVel.x, 0f, m_currentVel.z).magnitude > m_speed + 0.1f;
     public Vector3 GetCenterPoint() => transform.position + Vector3.up * 1f;
+    internal Vector3 EyePoint() => m_eye ? m_eye.position : transform.position;
     public SEMan GetSEMan() => m_seman;
 
     protected virtual bool CheckRun(float dt) => true;
@@ -334,12 +331,10 @@ public partial class Character : MonoBehaviour
     public virtual bool HaveEitr(float amount = 0f) => true;
     public virtual void UseEitr(float eitr) { }
     public virtual void RaiseSkill(Skills.SkillType skill, float value = 1f) { }
-    public virtual float GetSkillFactor(Skills.SkillType skill) => 0f;
     public virtual void Message(MessageHud.MessageType type, string msg, int amount = 0, Sprite icon = null) { }
 
     public float GetHealth() => m_currentHealth;
     public float GetMaxHealth() => m_maxHealthValue;
-    public float GetHealthPercentage() => m_maxHealthValue > 0f ? m_currentHealth / m_maxHealthValue : 0f;
 
     /// <summary>Sets health (clamped to 0..max); it does not kill by itself (CheckDeath does).</summary>
     public void SetHealth(float health)
@@ -382,7 +377,6 @@ public partial class Character : MonoBehaviour
 
     public bool IsStaggering() => m_staggerTimer > 0f;
 
-    /// <summary>A hit on this character.</summary>
     public void Damage(HitData hit)
     {
         if (hit == null) return;
@@ -453,7 +447,6 @@ public partial class Character : MonoBehaviour
         m_dead = true;
         CharacterDrop drop = GetComponent<CharacterDrop>();
         if (drop) drop.OnDeath();
-        if (ZNetScene.instance) ZNetScene.instance.Destroy(gameObject);
-        else Destroy(gameObject);
+        ZNetScene.Remove(gameObject);
     }
 }

@@ -11,7 +11,6 @@ public partial class Container : MonoBehaviour
     }
 
     public string m_name = "Chest";
-    public Sprite m_bkg;
     public int m_width = 3;
     public int m_height = 2;
     public PrivacySetting m_privacy = PrivacySetting.Public;
@@ -25,7 +24,7 @@ public partial class Container : MonoBehaviour
     {
         m_nview = GetComponent<ZNetView>();
         m_piece = GetComponent<Piece>();
-        m_inventory = new Inventory(m_name, m_bkg, m_width, m_height);
+        m_inventory = new Inventory(m_width, m_height);
         UpdateRows();
     }
 
@@ -40,9 +39,7 @@ public partial class Container : MonoBehaviour
     /// <summary>Opens the chest for a player who may use it (guard stone and privacy).</summary>
     public bool Interact(Humanoid character, bool hold, bool alt)
     {
-        if (hold || !character || m_inventory == null) return false;
-        Player player = character as Player;
-        if (!player) return false;
+        if (hold || !(character is Player player) || m_inventory == null) return false;
         if (m_checkGuardStone && !PrivateArea.CheckAccess(transform.position, 0f, true, false)) return false;
         if (!CheckAccess(player.GetPlayerID())) return false;
         UpdateRows();
@@ -58,5 +55,5 @@ public partial class Container : MonoBehaviour
         return m_piece && m_piece.GetCreator() == playerID;
     }
 
-    public string GetHoverName() => Localization.instance != null ? Localization.instance.Localize(m_name) : m_name;
+    public string GetHoverName() => Localization.instance.Localize(m_name);
 }

@@ -14,7 +14,6 @@ public partial class CookingStation : MonoBehaviour
         public float m_cookTime = 10f;
     }
 
-    public string m_name = "Cooking station";
     public int m_slotCount = 2;
     public bool m_requireFire = true;
     public float m_fireCheckRadius = 1.5f;
@@ -104,10 +103,7 @@ public partial class CookingStation : MonoBehaviour
             GameObject prefab = ObjectDB.instance ? ObjectDB.instance.GetItemPrefab(item) : null;
             ItemDrop drop = prefab ? prefab.GetComponent<ItemDrop>() : null;
             if (!drop) continue;
-            ItemDrop.ItemData data = drop.m_itemData.Clone();
-            data.m_stack = 1;
-            data.m_dropPrefab = prefab;
-            if (!inv.AddItem(data)) DropTable.SpawnItem(prefab, 1, transform.position + Vector3.up, 0);
+            DropTable.GiveItem(user, drop, 1, transform.position + Vector3.up);
             zdo.Set("slot" + slot, "");
             zdo.Set("slot" + slot + "_time", 0f);
             return true;

@@ -7,7 +7,6 @@ public partial class CraftingStation : MonoBehaviour
     static readonly List<CraftingStation> s_allStations = new List<CraftingStation>();
 
     public string m_name = "";
-    public Sprite m_icon;
     /// <summary>Pieces that need this station are buildable within this range of it.</summary>
     public float m_rangeBuild = 20f;
     public bool m_craftRequireRoof = true;

@@ -4,47 +4,31 @@ using UnityEngine;
 public partial class Destructible : MonoBehaviour
 {
     public float m_health = 10f;
-    public int m_minToolTier;
     public GameObject m_spawnWhenDestroyed;
     public GameObject m_spawnWhenDamaged;
 
-    private ZNetView m_nview;
-    private bool m_destroyed;
-
-    private void Awake()
-    {
-        m_nview = GetComponent<ZNetView>();
-    }
-
     public void Damage(HitData hit)
     {
-        if (m_destroyed || hit == null || !m_nview || !m_nview.IsValid()) return;
-        if (hit.m_toolTier < m_minToolTier) return;
+        ZNetView view = GetComponent<ZNetView>();
+        if (hit == null || !view || !view.IsValid()) return;
         float damage = TotalDamage(hit);
         if (damage <= 0f) return;
         if (m_spawnWhenDamaged)
         {
             // The damaged form replaces this object and takes the hit.
-            m_destroyed = true;
             GameObject damaged = Instantiate(m_spawnWhenDamaged, transform.position, transform.rotation);
-            Remove(gameObject);
+            ZNetScene.Remove(gameObject);
             Destructible next = damaged.GetComponent<Destructible>();
             if (next) next.Damage(hit);
             return;
         }
-        float health = Health(m_nview, m_health) - damage;
-        m_nview.GetZDO().Set(ZDOVars.s_health, health);
-        if (health > 0f) return;
-        m_destroyed = true;
+        if (!Hurt(view, m_health, damage)) return;
         if (m_spawnWhenDestroyed) Instantiate(m_spawnWhenDestroyed, transform.position, transform.rotation);
         DropOnDestroyed drops = GetComponent<DropOnDestroyed>();
         if (drops) drops.OnDestroyed();
-        Remove(gameObject);
+        ZNetScene.Remove(gameObject);
     }
 
-    public float GetHealth() => m_nview && m_nview.IsValid() ? Health(m_nview, m_health) : m_health;
-
-    /// <summary>Every kind of damage a hit carries, summed.</summary>
     internal static float TotalDamage(HitData hit)
     {
         HitData.DamageTypes d = hit.m_damage;
@@ -55,11 +39,21 @@ public partial class Destructible : MonoBehaviour
     /// <summary>Health kept in the ZDO, starting at max.</summary>
     internal static float Health(ZNetView view, float max) => view.GetZDO().GetFloat(ZDOVars.s_health, max);
 
-    /// <summary>Destroys a networked object with its ZDO.</summary>
-    internal static void Remove(GameObject go)
+    /// <summary>Takes damage off the ZDO health of a valid networked object; true when none is left.</summary>
+    internal static bool Hurt(ZNetView view, float max, float damage)
     {
-        ZNetView view = go.GetComponent<ZNetView>();
-        if (view && view.IsValid()) view.Destroy();
-        else Destroy(go);
+        if (damage <= 0f || !view || !view.IsValid()) return false;
+        float health = Health(view, max) - damage;
+        view.GetZDO().Set(ZDOVars.s_health, health);
+        return health <= 0f;
+    }
+
+    /// <summary>Drops the items (and spawn) height metres above target, then removes it.</summary>
+    internal static void Break(Component target, DropTable drops, float height, GameObject spawn = null)
+    {
+        Vector3 at = target.transform.position + Vector3.up * height;
+        drops?.DropItems(at);
+        if (spawn) Instantiate(spawn, at, target.transform.rotation);
+        ZNetScene.Remove(target.gameObject);
     }
 }

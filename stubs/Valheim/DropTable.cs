@@ -63,6 +63,15 @@ public partial class DropTable
         foreach (var pair in GetDropListItems()) SpawnItem(pair.Key, pair.Value, position, slot++);
     }
 
+    /// <summary>Gives user amount of the item; when it does not all fit, amount is spawned at spill.</summary>
+    internal static void GiveItem(Humanoid user, ItemDrop drop, int amount, Vector3 spill)
+    {
+        ItemDrop.ItemData data = drop.m_itemData.Clone();
+        data.m_stack = amount;
+        data.m_dropPrefab = drop.gameObject;
+        if (!user.GetInventory().AddItem(data)) SpawnItem(drop.gameObject, amount, spill, 0);
+    }
+
     /// <summary>
     /// Instantiates an item prefab as one stack (or one object per unit when it has no ItemDrop),
     /// set out in a small ring so drops don't overlap.

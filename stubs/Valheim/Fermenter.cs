@@ -20,7 +20,6 @@ public partial class Fermenter : MonoBehaviour
         Ready
     }
 
-    public string m_name = "Fermenter";
     /// <summary>Seconds of game time a batch takes.</summary>
     public float m_fermentationDuration = 2400f;
     public List<ItemConversion> m_conversion = new List<ItemConversion>();

@@ -3,7 +3,6 @@ using UnityEngine;
 
 public partial class Fireplace : MonoBehaviour
 {
-    public string m_name = "Fire";
     public float m_maxFuel = 10f;
     public float m_startFuel = 3f;
     /// <summary>Seconds of game time one fuel lasts.</summary>

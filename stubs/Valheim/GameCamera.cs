@@ -43,8 +43,6 @@ public partial class GameCamera : MonoBehaviour
         m_freeFly = !m_freeFly;
     }
 
-    public Camera GetCamera() => m_camera;
-
     private void UpdateCamera(float dt)
     {
         Player player = Player.m_localPlayer;

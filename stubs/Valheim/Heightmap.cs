@@ -74,17 +74,11 @@ public partial class Heightmap : MonoBehaviour
         }
     }
 
-    /// <summary>The tile under a point, or null.</summary>
     public static Heightmap FindHeightmap(Vector3 point)
     {
-        foreach (Heightmap map in s_heightmaps)
-        {
-            if (!map || !map.isActiveAndEnabled) continue;
-            float half = map.m_width * map.m_scale * 0.5f;
-            Vector3 c = map.transform.position;
-            if (Mathf.Abs(point.x - c.x) <= half && Mathf.Abs(point.z - c.z) <= half) return map;
-        }
-        return null;
+        var maps = new List<Heightmap>();
+        FindHeightmap(point, 0f, maps);
+        return maps.Count > 0 ? maps[0] : null;
     }
 
     /// <summary>This tile's terrain compiler, created (as a networked object) on first use.</summary>

@@ -74,7 +74,6 @@ public partial class HitData
 
     public DamageTypes m_damage;
     public float m_pushForce;
-    public float m_backstabBonus = 1f;
     public float m_staggerMultiplier = 1f;
     public bool m_dodgeable = true;
     public bool m_blockable = true;

@@ -4,6 +4,4 @@ using UnityEngine;
 public partial class HoverText : MonoBehaviour
 {
     public string m_text = "";
-
-    public string GetHoverName() => Localization.instance != null ? Localization.instance.Localize(m_text) : m_text;
 }

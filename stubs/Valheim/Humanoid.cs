@@ -31,7 +31,7 @@ public partial class Humanoid : Character
     protected override void Awake()
     {
         base.Awake();
-        m_inventory = new Inventory("Inventory", null, m_inventoryWidth, m_inventoryHeight);
+        m_inventory = new Inventory(m_inventoryWidth, m_inventoryHeight);
         m_visEquipment = GetComponentInChildren<VisEquipment>(true);
         m_unarmed = m_unarmedWeapon ? m_unarmedWeapon.m_itemData.Clone() : DefaultUnarmed();
     }
@@ -85,9 +85,6 @@ public partial class Humanoid : Character
         return list;
     }
 
-    public ItemDrop.ItemData GetRightItem() => m_rightItem;
-    public ItemDrop.ItemData GetLeftItem() => m_leftItem;
-
     /// <summary>The weapon an attack uses: the right-hand item, else a bow in the left hand, else the fist.</summary>
     public ItemDrop.ItemData GetCurrentWeapon()
     {
@@ -123,32 +120,23 @@ public partial class Humanoid : Character
                 UnequipItem(m_leftItem, triggerEquipEffects);
                 m_leftItem = item;
                 break;
-            case ItemDrop.ItemData.ItemType.Helmet:
-                UnequipItem(m_helmetItem, triggerEquipEffects);
-                m_helmetItem = item;
-                break;
-            case ItemDrop.ItemData.ItemType.Chest:
-                UnequipItem(m_chestItem, triggerEquipEffects);
-                m_chestItem = item;
-                break;
-            case ItemDrop.ItemData.ItemType.Legs:
-                UnequipItem(m_legItem, triggerEquipEffects);
-                m_legItem = item;
-                break;
-            case ItemDrop.ItemData.ItemType.Shoulder:
-                UnequipItem(m_shoulderItem, triggerEquipEffects);
-                m_shoulderItem = item;
-                break;
-            case ItemDrop.ItemData.ItemType.Utility:
-                UnequipItem(m_utilityItem, triggerEquipEffects);
-                m_utilityItem = item;
-                break;
+            case ItemDrop.ItemData.ItemType.Helmet: Swap(ref m_helmetItem, item, triggerEquipEffects); break;
+            case ItemDrop.ItemData.ItemType.Chest: Swap(ref m_chestItem, item, triggerEquipEffects); break;
+            case ItemDrop.ItemData.ItemType.Legs: Swap(ref m_legItem, item, triggerEquipEffects); break;
+            case ItemDrop.ItemData.ItemType.Shoulder: Swap(ref m_shoulderItem, item, triggerEquipEffects); break;
+            case ItemDrop.ItemData.ItemType.Utility: Swap(ref m_utilityItem, item, triggerEquipEffects); break;
         }
         item.m_equipped = true;
         if (item.m_shared.m_equipStatusEffect) m_seman.AddStatusEffect(item.m_shared.m_equipStatusEffect);
         SetupVisEquipment();
         OnEquipmentChanged();
         return true;
+    }
+
+    private void Swap(ref ItemDrop.ItemData slot, ItemDrop.ItemData item, bool triggerEquipEffects)
+    {
+        UnequipItem(slot, triggerEquipEffects);
+        slot = item;
     }
 
     public void UnequipItem(ItemDrop.ItemData item, bool triggerEquipEffects = true)
@@ -172,11 +160,7 @@ public partial class Humanoid : Character
         foreach (ItemDrop.ItemData item in GetEquippedItems()) UnequipItem(item, false);
     }
 
-    public bool IsItemEquiped(ItemDrop.ItemData item)
-    {
-        return item != null && (item == m_rightItem || item == m_leftItem || item == m_helmetItem || item == m_chestItem
-            || item == m_legItem || item == m_shoulderItem || item == m_utilityItem);
-    }
+    public bool IsItemEquiped(ItemDrop.ItemData item) => item != null && GetEquippedItems().Contains(item);
 
     protected virtual void OnEquipmentChanged() { }
 
@@ -234,8 +218,7 @@ public partial class Humanoid : Character
         item.m_pickedUp = true;
         if (m_inventory.AddItem(item))
         {
-            if (ZNetScene.instance) ZNetScene.instance.Destroy(drop.gameObject);
-            else Destroy(drop.gameObject);
+            ZNetScene.Remove(drop.gameObject);
             Message(MessageHud.MessageType.TopLeft, "Picked up " + item.m_shared.m_name, before);
             return true;
         }

@@ -5,8 +5,6 @@ using UnityEngine;
 
 public partial class Inventory
 {
-    private string m_name;
-    private Sprite m_bkg;
     private int m_width;
     private int m_height;
     private List<ItemDrop.ItemData> m_inventory = new List<ItemDrop.ItemData>();
@@ -14,15 +12,12 @@ public partial class Inventory
     /// <summary>Called after every change (a container saves itself then).</summary>
     public Action m_onChanged;
 
-    public Inventory(string name, Sprite bkg, int w, int h)
+    public Inventory(int w, int h)
     {
-        m_name = name ?? "";
-        m_bkg = bkg;
         m_width = w;
         m_height = h;
     }
 
-    public string GetName() => m_name;
     public int GetWidth() => m_width;
     public int GetHeight() => m_height;
 
@@ -53,8 +48,6 @@ public partial class Inventory
             if (InGrid(item.m_gridPos)) used++;
         return Mathf.Max(0, m_width * m_height - used);
     }
-
-    public bool HaveEmptySlot() => FindEmptySlot(out _);
 
     public float GetTotalWeight()
     {
@@ -194,12 +187,6 @@ public partial class Inventory
     /// <summary>False while any item may not pass through a portal.</summary>
     public bool IsTeleportable() => m_inventory.TrueForAll(i => i.m_shared.m_teleportable);
 
-    public void RemoveAll()
-    {
-        m_inventory.Clear();
-        Changed(true, false);
-    }
-
     /// <summary>Moves item out of fromInventory into this one; what does not fit goes back.</summary>
     public void MoveItemToThis(Inventory fromInventory, ItemDrop.ItemData item)
     {
@@ -213,24 +200,6 @@ public partial class Inventory
             fromInventory.m_inventory.Add(item);
         }
         fromInventory.Changed(true, false);
-    }
-
-    /// <summary>Moves every item of fromInventory here, keeping grid places where they are free.</summary>
-    public void MoveAll(Inventory fromInventory)
-    {
-        if (fromInventory == null || fromInventory == this) return;
-        foreach (ItemDrop.ItemData item in fromInventory.m_inventory.ToArray())
-        {
-            item.m_equipped = false;
-            if (InGrid(item.m_gridPos) && GetItemAt(item.m_gridPos.x, item.m_gridPos.y) == null)
-            {
-                fromInventory.m_inventory.Remove(item);
-                m_inventory.Add(item);
-            }
-            else MoveItemToThis(fromInventory, item);
-        }
-        fromInventory.Changed(true, false);
-        Changed(true, false);
     }
 
     /// <summary>Each item as its prefab name followed by ItemData.Save.</summary>
@@ -264,7 +233,7 @@ public partial class Inventory
         Changed(true, true);
     }
 
-    private bool InGrid(Vector2i pos) => pos.x >= 0 && pos.y >= 0 && pos.x < m_width && pos.y < m_height;
+    internal bool InGrid(Vector2i pos) => pos.x >= 0 && pos.y >= 0 && pos.x < m_width && pos.y < m_height;
 
     private bool FindEmptySlot(out Vector2i slot)
     {

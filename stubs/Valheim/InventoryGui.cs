@@ -13,7 +13,6 @@ public partial class InventoryGui : MonoBehaviour
 
     private Recipe m_craftRecipe;
     private readonly List<Recipe> m_availableRecipes = new List<Recipe>();
-    private int m_playerGridRows = 4;
     private float m_craftTimer = -1f;
     private bool m_visible;
     private Container m_currentContainer;
@@ -60,13 +59,10 @@ public partial class InventoryGui : MonoBehaviour
 
     public Container GetCurrentContainer() => m_currentContainer ? m_currentContainer : null;
 
-    /// <summary>Rows of the player grid the window shows.</summary>
+    /// <summary>Rows of the player grid the window shows; there is no window to resize.</summary>
     public void SetInventorySize(int rows)
     {
-        m_playerGridRows = Mathf.Max(1, rows);
     }
-
-    public int GetInventoryRows() => m_playerGridRows;
 
     /// <summary>Rebuilds the recipe list from the player's available recipes; a chosen recipe no
     /// longer listed is dropped.</summary>
@@ -106,15 +102,11 @@ public partial class InventoryGui : MonoBehaviour
         text.text = caption;
     }
 
-    public List<Recipe> GetAvailableRecipes() => m_availableRecipes;
-
     public void SetRecipe(Recipe recipe)
     {
         m_craftRecipe = recipe;
         if (m_visible) BuildPanel();
     }
-
-    public Recipe GetSelectedRecipe() => m_craftRecipe;
 
     /// <summary>Starts crafting the chosen recipe; false when nothing is chosen or the player lacks
     /// what it needs.</summary>
@@ -122,7 +114,7 @@ public partial class InventoryGui : MonoBehaviour
     {
         Player player = Player.m_localPlayer;
         if (!player || m_craftRecipe == null) return false;
-        if (!player.HaveRequirements(m_craftRecipe, false, NextQuality(player, m_craftRecipe), 1))
+        if (!player.HaveRequirements(m_craftRecipe, false, FindUpgradable(player, m_craftRecipe)?.m_quality + 1 ?? 1, 1))
         {
             player.Message(MessageHud.MessageType.Center, "$msg_missingrequirement");
             return false;
@@ -136,8 +128,6 @@ public partial class InventoryGui : MonoBehaviour
         return true;
     }
 
-    public bool IsCrafting() => m_craftTimer >= 0f;
-
     /// <summary>Makes the chosen recipe: at an upgrader station an owned item of that kind is
     /// upgraded one quality (success by the upgrade chance of the upgrader resources, else it may
     /// break by their break chance); elsewhere a new item is made from the resources.</summary>
@@ -145,9 +135,8 @@ public partial class InventoryGui : MonoBehaviour
     {
         Recipe recipe = m_craftRecipe;
         if (!player || recipe == null || !recipe.m_item) return;
-        CraftingStation station = player.GetCurrentCraftingStation();
         Inventory inventory = player.GetInventory();
-        ItemDrop.ItemData upgrade = station && station.m_upgrader ? FindUpgradable(inventory, recipe) : null;
+        ItemDrop.ItemData upgrade = FindUpgradable(player, recipe);
         int quality = upgrade != null ? upgrade.m_quality + 1 : 1;
         if (!player.HaveRequirements(recipe, false, quality, 1)) return;
         if (upgrade != null)
@@ -199,17 +188,13 @@ public partial class InventoryGui : MonoBehaviour
         UpdateCraftingPanel();
     }
 
-    private static ItemDrop.ItemData FindUpgradable(Inventory inventory, Recipe recipe)
-    {
-        foreach (ItemDrop.ItemData item in inventory.GetAllItems())
-            if (item.m_shared.m_name == recipe.m_item.m_itemData.m_shared.m_name && item.m_quality < item.m_shared.m_maxQuality) return item;
-        return null;
-    }
-
-    private static int NextQuality(Player player, Recipe recipe)
+    /// <summary>At an upgrader station, an owned item of the recipe's kind below its maximum quality.</summary>
+    private static ItemDrop.ItemData FindUpgradable(Player player, Recipe recipe)
     {
         CraftingStation station = player.GetCurrentCraftingStation();
-        ItemDrop.ItemData upgrade = station && station.m_upgrader ? FindUpgradable(player.GetInventory(), recipe) : null;
-        return upgrade != null ? upgrade.m_quality + 1 : 1;
+        if (!station || !station.m_upgrader) return null;
+        foreach (ItemDrop.ItemData item in player.GetInventory().GetAllItems())
+            if (item.m_shared.m_name == recipe.m_item.m_itemData.m_shared.m_name && item.m_quality < item.m_shared.m_maxQuality) return item;
+        return null;
     }
 }

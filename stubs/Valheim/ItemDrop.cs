@@ -34,7 +34,6 @@ public partial class ItemDrop : MonoBehaviour
         public partial class SharedData
         {
             public string m_name = "";
-            public string m_description = "";
             public ItemType m_itemType = ItemType.Misc;
             public Sprite[] m_icons = new Sprite[0];
             public int m_maxStackSize = 1;
@@ -59,7 +58,6 @@ public partial class ItemDrop : MonoBehaviour
             public float m_durabilityDrain;
 
             public Skills.SkillType m_skillType = Skills.SkillType.Swords;
-            public int m_toolTier;
             public HitData.DamageTypes m_damages;
             public HitData.DamageTypes m_damagesPerLevel;
             public float m_attackForce = 20f;
@@ -111,26 +109,8 @@ public partial class ItemDrop : MonoBehaviour
             return other != null && other.m_shared != null && m_shared != null && m_shared.m_name == other.m_shared.m_name && m_variant == other.m_variant;
         }
 
-        public bool IsEquipable()
-        {
-            switch (m_shared.m_itemType)
-            {
-                case ItemType.OneHandedWeapon:
-                case ItemType.TwoHandedWeapon:
-                case ItemType.Bow:
-                case ItemType.Shield:
-                case ItemType.Helmet:
-                case ItemType.Chest:
-                case ItemType.Legs:
-                case ItemType.Shoulder:
-                case ItemType.Utility:
-                case ItemType.Tool:
-                case ItemType.Torch:
-                    return true;
-                default:
-                    return false;
-            }
-        }
+        /// <summary>Weapons, shields, armour, tools and torches: the types OneHandedWeapon..Torch.</summary>
+        public bool IsEquipable() => m_shared.m_itemType >= ItemType.OneHandedWeapon && m_shared.m_itemType <= ItemType.Torch;
 
         public bool IsConsumable() => m_shared.m_food > 0f || m_shared.m_foodStamina > 0f || m_shared.m_foodEitr > 0f
             || m_shared.m_itemType == ItemType.Consumable;
@@ -258,7 +238,6 @@ public partial class ItemDrop : MonoBehaviour
 
     private bool IsOwner() => !m_nview || (m_nview.IsValid() && m_nview.IsOwner());
 
-    /// <summary>Writes the item data to the ZDO.</summary>
     private void Save()
     {
         if (!m_nview || !m_nview.IsValid()) return;
@@ -300,7 +279,6 @@ public partial class ItemDrop : MonoBehaviour
         for (int i = 0; i < count; i++) itemData.m_customData[zdo.GetString("dataKey" + i)] = zdo.GetString("dataValue" + i);
     }
 
-    /// <summary>Sets the stack and writes it to the ZDO.</summary>
     public void SetStack(int stack)
     {
         m_itemData.m_stack = Mathf.Max(1, stack);
@@ -325,28 +303,14 @@ public partial class ItemDrop : MonoBehaviour
             m_itemData.m_stack += take;
             x.m_itemData.m_stack -= take;
             changed = true;
-            if (x.m_itemData.m_stack <= 0) Remove(x.gameObject);
+            if (x.m_itemData.m_stack <= 0) ZNetScene.Remove(x.gameObject);
             else x.Save();
         }
         if (changed) Save();
     }
 
-    private static void Remove(GameObject go)
-    {
-        if (ZNetScene.instance) ZNetScene.instance.Destroy(go);
-        else Destroy(go);
-    }
-
-    /// <summary>Seconds since this object was spawned.</summary>
     internal float GetTimeSinceSpawned() => Time.time - m_spawnTime;
 
-    public string GetHoverName()
-    {
-        string name = Localization.instance != null ? Localization.instance.Localize(m_itemData.m_shared.m_name) : m_itemData.m_shared.m_name;
-        return m_itemData.m_stack > 1 ? name + " x" + m_itemData.m_stack : name;
-    }
-
-    /// <summary>Use: the user picks it up.</summary>
     public bool Interact(Humanoid character, bool repeat, bool alt)
     {
         if (repeat || !character) return false;

@@ -13,13 +13,6 @@ public partial class Localization
 
     public string GetSelectedLanguage() => m_language;
 
-    public List<string> GetLanguages()
-    {
-        var list = new List<string> { "English" };
-        foreach (string language in m_tables.Keys) if (!list.Contains(language)) list.Add(language);
-        return list;
-    }
-
     /// <summary>Adds or replaces a word; key is written without the "$".</summary>
     public void AddWord(string key, string text, string language = "English")
     {

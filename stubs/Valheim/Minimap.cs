@@ -27,9 +27,6 @@ public partial class Minimap : MonoBehaviour
         public PinType m_type;
         public Vector3 m_pos;
         public bool m_save;
-        public bool m_checked;
-        public long m_ownerID;
-        public PlatformUserID m_author;
     }
 
     public static Minimap instance;
@@ -48,7 +45,6 @@ public partial class Minimap : MonoBehaviour
 
     private readonly List<PinData> m_pins = new List<PinData>();
     private bool[] m_explored;
-    private byte[] m_mapData;
     private float m_exploreTimer;
     private PinData m_ping;
     private float m_pingTimer;
@@ -78,7 +74,7 @@ public partial class Minimap : MonoBehaviour
 
     public PinData AddPin(Vector3 pos, PinType type, string name, bool save, bool isChecked, long ownerID = 0L, PlatformUserID author = default(PlatformUserID))
     {
-        var pin = new PinData { m_pos = pos, m_type = type, m_name = name ?? "", m_save = save, m_checked = isChecked, m_ownerID = ownerID, m_author = author };
+        var pin = new PinData { m_pos = pos, m_type = type, m_name = name ?? "", m_save = save };
         m_pins.Add(pin);
         return pin;
     }
@@ -137,40 +133,10 @@ public partial class Minimap : MonoBehaviour
         for (int i = 0; i < m_explored.Length; i++) m_explored[i] = true;
     }
 
-    public bool IsExplored(Vector3 p)
-    {
-        WorldToCell(p, out int x, out int y);
-        return x >= 0 && y >= 0 && x < m_textureSize && y < m_textureSize && m_explored[y * m_textureSize + x];
-    }
-
-    /// <summary>Share of the map explored, 0..1.</summary>
-    public float GetExploredFraction()
-    {
-        int n = 0;
-        foreach (bool e in m_explored) if (e) n++;
-        return m_explored.Length == 0 ? 0f : (float)n / m_explored.Length;
-    }
-
-    /// <summary>Stores the explored grid and the saved pins (the game keeps them with the character).</summary>
+    /// <summary>The game saves grid and pins with the character; nothing here reads them back.</summary>
     public void SaveMapData()
     {
-        var pkg = new ZPackage();
-        pkg.Write(m_textureSize);
-        foreach (bool e in m_explored) pkg.Write(e);
-        var saved = m_pins.FindAll(p => p.m_save);
-        pkg.Write(saved.Count);
-        foreach (PinData pin in saved)
-        {
-            pkg.Write(pin.m_name);
-            pkg.Write(pin.m_pos);
-            pkg.Write((int)pin.m_type);
-            pkg.Write(pin.m_checked);
-            pkg.Write(pin.m_ownerID);
-        }
-        m_mapData = pkg.GetArray();
     }
-
-    public byte[] GetMapData() => m_mapData;
 
     private void WorldToCell(Vector3 p, out int x, out int y)
     {

@@ -95,8 +95,7 @@ public partial class MonsterAI : BaseAI
         StopMoving();
         ItemDrop.ItemData eaten = food.m_itemData.Clone();
         if (food.m_itemData.m_stack > 1) food.SetStack(food.m_itemData.m_stack - 1);
-        else if (ZNetScene.instance) ZNetScene.instance.Destroy(food.gameObject);
-        else Destroy(food.gameObject);
+        else ZNetScene.Remove(food.gameObject);
         if (m_tameable) m_tameable.OnConsumedItem(eaten);
         return true;
     }

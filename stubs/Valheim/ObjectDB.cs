@@ -75,13 +75,4 @@ public partial class ObjectDB : MonoBehaviour
             if (se && se.NameHash() == nameHash) return se;
         return null;
     }
-
-    /// <summary>The recipe that makes items of this kind (matched by shared name).</summary>
-    public Recipe GetRecipe(ItemDrop.ItemData item)
-    {
-        if (item?.m_shared == null) return null;
-        foreach (Recipe recipe in m_recipes)
-            if (recipe && recipe.m_item && recipe.m_item.m_itemData.m_shared.m_name == item.m_shared.m_name) return recipe;
-        return null;
-    }
 }

@@ -31,7 +31,7 @@ public partial class Pickable : MonoBehaviour
         string name = !string.IsNullOrEmpty(m_overrideName) ? m_overrideName
             : m_itemPrefab && m_itemPrefab.GetComponent<ItemDrop>() is ItemDrop drop ? drop.m_itemData.m_shared.m_name
             : ZNetScene.PrefabName(gameObject.name);
-        return Localization.instance != null ? Localization.instance.Localize(name) : name;
+        return Localization.instance.Localize(name);
     }
 
     /// <summary>E: puts the items in the user's inventory (what does not fit drops at the user's feet).</summary>
@@ -39,13 +39,7 @@ public partial class Pickable : MonoBehaviour
     {
         if (hold || !user || !m_nview || !m_nview.IsValid() || IsPicked() || !m_itemPrefab) return false;
         ItemDrop drop = m_itemPrefab.GetComponent<ItemDrop>();
-        if (drop)
-        {
-            ItemDrop.ItemData data = drop.m_itemData.Clone();
-            data.m_stack = m_amount;
-            data.m_dropPrefab = m_itemPrefab;
-            if (!user.GetInventory().AddItem(data)) DropTable.SpawnItem(m_itemPrefab, m_amount, user.transform.position + Vector3.up * 0.5f, 0);
-        }
+        if (drop) DropTable.GiveItem(user, drop, m_amount, user.transform.position + Vector3.up * 0.5f);
         else DropTable.SpawnItem(m_itemPrefab, m_amount, transform.position + Vector3.up * 0.5f, 0);
         m_nview.ClaimOwnership();
         if (m_respawnTimeMinutes <= 0f)

@@ -151,8 +151,6 @@ public partial class Player : Humanoid
         if (m_skills) m_skills.RaiseSkill(skill, value);
     }
 
-    public override float GetSkillFactor(Skills.SkillType skill) => m_skills ? m_skills.GetSkillFactor(skill) : 0f;
-
     public override void Message(MessageHud.MessageType type, string msg, int amount = 0, Sprite icon = null)
     {
         if (this == m_localPlayer && MessageHud.instance) MessageHud.instance.ShowMessage(type, msg, amount, icon);
@@ -300,7 +298,7 @@ public partial class Player : Humanoid
         if (!moving) return;
         RaiseSkill(Skills.SkillType.Swim, dt * 0.1f);
         if (HaveStamina()) UseStamina(m_swimStaminaDrain * dt);
-        else Damage(new HitData { m_hitType = HitData.HitType.Drowning, m_damage = new HitData.DamageTypes { m_damage = 5f * dt }, m_dodgeable = false, m_blockable = false });
+        else Damage(new HitData { m_hitType = HitData.HitType.Drowning, m_damage = new HitData.DamageTypes { m_damage = 5f * dt } });
     }
 
     public override bool IsEncumbered() => m_inventory.GetTotalWeight() > GetMaxCarryWeight();
@@ -515,11 +513,7 @@ public partial class Player : Humanoid
     public void DropInvalidItems()
     {
         foreach (ItemDrop.ItemData item in m_inventory.GetAllItems().ToArray())
-        {
-            Vector2i p = item.m_gridPos;
-            if (p.x >= 0 && p.y >= 0 && p.x < m_inventory.GetWidth() && p.y < m_inventory.GetHeight()) continue;
-            DropItem(m_inventory, item, item.m_stack);
-        }
+            if (!m_inventory.InGrid(item.m_gridPos)) DropItem(m_inventory, item, item.m_stack);
     }
 
     // ---- Teleport, death, tombstone ----
@@ -593,8 +587,6 @@ public partial class Player : Humanoid
 
     public bool IsRecipeKnown(string name) => m_knownRecipes.Contains(name);
 
-    public bool IsMaterialKnown(string name) => m_knownMaterial.Contains(name);
-
     private void OnInventoryChanged()
     {
         bool learned = false;
@@ -632,7 +624,6 @@ public partial class Player : Humanoid
         if (learned) UpdateAvailablePiecesList();
     }
 
-    /// <summary>Refreshes the build tool's list of pieces that can be placed.</summary>
     private void UpdateAvailablePiecesList()
     {
         if (!m_buildPieces) return;
@@ -733,7 +724,6 @@ public partial class Player : Humanoid
         return !piece.m_requireOnlyOneIngredient;
     }
 
-    /// <summary>Takes the materials out of the inventory.</summary>
     public void ConsumeResources(Piece.Requirement[] requirements, int qualityLevel, int itemQuality = -1, int multiplier = 1)
     {
         if (requirements == null) return;
@@ -790,9 +780,6 @@ public partial class Player : Humanoid
         return true;
     }
 
-    public PlacementStatus GetPlacementStatus() => m_placementStatus;
-    public Vector3 GetPlacementPosition() => m_placementPos;
-
     /// <summary>In place mode: aims the ghost, turns it (RotateLeft/RotateRight), cycles the piece
     /// (Block), removes (Remove) and places (Attack) when the spot is valid and the cost is met.</summary>
     private void UpdatePlacement(bool takeInput, float dt)
@@ -843,15 +830,7 @@ public partial class Player : Humanoid
     private void UpdatePlacementGhost(bool flashGuardStone)
     {
         Piece piece = GetSelectedPiece();
-        Transform view = Attack.ViewTransform();
-        if (!piece || !view)
-        {
-            m_placementStatus = PlacementStatus.Invalid;
-            return;
-        }
-        Vector3 eye = m_eye ? m_eye.position : transform.position;
-        float reach = m_maxPlaceDistance + Vector3.Distance(view.position, eye);
-        if (!Raycast(view.position, view.forward, reach, gameObject, out RaycastHit hit) || Vector3.Distance(eye, hit.point) > m_maxPlaceDistance)
+        if (!piece || !AimAt(m_maxPlaceDistance, out RaycastHit hit) || Vector3.Distance(EyePoint(), hit.point) > m_maxPlaceDistance)
         {
             m_placementStatus = PlacementStatus.Invalid;
             return;
@@ -874,7 +853,6 @@ public partial class Player : Humanoid
         }
     }
 
-    /// <summary>Builds the piece there and pays its materials.</summary>
     private bool PlacePiece(Piece piece, Vector3 pos, Quaternion rot)
     {
         if (!piece) return false;
@@ -889,10 +867,7 @@ public partial class Player : Humanoid
     /// <summary>Restores the health of the damaged piece under the crosshair within reach.</summary>
     private void Repair(ItemDrop.ItemData toolItem, Piece repairPiece)
     {
-        Transform view = Attack.ViewTransform();
-        if (!view) return;
-        Vector3 eye = m_eye ? m_eye.position : transform.position;
-        if (!Raycast(view.position, view.forward, m_maxPlaceDistance + Vector3.Distance(view.position, eye), gameObject, out RaycastHit hit)) return;
+        if (!AimAt(m_maxPlaceDistance, out RaycastHit hit)) return;
         Piece piece = hit.collider.GetComponentInParent<Piece>();
         WearNTear wear = piece ? piece.GetComponent<WearNTear>() : null;
         if (!wear || !PrivateArea.CheckAccess(piece.transform.position, 0f, true, false)) return;
@@ -902,11 +877,7 @@ public partial class Player : Humanoid
     /// <summary>Removes the piece under the crosshair (its materials drop); false when nothing removable is there.</summary>
     private bool RemovePiece()
     {
-        if (!m_buildPieces || !m_buildPieces.m_canRemovePieces) return false;
-        Transform view = Attack.ViewTransform();
-        if (!view) return false;
-        Vector3 eye = m_eye ? m_eye.position : transform.position;
-        if (!Raycast(view.position, view.forward, m_maxPlaceDistance + Vector3.Distance(view.position, eye), gameObject, out RaycastHit hit)) return false;
+        if (!m_buildPieces || !m_buildPieces.m_canRemovePieces || !AimAt(m_maxPlaceDistance, out RaycastHit hit)) return false;
         Piece piece = hit.collider.GetComponentInParent<Piece>();
         if (!piece || !piece.m_canBeRemoved || !PrivateArea.CheckAccess(piece.transform.position, 0f, true, false)) return false;
         WearNTear wear = piece.GetComponent<WearNTear>();
@@ -914,8 +885,7 @@ public partial class Player : Humanoid
         else
         {
             piece.DropResources();
-            if (ZNetScene.instance) ZNetScene.instance.Destroy(piece.gameObject);
-            else Destroy(piece.gameObject);
+            ZNetScene.Remove(piece.gameObject);
         }
         return true;
     }
@@ -928,14 +898,14 @@ public partial class Player : Humanoid
         if (item != null) UseItem(m_inventory, item, false);
     }
 
-    /// <summary>The object under the crosshair within reach.</summary>
-    public GameObject GetHoverObject()
+    public GameObject GetHoverObject() => AimAt(m_maxInteractDistance, out RaycastHit hit) ? hit.collider.gameObject : null;
+
+    /// <summary>What the crosshair points at within range metres of the eye.</summary>
+    private bool AimAt(float range, out RaycastHit hit)
     {
+        hit = default(RaycastHit);
         Transform view = Attack.ViewTransform();
-        if (!view) return null;
-        Vector3 eye = m_eye ? m_eye.position : transform.position;
-        float reach = m_maxInteractDistance + Vector3.Distance(view.position, eye);
-        return Raycast(view.position, view.forward, reach, gameObject, out RaycastHit hit) ? hit.collider.gameObject : null;
+        return view && Raycast(view.position, view.forward, range + Vector3.Distance(view.position, EyePoint()), gameObject, out hit);
     }
 
     /// <summary>Uses an object: a crafting station becomes the current one and opens the crafting
@@ -1000,8 +970,6 @@ public partial class Player : Humanoid
     public bool IsAttached() => m_attachPoint;
 
     public Ship GetControlledShip() => Ship.GetShipControlledBy(this);
-
-    public bool IsRiding() => m_riding;
 
     public Character GetRidingCreature() => m_riding ? m_riding : null;
 

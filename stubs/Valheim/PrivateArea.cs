@@ -6,7 +6,6 @@ public partial class PrivateArea : MonoBehaviour
 {
     static readonly List<PrivateArea> s_allAreas = new List<PrivateArea>();
 
-    public string m_name = "Ward";
     public float m_radius = 32f;
 
     private ZNetView m_nview;

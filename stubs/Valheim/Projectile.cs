@@ -10,8 +10,6 @@ public partial class Projectile : MonoBehaviour
     private Vector3 m_vel;
     private Character m_owner;
     private HitData m_damage;
-    private ItemDrop.ItemData m_weapon;
-    private ItemDrop.ItemData m_ammo;
     private float m_time;
     private bool m_didHit;
 
@@ -20,13 +18,8 @@ public partial class Projectile : MonoBehaviour
         m_owner = owner;
         m_vel = velocity;
         m_damage = hitData;
-        m_weapon = item;
-        m_ammo = ammo;
         if (velocity.sqrMagnitude > 1e-6f) transform.rotation = Quaternion.LookRotation(velocity);
     }
-
-    public Character GetOwner() => m_owner;
-    public Vector3 GetVelocity() => m_vel;
 
     private void FixedUpdate()
     {
@@ -35,7 +28,7 @@ public partial class Projectile : MonoBehaviour
         m_time += dt;
         if (m_time > m_ttl)
         {
-            Remove();
+            ZNetScene.Remove(gameObject);
             return;
         }
         m_vel += Vector3.down * m_gravity * dt;
@@ -68,17 +61,9 @@ public partial class Projectile : MonoBehaviour
         transform.position = point;
         if (m_damage != null)
         {
-            m_damage.m_point = point;
             m_damage.m_dir = dir;
             if (Attack.DamageTarget(target, m_damage, m_owner) && m_owner) m_owner.RaiseSkill(m_damage.m_skill, 1f);
         }
-        Remove();
-    }
-
-    private void Remove()
-    {
-        ZNetView view = GetComponent<ZNetView>();
-        if (view && view.IsValid() && ZNetScene.instance) ZNetScene.instance.Destroy(gameObject);
-        else Destroy(gameObject);
+        ZNetScene.Remove(gameObject);
     }
 }

@@ -48,11 +48,7 @@ public partial class RandEventSystem : MonoBehaviour
 
     public RandomEvent GetCurrentRandomEvent() => m_randomEvent;
 
-    /// <summary>Ends the running event at once.</summary>
-    public void ResetRandomEvent()
-    {
-        EndEvent();
-    }
+    public void ResetRandomEvent() => EndEvent();
 
     /// <summary>Starts the named event at pos; an unknown name starts nothing.</summary>
     public void SetRandomEventByName(string name, Vector3 pos)

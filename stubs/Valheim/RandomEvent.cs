@@ -18,10 +18,5 @@ public partial class RandomEvent
     [NonSerialized] public Vector3 m_pos;
     [NonSerialized] public float m_time;
 
-    public RandomEvent Clone()
-    {
-        RandomEvent copy = (RandomEvent)MemberwiseClone();
-        copy.m_time = 0f;
-        return copy;
-    }
+    public RandomEvent Clone() => (RandomEvent)MemberwiseClone();
 }

@@ -4,15 +4,7 @@ using UnityEngine;
 
 public partial class SEMan
 {
-    private readonly Character m_character;
-    private readonly ZNetView m_nview;
     private readonly List<StatusEffect> m_statusEffects = new List<StatusEffect>();
-
-    public SEMan(Character character, ZNetView nview)
-    {
-        m_character = character;
-        m_nview = nview;
-    }
 
     /// <summary>Adds the ObjectDB effect with that name hash, or with resetTime restarts the
     /// one already active. Null when ObjectDB has no such effect.</summary>
@@ -38,7 +30,6 @@ public partial class SEMan
             return active;
         }
         StatusEffect copy = statusEffect.Clone();
-        copy.Setup(m_character);
         m_statusEffects.Add(copy);
         return copy;
     }
@@ -49,8 +40,6 @@ public partial class SEMan
             if (se && se.NameHash() == nameHash) return se;
         return null;
     }
-
-    public bool HaveStatusEffect(int nameHash) => GetStatusEffect(nameHash) != null;
 
     public List<StatusEffect> GetStatusEffects() => m_statusEffects;
 

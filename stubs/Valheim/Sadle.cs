@@ -13,8 +13,6 @@ public partial class Sadle : MonoBehaviour
         m_character = GetComponent<Character>();
     }
 
-    public Character GetCharacter() => m_character;
-
     public Vector3 GetAttachPoint() => transform.TransformPoint(m_attachOffset);
 
     public bool Interact(Humanoid user, bool repeat, bool alt)

@@ -48,7 +48,6 @@ public partial class Ship : MonoBehaviour
     private void Update()
     {
         if (!m_controller || m_controller != Player.m_localPlayer) return;
-        // W steps Back → Stop → Slow → Half → Full, S the other way.
         int step = ZInput.GetButtonDown("Forward") ? 1 : ZInput.GetButtonDown("Backward") ? -1 : 0;
         if (step != 0) m_speed = Order[Mathf.Clamp(System.Array.IndexOf(Order, m_speed) + step, 0, Order.Length - 1)];
         m_rudderValue = ZInput.GetButton("Left") ? 1f : ZInput.GetButton("Right") ? -1f : 0f;
@@ -125,7 +124,6 @@ public partial class Ship : MonoBehaviour
         return true;
     }
 
-    /// <summary>The ship that player steers, or null.</summary>
     public static Ship GetShipControlledBy(Player player)
     {
         if (!player) return null;

@@ -34,8 +34,6 @@ public partial class Skills : MonoBehaviour
     public partial class SkillDef
     {
         public SkillType m_skill = SkillType.None;
-        public string m_description = "";
-        public Sprite m_icon;
         /// <summary>Accumulator gained per raise at factor 1 and gain rate 1.</summary>
         public float m_increseStep = 1f;
     }
@@ -64,8 +62,6 @@ public partial class Skills : MonoBehaviour
 
         /// <summary>Accumulator needed for the next whole level: floor(level + 1)^1.5 / 2 + 1/2.</summary>
         public float GetNextLevelRequirement() => Mathf.Pow(Mathf.Floor(m_level + 1f), 1.5f) * 0.5f + 0.5f;
-
-        public float GetLevelPercentage() => m_level >= 100f ? 0f : Mathf.Clamp01(m_accumulator / GetNextLevelRequirement());
     }
 
     /// <summary>The skills this character can learn; the host fills it.</summary>
@@ -103,8 +99,6 @@ public partial class Skills : MonoBehaviour
         Skill skill = GetSkill(skillType);
         return skill != null ? skill.m_level : 0f;
     }
-
-    public float GetSkillFactor(SkillType skillType) => Mathf.Clamp01(GetSkillLevel(skillType) / 100f);
 
     public List<Skill> GetSkillList() => new List<Skill>(m_skillData.Values);
 

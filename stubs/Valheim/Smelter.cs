@@ -12,7 +12,6 @@ public partial class Smelter : MonoBehaviour
         public ItemDrop m_to;
     }
 
-    public string m_name = "Smelter";
     public ItemDrop m_fuelItem;
     public int m_maxOre = 10;
     public int m_maxFuel = 20;

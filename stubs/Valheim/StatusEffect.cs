@@ -5,8 +5,6 @@ public partial class StatusEffect : ScriptableObject
 {
     /// <summary>Display name ("$token" localized).</summary>
     public string m_name = "";
-    public string m_tooltip = "";
-    public Sprite m_icon;
     /// <summary>Seconds the effect lasts; 0 lasts until it is removed.</summary>
     public float m_ttl;
     /// <summary>Seconds a guardian power must rest after use.</summary>
@@ -15,16 +13,9 @@ public partial class StatusEffect : ScriptableObject
     public float m_staminaRegenMultiplier = 1f;
 
     protected float m_time;
-    protected Character m_character;
 
     /// <summary>The stable hash of the prefab (asset) name, the key ObjectDB and SEMan use.</summary>
     public int NameHash() => name.GetStableHashCode();
-
-    public virtual void Setup(Character character)
-    {
-        m_character = character;
-        m_time = 0f;
-    }
 
     public virtual void UpdateStatusEffect(float dt)
     {
@@ -36,8 +27,6 @@ public partial class StatusEffect : ScriptableObject
     public bool IsDone() => m_ttl > 0f && m_time >= m_ttl;
 
     public float GetRemaningTime() => m_ttl > 0f ? Mathf.Max(0f, m_ttl - m_time) : 0f;
-
-    public Character GetCharacter() => m_character;
 
     /// <summary>A live copy for one character, keeping the asset's name.</summary>
     public StatusEffect Clone()

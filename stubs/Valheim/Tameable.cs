@@ -59,7 +59,7 @@ public partial class Tameable : MonoBehaviour
         if (local && Vector3.Distance(local.transform.position, transform.position) < 30f) local.Message(MessageHud.MessageType.Center, GetHoverName() + " has been tamed");
     }
 
-    public string GetHoverName() => m_character ? (Localization.instance != null ? Localization.instance.Localize(m_character.m_name) : m_character.m_name) : "";
+    public string GetHoverName() => m_character ? Localization.instance.Localize(m_character.m_name) : "";
 
     /// <summary>Use on a tame creature: ride it when saddled, else pet it.</summary>
     public bool Interact(Humanoid user, bool hold, bool alt)

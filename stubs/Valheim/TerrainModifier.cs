@@ -17,8 +17,6 @@ public partial class TerrainModifier : MonoBehaviour
 
     /// <summary>Set on modifiers a player's tool made.</summary>
     public bool m_playerModifiction;
-    public PaintType m_paintType = PaintType.Dirt;
-    public float m_paintRadius = 2f;
 
     private void Awake()
     {

@@ -49,8 +49,6 @@ public partial class TerrainOp : MonoBehaviour
             TerrainComp comp = map.GetAndCreateTerrainCompiler();
             if (comp) comp.ApplyOperation(this);
         }
-        ZNetView view = GetComponent<ZNetView>();
-        if (view && view.IsValid()) view.Destroy();
-        else Destroy(gameObject);
+        ZNetScene.Remove(gameObject);
     }
 }

@@ -27,6 +27,6 @@ public partial class TimedDestruction : MonoBehaviour
         m_elapsed += Time.deltaTime;
         if (m_elapsed < m_timeout) return;
         m_triggered = false;
-        Destructible.Remove(gameObject);
+        ZNetScene.Remove(gameObject);
     }
 }

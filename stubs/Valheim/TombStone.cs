@@ -44,11 +44,7 @@ public partial class TombStone : MonoBehaviour
         if (inventory == null) return false;
         foreach (ItemDrop.ItemData item in inventory.GetAllItems().ToArray())
             player.GetInventory().MoveItemToThis(inventory, item);
-        if (inventory.NrOfItems() == 0)
-        {
-            if (ZNetScene.instance) ZNetScene.instance.Destroy(gameObject);
-            else Destroy(gameObject);
-        }
+        if (inventory.NrOfItems() == 0) ZNetScene.Remove(gameObject);
         return true;
     }
 }

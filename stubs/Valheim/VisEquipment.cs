@@ -55,9 +55,6 @@ public partial class VisEquipment : MonoBehaviour
     public void SetShoulderItem(string name) => Set(ref m_shoulderItem, ref m_shoulderItemInstance, transform, name);
     public void SetUtilityItem(string name) => Set(ref m_utilityItem, ref m_utilityItemInstance, transform, name);
 
-    public GameObject GetRightItemInstance() => m_rightItemInstance;
-    public GameObject GetLeftItemInstance() => m_leftItemInstance;
-
     /// <summary>Replaces a slot's item object with a new child named after the item (none for "").</summary>
     private static void Set(ref string current, ref GameObject instance, Transform attach, string name)
     {

@@ -50,10 +50,7 @@ public partial class WearNTear : MonoBehaviour
     /// <summary>Lowers health; true when the piece broke.</summary>
     public bool ApplyDamage(float damage)
     {
-        if (m_destroyed || damage <= 0f || !m_nview || !m_nview.IsValid()) return false;
-        float health = GetHealth() - damage;
-        m_nview.GetZDO().Set(ZDOVars.s_health, health);
-        if (health > 0f) return false;
+        if (m_destroyed || !Destructible.Hurt(m_nview, m_health, damage)) return false;
         Break();
         return true;
     }
@@ -80,6 +77,6 @@ public partial class WearNTear : MonoBehaviour
         if (m_piece) m_piece.DropResources();
         DropOnDestroyed drops = GetComponent<DropOnDestroyed>();
         if (drops) drops.OnDestroyed();
-        Destructible.Remove(gameObject);
+        ZNetScene.Remove(gameObject);
     }
 }

@@ -10,7 +10,6 @@ public partial class ZDO
 
     public ZDOID m_uid;
     long m_owner;
-    int m_prefab;
     bool m_valid = true;
     Vector3 m_position;
     Quaternion m_rotation = Quaternion.identity;
@@ -20,10 +19,9 @@ public partial class ZDO
     readonly Dictionary<int, string> m_strings = new Dictionary<int, string>();
     readonly Dictionary<int, Vector3> m_vectors = new Dictionary<int, Vector3>();
 
-    public ZDO(ZDOID uid, int prefab, long owner, Vector3 position, Quaternion rotation)
+    public ZDO(ZDOID uid, long owner, Vector3 position, Quaternion rotation)
     {
         m_uid = uid;
-        m_prefab = prefab;
         m_owner = owner;
         m_position = position;
         m_rotation = rotation;
@@ -34,7 +32,6 @@ public partial class ZDO
 
     public bool IsValid() => m_valid;
     internal void Invalidate() => m_valid = false;
-    public int GetPrefab() => m_prefab;
     public long GetOwner() => m_owner;
     public void SetOwner(long uid) => m_owner = uid;
     public bool IsOwner() => m_owner == LocalUID;

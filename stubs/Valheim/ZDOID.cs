@@ -3,8 +3,6 @@ using System;
 
 public partial struct ZDOID : IEquatable<ZDOID>
 {
-    public static readonly ZDOID None = new ZDOID(0L, 0u);
-
     public long UserID;
     public uint ID;
 
@@ -19,7 +17,5 @@ public partial struct ZDOID : IEquatable<ZDOID>
     public bool Equals(ZDOID other) => UserID == other.UserID && ID == other.ID;
     public override bool Equals(object obj) => obj is ZDOID other && Equals(other);
     public override int GetHashCode() => HashCode.Combine(UserID, ID);
-    public static bool operator ==(ZDOID a, ZDOID b) => a.Equals(b);
-    public static bool operator !=(ZDOID a, ZDOID b) => !a.Equals(b);
     public override string ToString() => UserID + ":" + ID;
 }

@@ -32,14 +32,9 @@ public partial class ZInput
         return map;
     }
 
-    /// <summary>Binds a button name to a key.</summary>
-    public static void SetButton(string name, KeyCode key) => s_buttons[name] = key;
-
     public static bool GetButton(string name) => s_buttons.TryGetValue(name, out KeyCode key) && Input.GetKey(key);
 
     public static bool GetButtonDown(string name) => s_buttons.TryGetValue(name, out KeyCode key) && Input.GetKeyDown(key);
-
-    public static bool GetButtonUp(string name) => s_buttons.TryGetValue(name, out KeyCode key) && Input.GetKeyUp(key);
 
     /// <summary>Seconds the button has been held, counted from the first time it was asked about
     /// while down; 0 when it is up.</summary>
@@ -55,8 +50,4 @@ public partial class ZInput
     }
 
     public static bool GetKey(KeyCode key, bool logWarning = true) => Input.GetKey(key);
-
-    public static bool GetKeyDown(KeyCode key, bool logWarning = true) => Input.GetKeyDown(key);
-
-    public static bool GetKeyUp(KeyCode key, bool logWarning = true) => Input.GetKeyUp(key);
 }

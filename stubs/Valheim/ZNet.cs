@@ -32,8 +32,6 @@ public partial class ZNet : MonoBehaviour
     public bool IsServer() => m_isServer;
     public string GetWorldName() => m_worldName;
     public long GetUID() => m_uid;
-    /// <summary>World time as a date, counted from year 1, so Ticks grow with world seconds.</summary>
-    public DateTime GetTime() => new DateTime((long)(m_netTime * TimeSpan.TicksPerSecond));
 
     /// <summary>The world clock for callers that may run without a ZNet (then game time).</summary>
     internal static double Now => instance ? instance.m_netTime : Time.time;

@@ -59,6 +59,13 @@ public partial class ZNetScene : MonoBehaviour
         Object.Destroy(go);
     }
 
+    /// <summary>Destroys go through the scene (with its ZDO) when there is one.</summary>
+    internal static void Remove(GameObject go)
+    {
+        if (instance) instance.Destroy(go);
+        else Object.Destroy(go);
+    }
+
     public GameObject FindInstance(ZDOID id)
     {
         return m_zdos.TryGetValue(id, out ZDO zdo) && m_instances.TryGetValue(zdo, out ZNetView view) && view ? view.gameObject : null;
@@ -67,8 +74,7 @@ public partial class ZNetScene : MonoBehaviour
     internal ZDO CreateZDO(ZNetView view)
     {
         Transform t = view.transform;
-        var zdo = new ZDO(new ZDOID(ZDO.LocalUID, ++m_nextId), StringExtensionMethods.GetStableHashCode(PrefabName(view.gameObject.name)),
-            ZDO.LocalUID, t.position, t.rotation);
+        var zdo = new ZDO(new ZDOID(ZDO.LocalUID, ++m_nextId), ZDO.LocalUID, t.position, t.rotation);
         m_instances[zdo] = view;
         m_zdos[zdo.m_uid] = zdo;
         return zdo;

@@ -6,7 +6,6 @@ public partial class ZNetView : MonoBehaviour
     /// <summary>While set, Awake creates no ZDO (templates and local-only copies).</summary>
     public static bool m_forceDisableInit;
 
-    public bool m_persistent = true;
     public bool m_syncInitialScale;
 
     private ZDO m_zdo;
@@ -75,12 +74,7 @@ public partial class ZNetView : MonoBehaviour
         if (IsValid() && !m_zdo.IsOwner()) m_zdo.SetOwner(ZDO.LocalUID);
     }
 
-    /// <summary>Destroys the object and its ZDO.</summary>
-    public void Destroy()
-    {
-        if (ZNetScene.instance) ZNetScene.instance.Destroy(gameObject);
-        else Object.Destroy(gameObject);
-    }
+    public void Destroy() => ZNetScene.Remove(gameObject);
 
     public void SetLocalScale(Vector3 scale)
     {
@@ -88,7 +82,6 @@ public partial class ZNetView : MonoBehaviour
         if (IsValid() && m_zdo.IsOwner()) m_zdo.Set(ZDOVars.s_scaleHash, scale);
     }
 
-    /// <summary>Applies the scale stored in the ZDO to the transform.</summary>
     private void SyncScale()
     {
         if (!IsValid()) return;

@@ -22,29 +22,19 @@ public partial class ZPackage
         m_stream.Position = 0;
     }
 
-    public ZPackage(string base64) : this(string.IsNullOrEmpty(base64) ? Array.Empty<byte>() : Convert.FromBase64String(base64)) { }
-
     public void Write(int value) => m_writer.Write(value);
     public void Write(long value) => m_writer.Write(value);
     public void Write(float value) => m_writer.Write(value);
     public void Write(bool value) => m_writer.Write(value);
     public void Write(string value) => m_writer.Write(value ?? "");
-    public void Write(Vector3 value) { m_writer.Write(value.x); m_writer.Write(value.y); m_writer.Write(value.z); }
     public void Write(Vector2i value) { m_writer.Write(value.x); m_writer.Write(value.y); }
-    public void Write(byte[] value) { m_writer.Write(value.Length); m_writer.Write(value); }
 
     public int ReadInt() => m_reader.ReadInt32();
     public long ReadLong() => m_reader.ReadInt64();
     public float ReadSingle() => m_reader.ReadSingle();
     public bool ReadBool() => m_reader.ReadBoolean();
     public string ReadString() => m_reader.ReadString();
-    public Vector3 ReadVector3() => new Vector3(m_reader.ReadSingle(), m_reader.ReadSingle(), m_reader.ReadSingle());
     public Vector2i ReadVector2i() => new Vector2i(m_reader.ReadInt32(), m_reader.ReadInt32());
-    public byte[] ReadByteArray() => m_reader.ReadBytes(m_reader.ReadInt32());
 
-    public int Size() => (int)m_stream.Length;
-    public int GetPos() => (int)m_stream.Position;
-    public void SetPos(int pos) => m_stream.Position = pos;
     public byte[] GetArray() => m_stream.ToArray();
-    public string GetBase64() => Convert.ToBase64String(GetArray());
 }

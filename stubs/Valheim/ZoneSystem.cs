@@ -10,14 +10,11 @@ public partial class ZoneSystem : MonoBehaviour
     {
         public bool m_enable = true;
         public string m_prefabName = "";
-        public GameObject m_prefab;
     }
 
     [Serializable]
     public partial class ZoneVegetation
     {
-        public string m_name = "";
-        public bool m_enable = true;
         public GameObject m_prefab;
     }
 

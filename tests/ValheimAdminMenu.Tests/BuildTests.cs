@@ -5,13 +5,6 @@ namespace ValheimAdminMenu.Tests
 {
     public sealed class BuildTests
     {
-        static TestHost OpenBuild(string sub)
-        {
-            var host = TestHost.Start();
-            host.Run("key Insert", "click Build", "click " + sub, "frames 1");
-            return host;
-        }
-
         static int Count(Inventory inv, string prefab) => inv.GetAllItems().Where(i => i.m_dropPrefab.name == prefab).Sum(i => i.m_stack);
 
         /// <summary>Closes the menu, opens the workbench and crafts a club there.</summary>
@@ -24,7 +17,7 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void FreeCraftMakesARecipeFromAnEmptyBag()
         {
-            using var host = OpenBuild("Crafting");
+            using var host = TestHost.Open("Build", "Crafting");
             host.ClickRow("Free crafting");
             host.Session.LocalPlayer.GetInventory().GetAllItems().RemoveAll(i => !i.m_equipped);
             Assert.Contains("Club \"Club\" x1 q1", CraftClub(host));
@@ -33,7 +26,7 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void ItemMagnetPullsDropsToThePlayer()
         {
-            using var host = OpenBuild("Loot");
+            using var host = TestHost.Open("Build", "Loot");
             host.ClickRow("Item magnet");
             host.Run("key Insert", "frames 40");
             Assert.Contains("Club \"Club\" x1 q2 dur 100/150 {rune=fire}", host.Run("state"));
@@ -42,7 +35,7 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void CraftFromChestsTakesTheChestOnlyForWhatTheBagLacks()
         {
-            using var host = OpenBuild("Crafting");
+            using var host = TestHost.Open("Build", "Crafting");
             host.ClickRow("Craft from chests");
             Inventory bag = host.Session.LocalPlayer.GetInventory(), chest = host.Session.World.Named["Chest"].GetComponent<Container>().GetInventory();
             CraftClub(host);
@@ -55,19 +48,18 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void DepositSkipsEquippedItemsAndWithdrawMatchesTheSearch()
         {
-            using var host = OpenBuild("Loot");
+            using var host = TestHost.Open("Build", "Loot");
             Inventory bag = host.Session.LocalPlayer.GetInventory();
-            Assert.Contains("Deposited 143 items (20 stacks) into 3 chest(s) within 15 m; skipped 4.", host.ClickRow("Deposit to nearby") + host.Run("screen"));
+            Assert.Contains("Deposited 143 items (20 stacks) into 3 chest(s) within 15 m; skipped 4.", host.ClickRow("Deposit to nearby"));
             Assert.True(bag.GetAllItems().All(i => i.m_equipped) && bag.NrOfItems() == 4);
             host.SetRow("Withdraw only items matching", "wood");
-            Assert.Contains("Withdrew 70 items (2 stacks) from 3 chest(s) within 15 m matching \"wood\".", host.ClickRow("Withdraw from nearby") + host.Run("screen"));
-            host.SetRow("Withdraw only items matching", "\"\"");
+            Assert.Contains("Withdrew 70 items (2 stacks) from 3 chest(s) within 15 m matching \"wood\".", host.ClickRow("Withdraw from nearby"));
         }
 
         [Fact]
         public void CapacityChangesKeepTheItems()
         {
-            using var host = OpenBuild("Loot");
+            using var host = TestHost.Open("Build", "Loot");
             Inventory bag = host.Session.LocalPlayer.GetInventory(), chest = host.Session.World.Named["Chest"].GetComponent<Container>().GetInventory();
             host.ClickRow("Custom inventory size");
             host.SetRow("Inventory rows", "6");
@@ -81,7 +73,7 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void StackMultiplierScalesTheOriginalSizeAfterAFixedSize()
         {
-            using var host = OpenBuild("Loot");
+            using var host = TestHost.Open("Build", "Loot");
             host.SetRow("Fixed stack size", "1");
             host.SetRow("Stack size multiplier", "2");
             host.SetRow("Fixed stack size", "0");

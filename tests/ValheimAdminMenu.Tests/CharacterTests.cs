@@ -6,13 +6,6 @@ namespace ValheimAdminMenu.Tests
 {
     public sealed class CharacterTests
     {
-        static TestHost Open(string sub)
-        {
-            var host = TestHost.Start();
-            host.Run("key Insert", "click " + sub, "frames 2");
-            return host;
-        }
-
         static string Foods(TestHost host) => host.Run("state").Split('\n').First(l => l.StartsWith("foods:"));
 
         static GameObject Boar(TestHost host) => host.Session.World.Named["Boar2"];
@@ -20,7 +13,7 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void SetSkillLevelOnCombatPage()
         {
-            using var host = Open("Combat");
+            using var host = TestHost.Open("Combat");
             host.SetRow("Skill level", "42");
             host.Run("click Set skill level");
             Assert.Contains("Swords 42", host.Run("state"));
@@ -33,7 +26,7 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void KeepRestedBringsRestedBack()
         {
-            using var host = Open("Survival");
+            using var host = TestHost.Open("Survival");
             host.Run("click Remove all status effects");
             Assert.DoesNotContain("Rested", host.Run("state"));
             host.Run("click Keep rested", "frames 2");
@@ -43,7 +36,7 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void NoFoodDecayHoldsTheTimers()
         {
-            using var host = Open("Food");
+            using var host = TestHost.Open("Food");
             host.Run("click No food decay");
             string before = Foods(host);
             host.Run("frames 100");
@@ -55,7 +48,7 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void InfiniteFoodIsNotUsedUp()
         {
-            using var host = Open("Food");
+            using var host = TestHost.Open("Food");
             host.Session.LocalPlayer.GetFoods().First(f => f.m_name == "Raspberry").m_time = 100f;
             host.Run("click Infinite food", "click Choose food", "frames 2", "click Raspberries", "click Eat food");
             string state = host.Run("state");
@@ -64,9 +57,18 @@ namespace ValheimAdminMenu.Tests
         }
 
         [Fact]
+        public void WalkSpeedMultipliesTheStep()
+        {
+            using var host = TestHost.Open("Movement");
+            host.SetRow("Walk speed", "3");
+            host.Run("key Insert", "hold W", "frames 10", "release W");
+            Assert.Contains("at (0.0, 32.1, 6.6)", host.Run("state"));
+        }
+
+        [Fact]
         public void NoclipFallsThroughTheRoof()
         {
-            using var host = Open("Movement");
+            using var host = TestHost.Open("Movement");
             host.Run("goto -10 36.5 -6", "frames 20");
             Assert.True(host.Session.LocalPlayer.transform.position.y > 35f);
             host.Run("click Noclip", "frames 20");
@@ -78,7 +80,7 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void OneHitKillKillsTheCreatureHit()
         {
-            using var host = Open("Combat");
+            using var host = TestHost.Open("Combat");
             host.Run("click One-hit kill", "key Insert", "goto 1 10.5", "look 1 33 12", "key Mouse0", "frames 3");
             Assert.True(Boar(host) == null);
         }
@@ -86,7 +88,7 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void OneHitKillSparesPlayers()
         {
-            using var host = Open("Combat");
+            using var host = TestHost.Open("Combat");
             host.Run("click One-hit kill");
             var hit = new HitData { m_ignorePVP = true };
             hit.m_damage.m_damage = 1f;
@@ -98,7 +100,7 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void MeleeTargetLockHitsTheCreatureBehind()
         {
-            using var host = Open("Combat");
+            using var host = TestHost.Open("Combat");
             host.Run("click Melee target lock", "key Insert", "goto 1 10.5", "look 1 33 0", "key Mouse0", "frames 3");
             Assert.Equal(45f, Boar(host).GetComponent<Character>().GetHealth());
         }
@@ -106,7 +108,7 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void KeepInventoryLeavesNoTombstone()
         {
-            using var host = Open("Survival");
+            using var host = TestHost.Open("Survival");
             host.Run("click Keep inventory on death", "click Kill yourself", "frames 3");
             Assert.Contains("dead yes", host.Run("state"));
             Assert.Single(Object.FindObjectsByType<TombStone>(FindObjectsSortMode.None));
@@ -116,7 +118,7 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void TeleportToTombstoneThenNoneLeft()
         {
-            using var host = Open("Survival");
+            using var host = TestHost.Open("Survival");
             host.Run("click Teleport to tombstone", "frames 2");
             Assert.Contains("at (-6.0, 33.2, 6.0)", host.Run("state"));
             host.Run("look -6 32.7 6", "key E", "frames 2", "key Insert", "click Survival", "frames 2", "click Teleport to tombstone");
@@ -126,7 +128,7 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void MountAnyCreatureRidesAndFlies()
         {
-            using var host = Open("Movement");
+            using var host = TestHost.Open("Movement");
             host.Run("click Mount any creature", "click Flying mount", "key Insert", "goto 1 10.5", "look 1 33 12", "key E", "hold Space", "frames 20");
             Assert.Contains("riding Boar", host.Run("state"));
             Assert.True(Boar(host).transform.position.y > 40f);
@@ -135,10 +137,10 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void MountNextIsUsedOnce()
         {
-            using var host = Open("Movement");
+            using var host = TestHost.Open("Movement");
             host.Run("click Mount next creature", "key Insert", "goto 1 10.5", "look 1 33 12", "key E", "frames 2");
             Assert.Contains("riding Boar", host.Run("state"));
-            Assert.False(Release250.MountNextArmed);
+            Assert.Contains("toggle \"Mount next creature\" off", host.Run("key Insert", "screen"));
         }
     }
 }

@@ -10,14 +10,6 @@ namespace ValheimAdminMenu.Tests
 
         static int Count(string text, string part) => text.Split('\n').Count(l => l.Contains(part));
 
-        static TestHost OpenItem(string row)
-        {
-            var host = TestHost.Start();
-            host.Run("key Insert", "click Items", "frames 2");
-            Click(host, row);
-            return host;
-        }
-
         static void Kill(TestHost host, string name)
         {
             var hit = new HitData { m_damage = new HitData.DamageTypes { m_damage = 1000f } };
@@ -29,7 +21,7 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void GivesItemsWithQuantityAndQuality()
         {
-            using var host = OpenItem("Wood · Wood");
+            using var host = TestHost.Open("Items", "Wood · Wood");
             host.SetRow("Quantity", "120");
             host.SetRow("Quality (scales", "3");
             Assert.Contains("Added 120/120 Wood.", Click(host, "Spawn item"));
@@ -41,8 +33,7 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void SpawnsCreaturesAtLevel()
         {
-            using var host = TestHost.Start();
-            host.Run("key Insert", "click Entities", "frames 2", "screen", "set 17 boar", "frames 1");
+            using var host = TestHost.Open("Entities");
             Click(host, "E · Boar");
             host.SetRow("Quantity", "3");
             host.SetRow("Creature level", "2");
@@ -54,8 +45,7 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void EditsAndRestoresAnEquippedItem()
         {
-            using var host = TestHost.Start();
-            host.Run("key Insert", "click Equipment", "frames 2");
+            using var host = TestHost.Open("Equipment");
             Click(host, "Choose item");
             Click(host, "Bronze sword");
             host.SetRow("Weight per item", "5");
@@ -71,7 +61,7 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void EditedItemsStayApartFromPlainOnes()
         {
-            using var host = OpenItem("Wood · Wood");
+            using var host = TestHost.Open("Items", "Wood · Wood");
             host.SetRow("Quantity", "5");
             host.ClickRow("No crafter");
             Click(host, "Chest");
@@ -92,7 +82,7 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void DamageMaskReplacesOnlyItsFields()
         {
-            using var host = OpenItem("Antler pickaxe · PickaxeAntler");
+            using var host = TestHost.Open("Items", "Antler pickaxe · PickaxeAntler");
             Click(host, "Edit before spawn");
             host.SetRow("slash", "50");
             host.SetRow("Knockback", "99");
@@ -110,7 +100,7 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void OnKillDropsOnceOrEveryKill()
         {
-            using var host = OpenItem("Honey · Honey");
+            using var host = TestHost.Open("Items", "Honey · Honey");
             Click(host, "On kill");
             Assert.Contains("Queued 1 Honey for the next kill.", Click(host, "Queue item drop"));
             Kill(host, "Boar1");
@@ -124,14 +114,14 @@ namespace ValheimAdminMenu.Tests
             Assert.Equal(3, Count(host.Run("world"), drop));
             Click(host, "Clear queued drops");
             Click(host, "Confirm");
-            Assert.Empty(((Plugin)host.Session.Mod).Phase.OnKillDrops);
+            Kill(host, "Boar3");
+            Assert.Equal(3, Count(host.Run("world"), drop));
         }
 
         [Fact]
         public void InvalidEditsAreRefused()
         {
-            using var host = TestHost.Start();
-            host.Run("key Insert", "click Equipment", "frames 2");
+            using var host = TestHost.Open("Equipment");
             Click(host, "Choose item");
             Click(host, "Bronze sword");
             host.SetRow("Weight per item", "-5");
@@ -139,8 +129,9 @@ namespace ValheimAdminMenu.Tests
             host.SetRow("Weight per item", "3");
             host.SetRow("Quality / refinement", "0");
             Assert.Contains("message: Quality must be between 1 and 99999.", Click(host, "Save item"));
+            Assert.Contains("equipped weight 2 slash 35", host.Run("state"));
+            // The menu checks each field first; the editor still refuses overrides out of range.
             var sword = host.Session.LocalPlayer.GetInventory().GetAllItems().First(i => i.m_dropPrefab.name == "SwordBronze");
-            Assert.Null(ItemEditor.Read(sword));
             Assert.Throws<ArgumentException>(() => ItemEditor.Apply(sword, new ItemEdits { armor = -3f }, 10f, 1));
             sword.m_customData = new() { [SpawnPresets.EditsKey] = "{\"weight\":-7}" };
             Assert.Equal(2f, sword.GetWeight());

@@ -29,16 +29,21 @@ namespace ValheimAdminMenu.Tests
             using var host = TestHost.Start();
             Assert.Contains("(no menu)", host.Run("screen"));
             host.Run("key Insert");
-            Assert.Contains("[3] button \"Character\"", host.Run("screen"));
+            Assert.Contains("button \"Character\"", host.Run("screen"));
             int errors = Debug.Lines.Count(l => l.StartsWith("[Error]"));
             foreach (var (tab, subs) in Tabs)
             {
                 host.Run("click " + tab, "frames 2");
-                foreach (string sub in subs ?? new[] { "" })
+                for (int i = 0; i < (subs?.Length ?? 1); i++)
                 {
-                    if (sub.Length > 0) host.Run("click " + sub, "frames 2");
-                    Assert.True(PageControls(host, subs?.Length ?? 0) > 0, tab + " " + sub + " has no control");
-                    Assert.Contains(tab, host.Run("screen"));
+                    string heading = tab;
+                    if (subs != null)
+                    {
+                        host.ClickRow(tab + "  ·  ", i);
+                        heading += "  ·  " + subs[i];
+                    }
+                    Assert.Contains("\n" + heading + "\n", host.Run("frames 2", "screen"));
+                    Assert.True(PageControls(host, subs?.Length ?? 0) > 0, heading + " has no control");
                 }
             }
             Assert.Equal(errors, Debug.Lines.Count(l => l.StartsWith("[Error]")));
@@ -49,8 +54,8 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void SearchHitOpensItsTab()
         {
-            using var host = TestHost.Start();
-            host.Run("key Insert", "click Build", "frames 2", "screen", "set 1 god", "frames 2");
+            using var host = TestHost.Open("Build");
+            host.SetRow("Search the menu", "god");
             host.Run("click God mode", "frames 2");
             string screen = host.Run("screen");
             Assert.Contains("Character  ·  Combat", screen);
@@ -60,8 +65,8 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void HoveredRowShowsItsTooltip()
         {
-            using var host = TestHost.Start();
-            host.Run("key Insert", "click Settings", "frames 2", "screen", "hover Tooltips", "frames 15");
+            using var host = TestHost.Open("Settings");
+            host.Run("screen", "hover Tooltips", "frames 15");
             string help = L.T("settings.tooltips.help");
             Assert.Contains(help.Substring(0, 20), host.Run("screen"));
         }
@@ -78,10 +83,8 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void FailingActionReportsOnTheStatusLine()
         {
-            using var host = TestHost.Start();
-            host.Run("key Insert", "click Teleport", "frames 2");
-            host.ClickRow("Move to marker");
-            string screen = host.Run("screen");
+            using var host = TestHost.Open("Teleport");
+            string screen = host.ClickRow("Move to marker");
             Assert.Contains("Choose a map marker first.", screen.Substring(0, screen.IndexOf("message:")));
         }
     }

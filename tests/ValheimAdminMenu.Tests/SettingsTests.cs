@@ -59,18 +59,14 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void LocaleFileOverridesAKeyAndAMissingKeyFallsBackToEnglish()
         {
-            using var host = TestHost.Start();
-            host.Run("key Insert", "click Settings", "frames 2");
+            using var host = TestHost.Open("Settings");
             host.ClickRow("Locale files");
             host.Run("click Auto (English)", "click Deutsch", "frames 2");
-            string dir = Path.Combine(host.DataDir, "ValheimAdminMenu", "locales"), de = Path.Combine(dir, "de.json");
+            string de = Path.Combine(host.DataDir, "ValheimAdminMenu", "locales", "de.json");
             string text = File.ReadAllText(de).Replace("\"Tooltips\"", "\"Kurzinfos\"").Replace("\"Hotkeys\"", "\"Tasten\"")
                 .Replace("\"settings.block_inputs\":", "\"gone\":");
             File.WriteAllText(de, text);
-            host.ClickRow("Edited locale files");
-            string screen = host.Run("screen");
-            Directory.Delete(dir, true);
-            L.Reload();
+            string screen = host.ClickRow("Edited locale files");
             Assert.Contains("button \"Tasten\"", screen);
             Assert.Contains("toggle \"Kurzinfos\"", screen);
             Assert.Contains("toggle \"Block game input\"", screen);
@@ -92,8 +88,7 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void CheatFlagIsCleared()
         {
-            using var host = TestHost.Start();
-            host.Run("key Insert", "click God mode");
+            using var host = TestHost.Open("God mode");
             Assert.Contains("cheated yes", host.Run("state"));
             host.Run("click Settings", "frames 2");
             host.ClickRow("Cheat flag");

@@ -9,29 +9,20 @@ namespace ValheimAdminMenu.Tests
     {
         static string[] Overlay(TestHost host) => host.Run("screen").Split('\n').Where(l => l.StartsWith("overlay ")).ToArray();
 
-        static void Esp(TestHost host)
-        {
-            host.Run("key Insert", "click ESP", "frames 2", "click Enable ESP");
-        }
-
         static void Vfx(TestHost host, string effect, string place, string attach, string seconds)
         {
             host.Run("click " + effect, "frames 1");
             host.SetRow("Duration (s)", seconds);
-            // After the duration row: scale, replay, gameplay, placement, attach, spawn.
-            host.ClickRow("Duration (s)", 4);
+            host.ClickRow("World placement");
             host.Run("click " + place);
-            host.ClickRow("Duration (s)", 5);
-            host.Run("click " + attach);
-            host.ClickRow("Duration (s)", 6);
-            host.Run("frames 2");
+            host.ClickRow("Attach to");
+            host.Run("click " + attach, "click Spawn / attach", "frames 2");
         }
 
         [Fact]
         public void CameraTabHidesHudScalesTheViewFliesFreeAndZoomsTheMap()
         {
-            using var host = TestHost.Start();
-            host.Run("key Insert", "click Camera", "frames 2", "click Hide HUD", "click Freecam (free-fly)");
+            using var host = TestHost.Open("Camera", "Hide HUD", "Freecam (free-fly)");
             host.SetRow("Field of view scale", "1.5");
             host.SetRow("Max camera distance", "2");
             host.Run("click Minimap zoom control");
@@ -62,10 +53,9 @@ namespace ValheimAdminMenu.Tests
         public void EspLabelsNearbyThingsAndAHiddenPrefabStaysHiddenAfterRestart()
         {
             string dir;
-            using (var host = TestHost.Start())
+            using (var host = TestHost.Open("ESP", "Enable ESP"))
             {
                 dir = host.DataDir;
-                Esp(host);
                 host.Run("click Containers", "key Insert", "frames 12");
                 var labels = Overlay(host);
                 foreach (string label in new[] { "Chest  4  4m", "Ragnar's tombstone  8m", "Boar  10m", "Greyling  18m", "Tin ore  18m" })
@@ -86,8 +76,8 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void VfxSpawnsAtTheCrosshairAttachesToTheWeaponAndClearsAll()
         {
-            using var host = TestHost.Start();
-            host.Run("key Insert", "click VFX", "frames 2", "look 2 32 10");
+            using var host = TestHost.Open("VFX");
+            host.Run("look 2 32 10");
             Vfx(host, "vfx_fire", "At crosshair", "World spawn (no attach)", "12");
             Assert.Contains("effects: vfx_fire (1.9, 32.1, 9.5)\n", host.Run("world"));
             Vfx(host, "fx_smoke", "At crosshair", "Equipped weapon", "12");
@@ -100,8 +90,7 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void FilterSearchMatchesNameIdAndTags()
         {
-            using var host = TestHost.Start();
-            host.Run("key Insert", "click ESP", "frames 2", "click Filters", "frames 2");
+            using var host = TestHost.Open("ESP", "Filters");
             host.SetRow("Category", "player", 1);
             Assert.Contains("Hide Human (Player)", host.Run("screen"));
             host.Run("click Players", "click Creatures", "frames 2");
@@ -118,8 +107,7 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void LabelsTakeTheirKindsColourAndStopAtTheLimit()
         {
-            using var host = TestHost.Start();
-            Esp(host);
+            using var host = TestHost.Open("ESP", "Enable ESP");
             host.SetRow("Creatures red", "0");
             host.SetRow("Maximum labels", "2");
             host.Run("key Insert", "frames 12");
@@ -131,8 +119,7 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void WorldVfxExpiresAndClearLastTakesTheNewest()
         {
-            using var host = TestHost.Start();
-            host.Run("key Insert", "click VFX", "frames 2");
+            using var host = TestHost.Open("VFX");
             Vfx(host, "vfx_fire", "At player", "World spawn (no attach)", "1");
             Assert.Contains("effects: vfx_fire", host.Run("world"));
             host.Run("frames 25");
@@ -144,8 +131,7 @@ namespace ValheimAdminMenu.Tests
             host.Run("frames 1");
             Assert.Contains("effects: vfx_fire (0.0, 33.1, 0.0)\n", host.Run("world"));
             host.ClickRow("Last world VFX");
-            host.ClickRow("Last world VFX");
-            Assert.Contains("message: " + L.T("ui.no_world_vfx_to_clear"), host.Run("screen"));
+            Assert.Contains("message: " + L.T("ui.no_world_vfx_to_clear"), host.ClickRow("Last world VFX"));
             Assert.Contains("effects: \n", host.Run("world"));
         }
     }

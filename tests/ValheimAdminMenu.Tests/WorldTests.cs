@@ -6,20 +6,12 @@ namespace ValheimAdminMenu.Tests
 {
     public sealed class WorldTests
     {
-        static TestHost Open(params string[] clicks)
-        {
-            var host = TestHost.Start();
-            host.Run("key Insert");
-            foreach (string c in clicks) host.Run("click " + c, "frames 2");
-            return host;
-        }
-
         static string Line(string text, string key) => text.Split('\n').First(l => l.Contains(key));
 
         [Fact]
         public void FarmingPlantsGrowsFeedsHealsAndBreeds()
         {
-            using var host = Open("Farming", "Plant everything");
+            using var host = TestHost.Open("Farming", "Plant everything");
             host.Run("frames 45", "key Insert", "key Alpha4", "frames 2");
             Player player = host.Session.LocalPlayer;
             var cultivator = player.GetInventory().GetAllItems().First(i => i.m_dropPrefab.name == "Cultivator").m_shared.m_buildPieces;
@@ -39,13 +31,13 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void EnvironmentSetsDayWeatherGatesAndLocations()
         {
-            using var host = Open("World", "Always day");
+            using var host = TestHost.Open("World", "Always day");
             Assert.Contains("12:00 (0.50, day)", host.Run("world"));
             host.Run("click Choose weather", "click ThunderStorm", "click Apply", "frames 6");
             Assert.Contains("(0.35, day), weather ThunderStorm", host.Run("world"));
             Assert.Contains("toggle \"Always day\" off", host.Run("screen"));
             host.Run("click Dungeon gates open", "click Unlock all");
-            Assert.Contains("Discovered", host.Run("screen"));
+            Assert.Contains("message: Discovered 22 entries (9 recipes/pieces, 11 materials, 2 stations).", host.Run("screen"));
             Assert.True(host.Session.LocalPlayer.GetInventory().HaveItem("CryptKey"));
             host.Run("click Choose location", "click (ForgeOfPotential)");
             host.ClickRow("Selected location", 1);
@@ -55,7 +47,7 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void CreaturesWithinTheRadiusAreKilled()
         {
-            using var host = Open("World", "Creatures");
+            using var host = TestHost.Open("World", "Creatures");
             host.SetRow("World radius", "20");
             host.Run("click Kill", "click Confirm", "frames 2");
             string world = host.Run("world");
@@ -69,7 +61,7 @@ namespace ValheimAdminMenu.Tests
         public void EventsStartStopAndRaidsWait()
         {
             RandEventSystem raids;
-            using var host = Open("Events", "Never get raided");
+            using var host = TestHost.Open("Events", "Never get raided");
             raids = RandEventSystem.instance;
             raids.m_eventIntervalMin = 0.5f;
             raids.m_eventChance = 100f;
@@ -86,9 +78,8 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void TeleportToBookmarkPingAndMoveAnotherPlayer()
         {
-            using var host = Open("Teleport");
-            host.ClickRow("Current position");
-            Assert.Contains("Enter a bookmark name.", host.Run("screen"));
+            using var host = TestHost.Open("Teleport");
+            Assert.Contains("Enter a bookmark name.", host.ClickRow("Current position"));
             host.SetRow("Bookmark name", "Camp");
             host.Run("goto 4 5", "click Add", "goto -20 -20");
             host.SetRow("Bookmark name", "x");
@@ -106,24 +97,31 @@ namespace ValheimAdminMenu.Tests
         }
 
         [Fact]
-        public void BookmarksArePerWorldAndIgnoreCase()
+        public void BookmarksIgnoreCaseAndArePerWorld()
         {
-            using var host = TestHost.Start();
-            TeleportBookmarks.Add("Gate", new Vector3(1f, 40f, 2f));
-            TeleportBookmarks.Add("GATE", new Vector3(3f, 40f, 4f));
-            Assert.Equal("GATE 3", string.Join(";", TeleportBookmarks.List().Where(e => e.name.ToLower() == "gate").Select(e => e.name + " " + e.x)));
+            using var host = TestHost.Open("Teleport");
+            host.SetRow("Bookmark name", "Gate");
+            host.Run("goto 1 2", "click Add");
+            host.SetRow("Bookmark name", "GATE");
+            host.Run("goto 3 4", "click Add");
+            host.SetRow("Bookmark name", "x");
+            Assert.DoesNotContain("button \"Gate\"", host.Run("click Choose bookmark", "screen"));
+            host.Run("click GATE");
             ZNet.instance.m_worldName = "OtherWorld";
-            Assert.DoesNotContain(TeleportBookmarks.List(), e => e.name == "GATE");
-            Assert.Equal("Choose a bookmark.", Assert.Throws<System.ArgumentException>(() => TeleportBookmarks.Teleport("gate")).Message);
+            Assert.Contains("message: Choose a bookmark.", host.ClickRow("Selected bookmark"));
+            Assert.DoesNotContain("button \"GATE\"", host.Run("click Choose bookmark", "screen"));
             ZNet.instance.m_worldName = Host.World.WorldName;
-            TeleportBookmarks.Remove("gate");
-            Assert.DoesNotContain(TeleportBookmarks.List(), e => e.name == "GATE");
+            host.ClickRow("Selected bookmark");
+            Assert.Contains("at (3.0, 32.0, 4.0)", host.Run("frames 2", "state"));
+            host.Run("key Insert", "click Teleport", "frames 2");
+            host.ClickRow("Selected bookmark", 1);
+            Assert.DoesNotContain("button \"GATE\"", host.Run("click Choose bookmark", "screen"));
         }
 
         [Fact]
         public void NearbyFreezeReachesAtLeastEightMetres()
         {
-            using var host = Open("World", "Creatures", "Freeze AI nearby");
+            using var host = TestHost.Open("World", "Creatures", "Freeze AI nearby");
             host.SetRow("World radius", "1");
             host.Run("goto -8 9", "frames 60");
             Assert.Contains("Greyling (-8.0, 32.8, 16.0)", host.Run("world"));
@@ -134,10 +132,9 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void LocationSearchTimesOutAndTakesOnlyItsAnswer()
         {
-            using var host = Open("Teleport");
+            using var host = TestHost.Open("Teleport");
             host.SetRow("Location name", "Nowhere");
-            host.ClickRow("Nearest location");
-            Assert.Contains("Finding nearest Nowhere.", host.Run("screen"));
+            Assert.Contains("Finding nearest Nowhere.", host.ClickRow("Nearest location"));
             var expansion = Plugin.Instance.Expansion;
             string token = Reflection.Get<string>(expansion, "pendingLocation");
             var answer = Reflection.Method(typeof(Game), "RPC_DiscoverLocationResponse");
@@ -151,6 +148,23 @@ namespace ValheimAdminMenu.Tests
             Assert.DoesNotContain("No location response", host.Run("screen"));
             host.Run("frames 20");
             Assert.Contains("No location response. Try another.", host.Run("screen"));
+        }
+
+        [Fact]
+        public void TerrainRaiseIsUndoneToTheSameHeights()
+        {
+            using var host = TestHost.Open("World", "Terrain");
+            host.Run("goto 20 0");
+            Assert.Contains("Nothing to undo.", host.ClickRow("Last brush stroke"));
+            Assert.Contains("No paste footprint yet. Confirm a paste first.", host.ClickRow("Last paste"));
+            Heightmap map = Heightmap.FindHeightmap(new Vector3(20f, 0f, 0f));
+            float[] Heights() => Enumerable.Range(0, 65 * 65).Select(i => map.GetHeight(i % 65, i / 65)).ToArray();
+            float[] before = Heights();
+            host.ClickRow("Raise terrain");
+            host.Run("screen", "click Confirm");
+            Assert.Contains("ground under player 33.00", host.Run("world"));
+            Assert.Contains("Undid last terrain op (raise)", host.ClickRow("Last brush stroke"));
+            Assert.Equal(before, Heights());
         }
     }
 }

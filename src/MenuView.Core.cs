@@ -385,13 +385,7 @@ namespace ValheimAdminMenu
                     case 9: CameraPage(page); break;
                     case 10:
                         if (sub == 1) EspFiltersPage(page);
-                        else
-                        {
-                            // Both settings pages edit one state; the second adds the help texts and
-                            // the ore marker rows.
-                            Esp(rect);
-                            OverlayPage(page);
-                        }
+                        else OverlayPage(page);
                         break;
                     case HotkeysTab: HotkeysPage(page); break;
                     case SettingsTab: SettingsPage(page); break;

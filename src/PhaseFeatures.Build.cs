@@ -55,7 +55,8 @@ namespace ValheimAdminMenu
     /// <summary>
     /// Loot the local player picks up for the first time comes StackPickupMultiplier times over
     /// (1–10, rounded). An item that was carried before (m_pickedUp, e.g. dropped from a bag)
-    /// keeps its stack, so dropping and picking up again multiplies nothing.
+    /// keeps its stack, so dropping and picking up again multiplies nothing; nor does an item
+    /// that doesn't stack.
     /// </summary>
     [HarmonyPatch(typeof(Humanoid), nameof(Humanoid.Pickup))]
     internal static class StackPickupPatch
@@ -63,7 +64,7 @@ namespace ValheimAdminMenu
         private static void Prefix(Humanoid __instance, GameObject go)
         {
             ItemDrop drop = go ? go.GetComponent<ItemDrop>() : null;
-            if (!drop || drop.m_itemData.m_pickedUp || !Plugin.Instance || __instance != Player.m_localPlayer) return;
+            if (!drop || drop.m_itemData.m_pickedUp || drop.m_itemData.m_shared.m_maxStackSize <= 1 || !Plugin.Instance || __instance != Player.m_localPlayer) return;
             float mult = Mathf.Clamp(Plugin.Instance.Phase.StackPickupMultiplier, 1f, 10f);
             drop.m_itemData.m_stack = Mathf.RoundToInt(drop.m_itemData.m_stack * mult);
         }

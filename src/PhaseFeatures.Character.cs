@@ -127,16 +127,18 @@ namespace ValheimAdminMenu
     }
 
     /// <summary>
-    /// Infinite food: the eaten food stays in the inventory. The stack gets one more before the
-    /// meal takes one, so its slot is never emptied; the old count is put back afterwards.
+    /// Infinite food: the eaten food (not a potion) stays in the inventory. The stack gets one
+    /// more before the consuming call takes one after the meal, so its slot is never emptied;
+    /// the old count is put back afterwards.
     /// </summary>
-    [HarmonyPatch(typeof(Player), "EatFood")]
+    [HarmonyPatch(typeof(Player), "ConsumeItem")]
     internal static class InfiniteFoodPatch
     {
         private static void Prefix(Player __instance, ItemDrop.ItemData item, out int __state)
         {
             __state = 0;
             if (Plugin.Instance?.Phase.InfFood != true || !PhaseFeatures.IsLocal(__instance) || item == null || !__instance.GetInventory().ContainsItem(item)) return;
+            if (item.m_shared.m_food <= 0f && item.m_shared.m_foodStamina <= 0f && item.m_shared.m_foodEitr <= 0f) return;
             __state = item.m_stack++;
         }
 

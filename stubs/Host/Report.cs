@@ -168,6 +168,7 @@ public static class Report
                 case ItemDrop d: parts.Add("item " + Item(d.m_itemData)); break;
                 case Ship s: parts.Add("ship sail " + s.GetSpeedSetting() + " rudder " + N(s.GetRudderValue()) + " speed " + N(s.GetComponent<Rigidbody>().linearVelocity.magnitude, "0.00")); break;
                 case Vagon v: parts.Add(v.IsAttached() ? "cart attached" : "cart loose"); break;
+                case Door d: parts.Add("door " + (d.IsOpen() ? "open" : "closed") + (d.m_keyItem ? ", key " + d.m_keyItem.name : "")); break;
             }
         if (go.transform.localScale != Vector3.one) parts.Add("scale " + go.transform.localScale.ToString("0.##"));
         if (zdo != null)

@@ -104,7 +104,7 @@ public sealed class World
             ("msg_cantremovenow", "Can't remove that now"), ("msg_invalidplacement", "Invalid placement"), ("msg_missingrequirement", "Missing requirements"),
             ("msg_staminarequired", "Not enough stamina"), ("msg_eitrrequired", "Not enough eitr"), ("msg_outof", "Out of"), ("inventory_full", "Inventory full"),
             ("hud_death", "Death"), ("msg_noteleport", "You can't teleport with that"), ("msg_stationneedroof", "The station needs a roof"), ("ammo_arrows", "arrows"), ("location_start", "Start temple"),
-            ("msg_doesnotneedrepair", "Doesn't need repair") })
+            ("msg_doesnotneedrepair", "Doesn't need repair"), ("msg_door_needkey", "You need") })
             Token(key, text);
     }
 
@@ -247,6 +247,7 @@ public sealed class World
             Item(name, text, Type.Material, stack, weight);
         foreach (string metal in new[] { "CopperOre", "TinOre", "Copper", "Tin", "Bronze" }) items[metal].m_itemData.m_shared.m_teleportable = false;
         Item("TrophyBoar", "Boar trophy", Type.Trophy, 20, 2f);
+        Item("CryptKey", "Crypt key", Type.Misc);
         foreach (var (name, text, health, stamina, burn) in new[] { ("Honey", "Honey", 8f, 35f, 900f), ("Raspberry", "Raspberries", 7f, 20f, 600f),
             ("CookedMeat", "Cooked boar meat", 30f, 10f, 1200f), ("Carrot", "Carrot", 10f, 32f, 900f) })
         {
@@ -261,7 +262,7 @@ public sealed class World
     Piece.Requirement[] Cost((string item, int amount)[] cost) =>
         cost.Select(c => new Piece.Requirement { m_resItem = items[c.item], m_amount = c.amount, m_amountPerLevel = c.amount }).ToArray();
 
-    /// <summary>A building piece (with WearNTear when health is given) and its component T.</summary>
+    /// <summary>A building piece (with WearNTear when health is given; wooden ones wear while wet) and its component T.</summary>
     T Build<T>(string name, string text, Piece.PieceCategory category, Vector3 size, CraftingStation station, float health, params (string, int)[] cost) where T : Component
     {
         var go = Prefab(name, "piece");
@@ -271,7 +272,12 @@ public sealed class World
         piece.m_category = category;
         piece.m_craftingStation = station;
         piece.m_resources = Cost(cost);
-        if (health > 0f) go.AddComponent<WearNTear>().m_health = health;
+        if (health > 0f)
+        {
+            var wear = go.AddComponent<WearNTear>();
+            wear.m_health = health;
+            wear.m_noRoofWear = !name.StartsWith("wood_");
+        }
         return typeof(T) == typeof(Piece) ? (T)(Component)piece : go.AddComponent<T>();
     }
 
@@ -313,7 +319,7 @@ public sealed class World
         const Piece.PieceCategory build = Piece.PieceCategory.Building, craft = Piece.PieceCategory.Crafting;
         var workbench = Station("piece_workbench", "Workbench", null, 400f, false, ("Wood", 10));
         var forge = Station("forge", "Forge", workbench, 1000f, false, ("Stone", 4), ("Coal", 4), ("Wood", 10), ("Copper", 6));
-        Station("piece_upgradestation", "Forge of Potential", null, 0f, true);
+        var upgrader = Station("piece_upgradestation", "Forge of Potential", null, 0f, true);
         Build<Piece>("wood_floor", "Wood floor", build, new Vector3(4f, 0.2f, 4f), workbench, 400f, ("Wood", 2));
         Build<Piece>("wood_wall", "Wood wall", build, new Vector3(4f, 3f, 0.2f), workbench, 400f, ("Wood", 2));
         Build<Piece>("wood_roof", "Wood roof", build, new Vector3(4f, 0.2f, 4f), workbench, 400f, ("Wood", 2));
@@ -349,6 +355,12 @@ public sealed class World
         Recipe("ArrowWood", 20, workbench, ("Wood", 8), ("Flint", 2));
         Recipe("Bronze", 1, forge, ("Copper", 2), ("Tin", 1));
         Recipe("SwordBronze", 1, forge, ("Bronze", 8), ("Wood", 2), ("LeatherScraps", 2));
+        // Resin is the Forge of Potential's upgrader resource: an upgrade seldom takes and often breaks the item.
+        var resin = items["Resin"].m_itemData.m_shared;
+        resin.m_upgradeChance = 0.05f;
+        resin.m_breakChance = 0.25f;
+        Recipe("SwordBronze", 1, upgrader, ("Resin", 1));
+        db.m_recipes[db.m_recipes.Count - 1].m_resources[0].m_upgraderResource = true;
     }
 
     /// <summary>A drop table of one item: rolls times a stack of min..max.</summary>
@@ -431,6 +443,7 @@ public sealed class World
         grave.m_width = 8;
         grave.m_height = 4;
         grave.gameObject.AddComponent<TombStone>();
+        Thing<Door>("dungeon_door", 2f, 3f, 0.3f).m_keyItem = items["CryptKey"];
 
         foreach (string name in new[] { "StartTemple", "Eikthyrnir", "ForgeOfPotential" })
         {
@@ -541,7 +554,7 @@ public sealed class World
         {
             string name = item.m_dropPrefab.name;
             if (name == "SwordBronze" || name == "ShieldWood" || name == "HelmetLeather" || name == "CapeDeerHide") player.EquipItem(item, false);
-            if (name == "CookedMeat" || name == "Raspberry" || name == "Honey") player.EatFood(item);
+            if (name == "CookedMeat" || name == "Raspberry" || name == "Honey") player.UseItem(inv, item, false);
         }
         foreach (var (skill, level) in new[] { (Skill.Swords, 15f), (Skill.Bows, 10f), (Skill.Axes, 8f), (Skill.Pickaxes, 8f), (Skill.WoodCutting, 12f),
             (Skill.Run, 20f), (Skill.Jump, 5f), (Skill.Blocking, 6f), (Skill.Cooking, 3f) })
@@ -583,9 +596,10 @@ public sealed class World
         foreach (var (key, prefab, x, z) in new[] { ("Greyling", "Greyling", -8f, 16f), ("Neck", "Neck", 22f, -16f), ("Troll", "Troll", -12f, 58f),
             ("CopperRock", "MineRock_Copper", 10f, 6f), ("TinRock", "MineRock_Tin", 12f, 14f), ("Tree1", "Beech1", -14f, 8f), ("Tree2", "Beech1", -16f, 12f),
             ("Tree3", "Beech1", -12f, 14f), ("Log", "Beech_log", -18f, 4f), ("RaspberryBush", "RaspberryBush", 4f, 4f), ("Sapling", "Beech_Sapling", -16f, -2f),
-            ("Tombstone", "Player_tombstone", -6f, 6f), ("UpgradeStation", "piece_upgradestation", 46f, 38f) })
+            ("Tombstone", "Player_tombstone", -6f, 6f), ("UpgradeStation", "piece_upgradestation", 46f, 38f), ("CryptDoor", "dungeon_door", 14f, -4f) })
             Place(key, prefab, x, z, key == "Log" ? 60f : 0f);
         // The crop stands on cultivated ground and was planted 30 s before the start.
+        Named["UpgradeStation"].GetComponent<ZNetView>().GetZDO().Set(ZDOVars.s_level, 4);
         UnityEngine.Object.Instantiate(Prefabs["cultivate"], Ground(6f, -2f), Quaternion.identity);
         Place("Crop", "sapling_carrot", 6f, -2f).GetComponent<ZNetView>().GetZDO().Set(ZDOVars.s_plantTime, (long)((StartTime - 30.0) * TimeSpan.TicksPerSecond));
         var grave = Named["Tombstone"];

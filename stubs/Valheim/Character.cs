@@ -6,7 +6,8 @@ using UnityEngine;
 /// Each FixedUpdate the owner moves it: walking (jog, walk, run, crouch speeds), swimming below
 /// the water line, or debug flying; gravity, with the ground found by a downward raycast against
 /// colliders (stepping up to StepHeight; only the terrain while its own collider is off); fall
-/// damage on landing; a pulled cart's drag; a jump only shortly after touching ground; and a check that lifts it back out from under the terrain.
+/// damage on landing; a pulled cart's drag; a hit's push, fading over a moment; a jump only
+/// shortly after touching ground; and a check that lifts it back out from under the terrain.
 /// </summary>
 public partial class Character : MonoBehaviour
 {
@@ -34,6 +35,8 @@ public partial class Character : MonoBehaviour
     protected const float Gravity = 20f;
     protected const float StepHeight = 0.6f;
     protected const float FallDamageHeight = 4f;
+    /// <summary>Share of the push velocity lost per second.</summary>
+    protected const float PushDamping = 5f;
 
     protected ZNetView m_nview;
     protected SEMan m_seman;
@@ -54,6 +57,8 @@ public partial class Character : MonoBehaviour
     /// <summary>Seconds since the feet last touched ground; a jump needs it to be small.</summary>
     private float m_lastGroundTouch;
     private Vector3 m_currentVel;
+    /// <summary>The velocity a hit's push gave; it fades over a moment.</summary>
+    private Vector3 m_pushVel;
     private bool m_onGround;
     private bool m_swimming;
     private float m_maxAirAltitude;
@@ -137,7 +142,8 @@ public partial class Character : MonoBehaviour
             if (m_swimming) UpdateSwimming(dt);
             else UpdateWalking(dt);
         }
-        Vector3 to = from + m_currentVel * dt;
+        Vector3 to = from + (m_currentVel + m_pushVel) * dt;
+        m_pushVel *= Mathf.Clamp01(1f - PushDamping * dt);
         if (!flying) GroundContact(from, ref to, dt);
         else m_maxAirAltitude = to.y;
         transform.position = to;
@@ -291,7 +297,7 @@ public partial class Character : MonoBehaviour
     /// <summary>Stops all motion and forgets the fall height (after a teleport).</summary>
     protected void ResetMotion()
     {
-        m_currentVel = Vector3.zero;
+        m_currentVel = m_pushVel = Vector3.zero;
         m_maxAirAltitude = transform.position.y;
         m_lastGroundTouch = 0f;
         if (m_body) m_body.velocity = Vector3.zero;
@@ -383,7 +389,7 @@ public partial class Character : MonoBehaviour
         RPC_Damage(0L, hit);
     }
 
-    /// <summary>The owner's handling of a hit: god mode and PvP, the hit's push and stagger, then ApplyDamage.</summary>
+    /// <summary>The owner's handling of a hit: god mode and PvP, stagger, ApplyDamage, then the hit's push.</summary>
     private void RPC_Damage(long sender, HitData hit)
     {
         if (IsDead() || hit == null || InGodMode()) return;
@@ -393,15 +399,19 @@ public partial class Character : MonoBehaviour
         m_lastHit = hit;
         if (hit.m_hitType != HitData.HitType.Fall) ApplyArmor(hit);
         AddStaggerDamage(hit.GetTotalDamage() * hit.m_staggerMultiplier, hit.m_dir);
-        if (hit.m_pushForce > 0f && !IsStaggering())
-        {
-            Vector3 push = hit.m_dir;
-            push.y = 0f;
-            m_currentVel += push.normalized * (hit.m_pushForce * 0.05f);
-        }
         BaseAI ai = GetComponent<BaseAI>();
         if (ai && attacker) ai.OnDamaged(attacker);
         ApplyDamage(hit, true, true);
+        ApplyPushback(hit);
+    }
+
+    /// <summary>The push (as ApplyDamage left it) moves the body along the hit's direction for a moment.</summary>
+    private void ApplyPushback(HitData hit)
+    {
+        if (hit.m_pushForce <= 0f || IsDead()) return;
+        Vector3 push = hit.m_dir;
+        push.y = 0f;
+        m_pushVel += push.normalized * (hit.m_pushForce * 0.05f);
     }
 
     protected virtual void ApplyArmor(HitData hit) { }

@@ -16,7 +16,8 @@ public partial class InventoryGui : MonoBehaviour
     private float m_craftTimer = -1f;
     private bool m_visible;
     private Container m_currentContainer;
-    private readonly System.Random m_random = new System.Random(12345);
+    /// <summary>Every upgrade rolls from this seed, so the same try gives the same outcome.</summary>
+    private const int UpgradeRollSeed = 12345;
     private GameObject m_panel;
 
     private void Awake()
@@ -130,7 +131,8 @@ public partial class InventoryGui : MonoBehaviour
 
     /// <summary>Makes the chosen recipe: at an upgrader station an owned item of that kind is
     /// upgraded one quality (success by the upgrade chance of the upgrader resources, else it may
-    /// break by their break chance); elsewhere a new item is made from the resources.</summary>
+    /// break by their break chance; with none to upgrade nothing is made); elsewhere a new item
+    /// is made from the resources.</summary>
     private void DoCrafting(Player player)
     {
         Recipe recipe = m_craftRecipe;
@@ -138,6 +140,11 @@ public partial class InventoryGui : MonoBehaviour
         Inventory inventory = player.GetInventory();
         ItemDrop.ItemData upgrade = FindUpgradable(player, recipe);
         int quality = upgrade != null ? upgrade.m_quality + 1 : 1;
+        if (upgrade == null && player.GetCurrentCraftingStation() is CraftingStation station && station.m_upgrader)
+        {
+            player.Message(MessageHud.MessageType.Center, "$msg_missingrequirement");
+            return;
+        }
         if (!player.HaveRequirements(recipe, false, quality, 1)) return;
         if (upgrade != null)
         {
@@ -149,14 +156,14 @@ public partial class InventoryGui : MonoBehaviour
                 breakChance = Mathf.Max(breakChance, req.m_resItem.m_itemData.m_shared.m_breakChance);
             }
             player.ConsumeResources(recipe.m_resources, quality, -1, 1);
-            double roll = m_random.NextDouble();
-            if (roll < chance)
+            var random = new System.Random(UpgradeRollSeed);
+            if (random.NextDouble() < chance)
             {
                 upgrade.m_quality = quality;
                 upgrade.m_durability = upgrade.GetMaxDurability();
                 player.Message(MessageHud.MessageType.Center, "Upgraded " + upgrade.m_shared.m_name + " to quality " + quality);
             }
-            else if (m_random.NextDouble() < breakChance)
+            else if (random.NextDouble() < breakChance)
             {
                 player.UnequipItem(upgrade);
                 inventory.RemoveItem(upgrade);

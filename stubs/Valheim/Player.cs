@@ -377,7 +377,7 @@ public partial class Player : Humanoid
         return false;
     }
 
-    /// <summary>Eats the item (one of it leaves the inventory); false when it cannot be eaten now.</summary>
+    /// <summary>Eats the item (ConsumeItem then takes one of it from the inventory); false when it cannot be eaten now.</summary>
     public bool EatFood(ItemDrop.ItemData item)
     {
         if (!CanEat(item, true)) return false;
@@ -395,7 +395,6 @@ public partial class Player : Humanoid
         food.m_stamina = s.m_foodStamina;
         food.m_eitr = s.m_foodEitr;
         if (s.m_consumeStatusEffect) m_seman.AddStatusEffect(s.m_consumeStatusEffect, true);
-        if (m_inventory.ContainsItem(item)) m_inventory.RemoveOneItem(item);
         UpdateFood(0f, true);
         Message(MessageHud.MessageType.TopLeft, "Ate " + s.m_name);
         return true;
@@ -426,8 +425,10 @@ public partial class Player : Humanoid
 
     protected override bool ConsumeItem(Inventory inventory, ItemDrop.ItemData item)
     {
-        if (item.m_shared.m_food > 0f || item.m_shared.m_foodStamina > 0f || item.m_shared.m_foodEitr > 0f) return EatFood(item);
-        return base.ConsumeItem(inventory, item);
+        if (item.m_shared.m_food <= 0f && item.m_shared.m_foodStamina <= 0f && item.m_shared.m_foodEitr <= 0f) return base.ConsumeItem(inventory, item);
+        if (!EatFood(item)) return false;
+        inventory.RemoveOneItem(item);
+        return true;
     }
 
     // ---- Cheats ----

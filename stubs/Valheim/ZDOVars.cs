@@ -20,6 +20,7 @@ public static partial class ZDOVars
     public static readonly int s_operations = Hash("operations");
     public static readonly int s_scaleHash = Hash("scale");
     public static readonly int s_pregnant = Hash("pregnant");
+    public static readonly int s_state = Hash("state");
 
     static int Hash(string name) => ZDO.Key(name);
 }

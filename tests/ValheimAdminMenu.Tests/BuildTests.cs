@@ -23,13 +23,51 @@ namespace ValheimAdminMenu.Tests
             Assert.Contains("Club \"Club\" x1 q1", CraftClub(host));
         }
 
+        /// <summary>Uses the Forge of Potential and upgrades the bronze sword once.</summary>
+        static string Upgrade(TestHost host)
+        {
+            host.Run("key Insert", "goto 44 38", "look 46 32.6 38", "key E", "click Recipe Bronze sword", "click Craft", "frames 25", "click Close");
+            string sword = host.Run("state").Split('\n').FirstOrDefault(l => l.Contains("SwordBronze \"")) ?? "no sword";
+            host.Run("key Insert");
+            return sword;
+        }
+
         [Fact]
-        public void ItemMagnetPullsDropsToThePlayer()
+        public void ForgeSwitchesDecideWhetherAnUpgradeTakesOrBreaks()
+        {
+            using var host = TestHost.Open("Build", "Crafting", "Upgrades never break");
+            Assert.Contains("x1 q1", Upgrade(host));
+            host.Run("click Upgrades always succeed");
+            Assert.Contains("x1 q2", Upgrade(host));
+            host.Run("click Upgrades always succeed", "click Upgrades never break");
+            Assert.Equal("no sword", Upgrade(host));
+        }
+
+        [Fact]
+        public void RainWearsAnUncoveredWoodPieceUnlessSwitchedOff()
+        {
+            using var host = TestHost.Open("World", "Choose weather");
+            string rain = host.Run("screen").Split('\n').First(l => l.EndsWith("button \"Rain\""));
+            host.Run("click " + rain.Substring(1, rain.IndexOf(']') - 1), "click Apply", "frames 40");
+            host.Run("click Build", "frames 2", "click Structure", "frames 2", "click No rain damage");
+            var roof = host.Session.World.Named["Roof"].GetComponent<WearNTear>();
+            float wet = roof.GetHealth();
+            Assert.True(wet < 400f);
+            Assert.Equal(400f, host.Session.World.Named["WallBack"].GetComponent<WearNTear>().GetHealth());
+            host.Run("frames 40");
+            Assert.Equal(wet, roof.GetHealth());
+        }
+
+        [Fact]
+        public void ItemMagnetPullsDropsToThePlayerAndPickupMultipliesOnlyStacks()
         {
             using var host = TestHost.Open("Build", "Loot");
             host.ClickRow("Item magnet");
+            host.SetRow("Pickup stack multiplier", "3");
             host.Run("key Insert", "frames 40");
-            Assert.Contains("Club \"Club\" x1 q2 dur 100/150 {rune=fire}", host.Run("state"));
+            string state = host.Run("state");
+            Assert.Contains("Club \"Club\" x1 q2 dur 100/150 {rune=fire}", state);
+            Assert.Contains("Wood \"Wood\" x38", state);
         }
 
         [Fact]

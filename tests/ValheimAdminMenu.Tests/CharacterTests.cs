@@ -46,14 +46,21 @@ namespace ValheimAdminMenu.Tests
         }
 
         [Fact]
-        public void InfiniteFoodIsNotUsedUp()
+        public void AlwaysEatUsesTheFoodUpAndInfiniteFoodKeepsIt()
         {
             using var host = TestHost.Open("Food");
             host.Session.LocalPlayer.GetFoods().First(f => f.m_name == "Raspberry").m_time = 100f;
-            host.Run("click Infinite food", "click Choose food", "frames 2", "click Raspberries", "click Eat food");
+            host.Run("click Choose food", "frames 2", "click Raspberries", "click Eat food");
+            Assert.Contains("Raspberry 600 s", host.Run("state"));
+            host.Run("click Always able to eat", "key Insert", "key Alpha6");
             string state = host.Run("state");
-            Assert.Contains("Raspberry 600 s", state);
-            Assert.Contains("Raspberry \"Raspberries\" x9", state);
+            Assert.Contains("CookedMeat 1200 s", state);
+            Assert.Contains("CookedMeat \"Cooked boar meat\" x3", state);
+            host.Session.LocalPlayer.GetFoods().First(f => f.m_name == "CookedMeat").m_time = 100f;
+            host.Run("key Insert", "click Always able to eat", "click Infinite food", "key Insert", "key Alpha6");
+            state = host.Run("state");
+            Assert.Contains("CookedMeat 1200 s", state);
+            Assert.Contains("CookedMeat \"Cooked boar meat\" x3", state);
         }
 
         [Fact]
@@ -83,6 +90,22 @@ namespace ValheimAdminMenu.Tests
             using var host = TestHost.Open("Combat");
             host.Run("click One-hit kill", "key Insert", "goto 1 10.5", "look 1 33 12", "key Mouse0", "frames 3");
             Assert.True(Boar(host) == null);
+        }
+
+        static float PushedTo(string knockback)
+        {
+            using var host = TestHost.Open("Combat");
+            host.SetRow("Knockback dealt", knockback);
+            host.Run("key Insert", "goto 1 10.5", "look 1 33 12", "key Mouse0", "frames 10");
+            return Boar(host).transform.position.z;
+        }
+
+        [Fact]
+        public void KnockbackScalesThePushOfAHit()
+        {
+            float none = PushedTo("0"), plain = PushedTo("1"), most = PushedTo("20");
+            Assert.Equal(12f, none, 3);
+            Assert.True(plain > 12.1f && most > plain + 3f, plain + " / " + most);
         }
 
         [Fact]

@@ -107,11 +107,14 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void LabelsTakeTheirKindsColourAndStopAtTheLimit()
         {
-            using var host = TestHost.Open("ESP", "Enable ESP");
-            host.SetRow("Creatures red", "0");
-            host.SetRow("Maximum labels", "2");
+            using var host = TestHost.Open("ESP", "Enable ESP", "Pickables", "Ground drops");
+            Assert.Single(host.Run("screen").Split('\n'), l => l.Contains("\"Enable ESP\""));
+            host.SetRow("CREATURES COLOR", "0");
+            host.SetRow("Maximum labels", "10");
             host.Run("key Insert", "frames 12");
-            Assert.Equal(new[] { "Ragnar's tombstone  8m", "Boar  10m" }, Overlay(host).Select(l => l.Split('"')[1]));
+            var labels = Overlay(host).Select(l => l.Split('"')[1]).ToList();
+            Assert.Equal(10, labels.Count);
+            Assert.Equal("Tin ore  18m", labels.Last());
             var boar = EngineDriver.GuiDraws.Last(d => d.Text == "Boar  10m");
             Assert.Equal(new Color(0f, 0.4f, 0.35f, 1f), boar.Color);
         }

@@ -36,10 +36,13 @@ namespace ValheimAdminMenu.Tests
             host.Run("click Choose weather", "click ThunderStorm", "click Apply", "frames 6");
             Assert.Contains("(0.35, day), weather ThunderStorm", host.Run("world"));
             Assert.Contains("toggle \"Always day\" off", host.Run("screen"));
-            host.Run("click Dungeon gates open", "click Unlock all");
-            Assert.Contains("message: Discovered 22 entries (9 recipes/pieces, 11 materials, 2 stations).", host.Run("screen"));
-            Assert.True(host.Session.LocalPlayer.GetInventory().HaveItem("CryptKey"));
-            host.Run("click Choose location", "click (ForgeOfPotential)");
+            host.Run("key Insert", "goto 14 -2", "look 14 33.5 -4", "key E");
+            Assert.Contains("door closed, key CryptKey", host.Run("world"));
+            host.Run("key Insert", "click World", "frames 2", "click Dungeon gates open", "click Unlock all");
+            Assert.Contains("message: Discovered 22 entries (8 recipes/pieces, 12 materials, 2 stations).", host.Run("screen"));
+            host.Run("key Insert", "key E");
+            Assert.Contains("door open, key CryptKey", host.Run("world"));
+            host.Run("key Insert", "click World", "frames 2", "click Choose location", "click (ForgeOfPotential)");
             host.ClickRow("Selected location", 1);
             Assert.Contains("at (45.0, 3", host.Run("frames 2", "state"));
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Text.Json;
-using System.Text.Json.Serialization;
+using UnityEngine;
 
 namespace ValheimAdminMenu
 {
@@ -41,36 +40,26 @@ namespace ValheimAdminMenu
     }
 
     /// <summary>
-    /// Reads and writes blueprints as JSON with invariant-culture numbers. Names match in any
-    /// case, so hand-edited files load too.
+    /// Reads and writes blueprints as JSON with JsonUtility, like the mod's other files.
     /// </summary>
     internal static class BlueprintJson
     {
-        private static readonly JsonSerializerOptions Options = new JsonSerializerOptions
-        {
-            IncludeFields = true,
-            PropertyNameCaseInsensitive = true,
-            AllowTrailingCommas = true,
-            ReadCommentHandling = JsonCommentHandling.Skip,
-            NumberHandling = JsonNumberHandling.AllowReadingFromString | JsonNumberHandling.AllowNamedFloatingPointLiterals
-        };
-
         /// <summary>
-        /// Null when the text is not a JSON object of a library's shape, so ImportFile can go on
-        /// to "Unrecognized blueprint file format." Other JSON objects parse with no blueprints.
+        /// Null when the text is not a JSON object, so ImportFile can go on to "Unrecognized
+        /// blueprint file format." Other JSON objects parse with no blueprints.
         /// </summary>
         internal static BlueprintLibrary ParseLibrary(string json) => Parse<BlueprintLibrary>(json);
 
         internal static string WriteLibrary(BlueprintLibrary library)
         {
             if (library == null) throw new ArgumentNullException(nameof(library));
-            return JsonSerializer.Serialize(library, Options);
+            return JsonUtility.ToJson(library);
         }
 
         internal static string WriteRecord(BlueprintRecord record)
         {
             if (record == null) throw new ArgumentNullException(nameof(record));
-            return JsonSerializer.Serialize(record, Options);
+            return JsonUtility.ToJson(record);
         }
 
         /// <summary>
@@ -84,13 +73,9 @@ namespace ValheimAdminMenu
             if (string.IsNullOrWhiteSpace(json)) return null;
             try
             {
-                return JsonSerializer.Deserialize<T>(json, Options);
+                return JsonUtility.FromJson<T>(json);
             }
-            catch (JsonException)
-            {
-                return null;
-            }
-            catch (NotSupportedException)
+            catch (ArgumentException)
             {
                 return null;
             }

@@ -71,18 +71,6 @@ namespace ValheimAdminMenu
             RestoreStackSizes();
         }
 
-        /// <summary>Takes the saved capacity settings and applies them.</summary>
-        internal static void Load(SettingsData d)
-        {
-            OverrideBagSize = d.inventoryOverride;
-            PlayerRows = d.inventoryRows;
-            PlayerExtraCols = d.inventoryExtraCols;
-            ChestBonusRows = d.chestBonusRows;
-            StackMult = d.stackMultiplier;
-            StackOverride = d.stackOverride;
-            ApplyAll();
-        }
-
         // Push current values into the game right now, with a status line.
         internal static void ApplyAll(bool notify = false)
         {

@@ -101,12 +101,13 @@ namespace ValheimAdminMenu
             });
             Group(Col(r, 24, 8, ref i3), "character.power", ref top, r, () =>
             {
-                // Only guardian powers (GP_ names, as EquipPower requires) are offered; entries
-                // that are null, destroyed or have an empty m_name are dropped. The value
+                // Every status effect is offered; EquipPower refuses one that isn't a guardian
+                // power (GP_ name) with its own message.
+                // Entries that are null, destroyed or have an empty m_name are dropped. The value
                 // stored in powerName is the object name, not m_name, and the list is sorted by
                 // its display label.
                 Dropdown("character.power", () => string.IsNullOrEmpty(powerName) ? "Choose power" : PowerLabel(powerName), () => ObjectDB.instance.m_StatusEffects
-                    .Where(s => s && !string.IsNullOrEmpty(s.m_name) && s.name.StartsWith("GP_", StringComparison.Ordinal))
+                    .Where(s => s && !string.IsNullOrEmpty(s.m_name))
                     .OrderBy(s => PowerLabel(s.name))
                     .Select(s => { string name = s.name; return Choice(PowerLabel(name), () => { powerName = name; }); }));
                 Action("character.equip_power", () => e.EquipPower(powerName));
@@ -118,9 +119,9 @@ namespace ValheimAdminMenu
         void Build(Rect r)
         {
             r = FitRect(r);
-            PlayerFeatures f = app.Features; PhaseFeatures p = app.Phase; SettingsData d = app.Settings.Data;
+            PlayerFeatures f = app.Features; PhaseFeatures p = app.Phase;
             int i0 = 0; int i1 = 0; int i2 = 0; float top = r.y + 2f;
-            // A capacity edit goes into the saved settings and is applied at once, with a status line.
+            // A capacity edit is applied at once, with a status line.
             void Capacity(System.Action set) { set(); Run(() => InventoryCapacity.ApplyAll(true)); }
             Group(Col(r, 24, 8, ref i0), "build.building", ref top, r, () =>
             {
@@ -191,12 +192,12 @@ namespace ValheimAdminMenu
                 TextField("build.withdraw_search", ChestInventory.WithdrawSearch, v => ChestInventory.WithdrawSearch = v);
                 Action("build.deposit_junk", Release250.DepositJunk);
                 Toggle("build.auto_pickup_filter", () => p.AutoPickupFilter, v => p.AutoPickupFilter = v);
-                Toggle("build.custom_bag", () => InventoryCapacity.OverrideBagSize, v => Capacity(() => d.inventoryOverride = InventoryCapacity.OverrideBagSize = v));
-                Slider("build.bag_rows", () => InventoryCapacity.PlayerRows, InventoryCapacity.MinRows, InventoryCapacity.MaxRows, v => Capacity(() => d.inventoryRows = InventoryCapacity.PlayerRows = Mathf.RoundToInt(v)));
-                Slider("build.bag_extra_cols", () => InventoryCapacity.PlayerExtraCols, 0f, InventoryCapacity.MaxExtraCols, v => Capacity(() => d.inventoryExtraCols = InventoryCapacity.PlayerExtraCols = Mathf.RoundToInt(v)));
-                Slider("build.chest_bonus_rows", () => InventoryCapacity.ChestBonusRows, 0f, InventoryCapacity.MaxChestBonusRows, v => Capacity(() => d.chestBonusRows = InventoryCapacity.ChestBonusRows = Mathf.RoundToInt(v)));
-                Slider("build.stack_multiplier", () => InventoryCapacity.StackMult, 1f, InventoryCapacity.MaxStackMult, v => Capacity(() => d.stackMultiplier = InventoryCapacity.StackMult = v));
-                Slider("build.stack_override", () => InventoryCapacity.StackOverride, 0f, InventoryCapacity.MaxStackOverride, v => Capacity(() => d.stackOverride = InventoryCapacity.StackOverride = Mathf.RoundToInt(v)));
+                Toggle("build.custom_bag", () => InventoryCapacity.OverrideBagSize, v => Capacity(() => InventoryCapacity.OverrideBagSize = v));
+                Slider("build.bag_rows", () => InventoryCapacity.PlayerRows, InventoryCapacity.MinRows, InventoryCapacity.MaxRows, v => Capacity(() => InventoryCapacity.PlayerRows = Mathf.RoundToInt(v)));
+                Slider("build.bag_extra_cols", () => InventoryCapacity.PlayerExtraCols, 0f, InventoryCapacity.MaxExtraCols, v => Capacity(() => InventoryCapacity.PlayerExtraCols = Mathf.RoundToInt(v)));
+                Slider("build.chest_bonus_rows", () => InventoryCapacity.ChestBonusRows, 0f, InventoryCapacity.MaxChestBonusRows, v => Capacity(() => InventoryCapacity.ChestBonusRows = Mathf.RoundToInt(v)));
+                Slider("build.stack_multiplier", () => InventoryCapacity.StackMult, 1f, InventoryCapacity.MaxStackMult, v => Capacity(() => InventoryCapacity.StackMult = v));
+                Slider("build.stack_override", () => InventoryCapacity.StackOverride, 0f, InventoryCapacity.MaxStackOverride, v => Capacity(() => InventoryCapacity.StackOverride = Mathf.RoundToInt(v)));
             });
         }
 

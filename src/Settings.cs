@@ -79,15 +79,13 @@ namespace ValheimAdminMenu
         }
 
         /// <summary>
-        /// The menu language, the inventory capacity and, once the plugin is up, the menu key,
-        /// scale, window position, hotkeys, VFX choices and ESP state into the running mod. The
-        /// VFX choices preselect the effect and attach mode; nothing is attached until the user
-        /// attaches it again.
+        /// The menu language and, once the plugin is up, the menu key, scale, window position,
+        /// hotkeys, VFX choices and ESP state into the running mod. The VFX choices preselect the
+        /// effect and attach mode; nothing is attached until the user attaches it again.
         /// </summary>
         private void Apply()
         {
             MenuLanguage.ApplyPreference(Data.language);
-            InventoryCapacity.Load(Data);
             Plugin app = Plugin.Instance;
             if (!app) return;
             app.Hotkey = Rules.ValidHotkey((KeyCode)Data.menuKey) ? (KeyCode)Data.menuKey : KeyCode.Insert;

@@ -40,14 +40,6 @@ namespace ValheimAdminMenu
         public bool fullbright;
         public float fullbrightIntensity = 1f;
 
-        // Inventory capacity (InventoryCapacity).
-        public bool inventoryOverride;
-        public int inventoryRows = InventoryCapacity.DefaultRows;
-        public int inventoryExtraCols;
-        public int chestBonusRows;
-        public float stackMultiplier = 1f;
-        public int stackOverride;
-
         // Items.
         public SpawnPreset[] spawnPresets = Array.Empty<SpawnPreset>();
 

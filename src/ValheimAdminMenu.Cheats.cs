@@ -122,7 +122,8 @@ namespace ValheimAdminMenu
             return amount - remaining;
         }
 
-        internal static void DepositNearby(Plugin app)
+        /// <summary>Moves the bag's items (only those <paramref name="only"/> accepts, when given) into the nearby chests.</summary>
+        internal static void DepositNearby(Plugin app, Func<ItemDrop.ItemData, bool> only = null)
         {
             Player player = app.RequirePlayer();
             app.RequireWorld();
@@ -141,6 +142,7 @@ namespace ValheimAdminMenu
             foreach (ItemDrop.ItemData item in items)
             {
                 if (item == null || item.m_shared == null) continue;
+                if (only != null && !only(item)) continue;
                 if (DepositSkipEquipped && player.IsItemEquiped(item)) { skipped++; continue; }
                 if (DepositMaterialsOnly && item.m_shared.m_itemType != ItemDrop.ItemData.ItemType.Material)
                 {
@@ -217,7 +219,7 @@ namespace ValheimAdminMenu
                 localized.IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
-        internal static bool TryMoveToChests(Inventory from, ItemDrop.ItemData item,
+        private static bool TryMoveToChests(Inventory from, ItemDrop.ItemData item,
             List<Container> chests, bool preferExisting)
         {
             if (item == null || item.m_stack <= 0) return false;

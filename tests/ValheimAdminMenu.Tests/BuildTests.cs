@@ -86,8 +86,9 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void DepositSkipsEquippedItemsAndWithdrawMatchesTheSearch()
         {
-            using var host = TestHost.Open("Build", "Loot");
+            using var host = TestHost.Open("Items", "Boar trophy", "Spawn item", "Build", "Loot");
             Inventory bag = host.Session.LocalPlayer.GetInventory();
+            Assert.Contains("Deposited 1 items (1 stacks) into 3 chest(s) within 15 m.", host.ClickRow("Deposit junk"));
             Assert.Contains("Deposited 143 items (20 stacks) into 3 chest(s) within 15 m; skipped 4.", host.ClickRow("Deposit to nearby"));
             Assert.True(bag.GetAllItems().All(i => i.m_equipped) && bag.NrOfItems() == 4);
             host.SetRow("Withdraw only items matching", "wood");

@@ -34,6 +34,15 @@ namespace ValheimAdminMenu.Tests
         }
 
         [Fact]
+        public void EquipPowerRefusesAnEffectThatIsNoGuardianPower()
+        {
+            using var host = TestHost.Open("Powers", "Choose power", "Rested", "Equip power");
+            Assert.Contains("message: Choose a Guardian Power.", host.Run("screen"));
+            host.Run("click Rested", "frames 2", "click The Elder", "click Equip power");
+            Assert.Contains("guardian power GP_TheElder", host.Run("state"));
+        }
+
+        [Fact]
         public void NoFoodDecayHoldsTheTimers()
         {
             using var host = TestHost.Open("Food");

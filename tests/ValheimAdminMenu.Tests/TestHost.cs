@@ -42,6 +42,10 @@ namespace ValheimAdminMenu.Tests
             ChestInventory.DepositSkipEquipped = true;
             ChestInventory.DepositMaterialsOnly = false;
             ChestInventory.WithdrawSearch = "";
+            InventoryCapacity.OverrideBagSize = false;
+            InventoryCapacity.PlayerRows = InventoryCapacity.DefaultRows;
+            InventoryCapacity.PlayerExtraCols = InventoryCapacity.ChestBonusRows = InventoryCapacity.StackOverride = 0;
+            InventoryCapacity.StackMult = 1f;
         }
 
         internal static TestHost Start(string dataDir = null)

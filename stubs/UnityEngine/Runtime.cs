@@ -23,7 +23,6 @@ namespace UnityEngine
         public static Vector3 mousePosition { get; set; } = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
         public static bool GetKey(KeyCode key) => held.Contains(key) || down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
     }
 
     public enum KeyCode

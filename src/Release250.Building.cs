@@ -8,6 +8,7 @@ namespace ValheimAdminMenu
 {
     internal static partial class Release250
     {
+        private const int MaxCopiedPieces = 25000;
         private const string EmptyClipboard = "Clipboard is empty. Copy a volume or load a blueprint first.";
         /// <summary>One ghost per clipboard piece, in clipboard order; null where the prefab is unknown.</summary>
         private static readonly List<GameObject> ghosts = new List<GameObject>();
@@ -93,6 +94,8 @@ namespace ValheimAdminMenu
                 }).ToList();
             if (copied.Count == 0)
                 throw new InvalidOperationException("No buildable pieces in the A-B box." + (IncludeWorldStructures ? "" : " Turn on world structures to copy builds you do not own."));
+            if (copied.Count > MaxCopiedPieces)
+                throw new InvalidOperationException($"The A-B box holds {copied.Count} pieces (max {MaxCopiedPieces}). Shrink the selection.");
             CancelPastePreview(restoreOwnership: true);
             Clipboard.Clear();
             Clipboard.AddRange(copied);

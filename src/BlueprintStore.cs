@@ -25,13 +25,18 @@ namespace ValheimAdminMenu
         {
             if (store != null) return;
             store = new BlueprintLibrary();
-            // A missing or unreadable library file gives an empty library instead of an error.
+            // A missing library file gives an empty library. An unreadable one is an error and is
+            // read again on the next call, so no save replaces a file that could not be read.
             try
             {
                 if (File.Exists(LibraryPath))
-                    store = BlueprintJson.ParseLibrary(File.ReadAllText(LibraryPath)) ?? new BlueprintLibrary();
+                    store = BlueprintJson.ParseLibrary(File.ReadAllText(LibraryPath)) ?? throw new InvalidDataException("it is not a JSON object.");
             }
-            catch { store = new BlueprintLibrary(); }
+            catch (Exception e)
+            {
+                store = null;
+                throw new IOException("Blueprint library " + LibraryPath + " could not be read: " + e.Message);
+            }
             if (store.blueprints == null) store.blueprints = new List<BlueprintRecord>();
             foreach (var b in store.blueprints) NormalizePieces(b);
             // The version is kept at 1 or higher.

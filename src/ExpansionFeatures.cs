@@ -249,7 +249,7 @@ namespace ValheimAdminMenu
 
             string sharedName = drop.m_itemData.m_shared.m_name;
             Inventory inv = player.GetInventory();
-            ItemDrop.ItemData eatItem = null;
+            ItemDrop.ItemData eatItem = null, created = null;
             foreach (ItemDrop.ItemData item in inv.GetAllItems())
             {
                 if (item?.m_shared == null) continue;
@@ -280,16 +280,22 @@ namespace ValheimAdminMenu
                     throw new InvalidOperationException("Inventory is full.");
                 // After adding, the last matching stack is taken as the item to eat. If none is
                 // found, the clone itself is used.
-                eatItem = inv.GetAllItems().LastOrDefault(i => i != null && i.m_shared != null && i.m_shared.m_name == sharedName && i.m_stack > 0) ?? clone;
+                eatItem = created = inv.GetAllItems().LastOrDefault(i => i != null && i.m_shared != null && i.m_shared.m_name == sharedName && i.m_stack > 0) ?? clone;
             }
 
             eatItem.m_cheated = false;
             // AlwaysCanEat bypasses only this pre-check. EatFood can still refuse, which is
-            // reported separately.
+            // reported separately. A unit created above is taken back when the food isn't eaten.
             if (!player.CanEat(eatItem, false) && !app.Phase.AlwaysCanEat)
+            {
+                if (created != null) inv.RemoveOneItem(created);
                 throw new InvalidOperationException("Cannot eat that right now. Enable Always can eat, or free a food slot.");
+            }
             if (!player.EatFood(eatItem))
+            {
+                if (created != null) inv.RemoveOneItem(created);
                 throw new InvalidOperationException("Eat failed. Try Always can eat / No food cooldown.");
+            }
             app.Report("Ate " + Localization.instance.Localize(sharedName) + ".");
         }
 

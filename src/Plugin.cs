@@ -116,9 +116,10 @@ internal static class TeleportBookmarks {
  private static string PathName=>Path.Combine(AppPaths.Root,"Valheaven.bookmarks.json");
  internal static string CurrentWorld(){try{if(ZNet.instance!=null){string n=ZNet.instance.GetWorldName();if(!string.IsNullOrWhiteSpace(n))return n.Trim();}}catch{}return"default";}
  /// <summary>
- /// An unreadable file starts an empty store instead of throwing.
+ /// A missing file starts an empty store. An unreadable one throws and is read again on the next
+ /// call, so no save replaces a file that could not be read.
  /// </summary>
- private static void Ensure(){if(store!=null)return;store=new BookmarkStore();try{if(File.Exists(PathName))JsonUtility.FromJsonOverwrite(File.ReadAllText(PathName),store);}catch{store=new BookmarkStore();}if(store.worlds==null)store.worlds=new List<BookmarkWorld>();}
+ private static void Ensure(){if(store!=null)return;store=new BookmarkStore();try{if(File.Exists(PathName))JsonUtility.FromJsonOverwrite(File.ReadAllText(PathName),store);}catch(Exception e){store=null;throw new IOException("Bookmarks "+PathName+" could not be read: "+e.Message);}if(store.worlds==null)store.worlds=new List<BookmarkWorld>();}
  /// <summary>
  /// Writes a temp file first and swaps it in with a .bak, so a failed write leaves the last file
  /// whole.

@@ -55,8 +55,9 @@ namespace ValheimAdminMenu
             var nview = container.GetComponent<ZNetView>();
             if (!nview || !nview.IsValid()) return false;
             // Calling this has a side effect: it asks for network ownership of the chest, and
-            // access is granted only if this client holds ownership afterwards.
-            if (!nview.IsOwner()) nview.ClaimOwnership();
+            // access is granted only if this client holds ownership afterwards. A chest that
+            // another player has open (its owner marks it in use) is not taken from them.
+            if (!nview.IsOwner() && nview.GetZDO().GetInt(ZDOVars.s_inUse) == 0) nview.ClaimOwnership();
             return nview.IsOwner();
         }
 

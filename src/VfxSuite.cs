@@ -1334,6 +1334,8 @@ namespace ValheimAdminMenu
             {
                 Follow = follow;
                 parked = false;
+                // A parked anchor is inactive and gets no LateUpdate until it is active again.
+                gameObject.SetActive(true);
                 if (NetworkedFollow)
                 {
                     // Passing true keeps the current world pose while unparenting.
@@ -1543,7 +1545,10 @@ namespace ValheimAdminMenu
                     return;
                 }
                 ClearParticles(instance);
-                UnityEngine.Object.Destroy(instance);
+                // The scene destroys a networked instance with its network record. Others are
+                // simply destroyed.
+                if (ZNetScene.instance) ZNetScene.instance.Destroy(instance);
+                else UnityEngine.Object.Destroy(instance);
                 instance = null;
                 cachedSystems = null;
                 particleSpaceApplied = false;

@@ -421,7 +421,8 @@ public sealed class World
 
         foreach (string fx in new[] { "vfx_fire", "fx_smoke", "vfx_lightning", "vfx_HitSparks" })
         {
-            var go = Prefab(fx, net: false);
+            // The lightning carries a ZNetView, as the game's networked effects do.
+            var go = Prefab(fx, net: fx == "vfx_lightning");
             go.AddComponent<ParticleSystem>();
             if (fx == "vfx_lightning" || fx == "vfx_HitSparks") go.AddComponent<TimedDestruction>().m_timeout = 2f;
         }

@@ -21,6 +21,7 @@ public static partial class ZDOVars
     public static readonly int s_scaleHash = Hash("scale");
     public static readonly int s_pregnant = Hash("pregnant");
     public static readonly int s_state = Hash("state");
+    public static readonly int s_inUse = Hash("InUse");
 
     static int Hash(string name) => ZDO.Key(name);
 }

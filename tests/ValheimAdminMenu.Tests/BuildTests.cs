@@ -81,6 +81,12 @@ namespace ValheimAdminMenu.Tests
             bag.RemoveItem("$item_wood", 12);
             host.Run("click Craft", "frames 25");
             Assert.Equal((0, 6, 2), (Count(bag, "Wood"), Count(chest, "Wood"), Count(bag, "Club")));
+            // A chest that another player has open stays theirs, with its wood.
+            ZDO record = host.Session.World.Named["Chest"].GetComponent<ZNetView>().GetZDO();
+            record.SetOwner(Host.World.RemotePeer);
+            record.Set(ZDOVars.s_inUse, 1);
+            host.Run("click Craft", "frames 25");
+            Assert.Equal((6, 2, Host.World.RemotePeer), (Count(chest, "Wood"), Count(bag, "Club"), record.GetOwner()));
         }
 
         [Fact]

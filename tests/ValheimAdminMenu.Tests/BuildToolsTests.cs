@@ -83,6 +83,7 @@ namespace ValheimAdminMenu.Tests
                 ("shed.blueprint", "#Name:Shed\n#Pieces\nwood_floor;Building;0;0;0;0;0;0;1\nwood_wall;Building;0;0;2;0;0.7071068;0;0.7071068\n", "blueprint \"Shed\" (2 pieces)."),
                 ("junk.vbp", "hello", "message: Unrecognized blueprint file format."),
                 ("blank.vbp", "{\"name\":\"Blank\",\"pieces\":[{\"prefab\":\"\"}]}", "message: Imported blueprint \"Blank\" had no valid pieces."),
+                ("blank-gate.vbp", "{\"name\":\"Gate\",\"pieces\":[{\"prefab\":\"\"}]}", "message: Imported blueprint \"Gate\" had no valid pieces."),
             })
             {
                 File.WriteAllText(Path.Combine(BlueprintStore.ExportDir, file), text);
@@ -110,8 +111,16 @@ namespace ValheimAdminMenu.Tests
         public void FailedSaveLeavesTheLibraryUnchanged()
         {
             using var host = TestHost.Open("Build", "Tools");
+            // A library file cut short is reported and kept as it is, not replaced by the save.
+            const string cut = "{\"blueprints\":[{\"name\":\"Hut\",\"pieces\":[";
+            File.WriteAllText(BlueprintStore.LibraryPath, cut);
+            Release250.Clipboard.Add(new Release250.CopiedPiece { Prefab = "wood_floor" });
+            host.SetRow("Blueprint name", "Floor");
+            Assert.Contains("message: Blueprint library " + BlueprintStore.LibraryPath + " could not be read", host.ClickRow("Current clipboard"));
+            Assert.Equal(cut, File.ReadAllText(BlueprintStore.LibraryPath));
+            File.Delete(BlueprintStore.LibraryPath);
             // Copying takes only named pieces; a blank prefab stands for a clipboard gone bad.
-            Release250.Clipboard.Add(new Release250.CopiedPiece { Prefab = " " });
+            Release250.Clipboard[0].Prefab = " ";
             host.SetRow("Blueprint name", "Empty");
             Assert.Contains("message: Clipboard had no valid pieces to save.", host.ClickRow("Current clipboard"));
             Release250.Clipboard[0].Prefab = "wood_floor";

@@ -82,7 +82,11 @@ namespace ValheimAdminMenu.Tests
             Assert.Contains("effects: vfx_fire (1.9, 32.1, 9.5)\n", host.Run("world"));
             Vfx(host, "fx_smoke", "At crosshair", "Equipped weapon", "12");
             Assert.Contains("effects: vfx_fire (1.9, 32.1, 9.5); fx_smoke (0.4, 33.1, 0.1) on SwordBronze\n", host.Run("world"));
+            Vfx(host, "vfx_lightning", "At crosshair", "World spawn (no attach)", "12");
+            ZDO record = Object.FindObjectsByType<ZNetView>(FindObjectsSortMode.None).Single(v => Utils.GetPrefabName(v.gameObject) == "vfx_lightning").GetZDO();
             host.Run("click Clear all", "frames 2");
+            // A networked effect goes with its network record.
+            Assert.False(record.IsValid());
             Assert.Contains("effects: \n", host.Run("world"));
             Assert.Contains("message: " + L.T("ui.cleared_all_vfx_world_attachments"), host.Run("screen"));
         }

@@ -503,19 +503,19 @@ namespace ValheimAdminMenu
         /// </summary>
         private static bool Prefix(Character __instance)
         {
-            if (__instance == Player.m_localPlayer && (UnityEngine.Object)Plugin.Instance != (UnityEngine.Object)null)
+            if (__instance == Player.m_localPlayer && Plugin.Instance != null)
             {
                 PhaseFeatures phase = Plugin.Instance.Phase;
                 if (phase != null && phase.Noclip)
                 {
-                    float num = ZoneSystem.instance.GetGroundHeight(((Component)__instance).transform.position);
-                    if (((Component)__instance).transform.position.y < num)
+                    float num = ZoneSystem.instance.GetGroundHeight(__instance.transform.position);
+                    if (__instance.transform.position.y < num)
                     {
-                        Vector3 position = ((Component)__instance).transform.position;
+                        Vector3 position = __instance.transform.position;
                         position.y = num;
-                        ((Component)__instance).transform.position = position;
-                        Rigidbody component = ((Component)__instance).GetComponent<Rigidbody>();
-                        if ((UnityEngine.Object)component != (UnityEngine.Object)null)
+                        __instance.transform.position = position;
+                        Rigidbody component = __instance.GetComponent<Rigidbody>();
+                        if (component != null)
                         {
                             component.velocity = new Vector3(component.velocity.x, 0f, component.velocity.z);
                         }
@@ -537,7 +537,7 @@ namespace ValheimAdminMenu
         private static void Prefix(GameCamera __instance, ref float __state)
         {
             PhaseFeatures phaseFeatures = Plugin.Instance?.Phase;
-            if (phaseFeatures != null && (phaseFeatures.Noclip || phaseFeatures.MoveUnderwater || ((UnityEngine.Object)Player.m_localPlayer != (UnityEngine.Object)null && Player.m_localPlayer.IsDebugFlying())))
+            if (phaseFeatures != null && (phaseFeatures.Noclip || phaseFeatures.MoveUnderwater || (Player.m_localPlayer != null && Player.m_localPlayer.IsDebugFlying())))
             {
                 __state = __instance.m_minWaterDistance;
                 __instance.m_minWaterDistance = -10000f;

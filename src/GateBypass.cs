@@ -14,7 +14,7 @@ namespace ValheimAdminMenu
         private static bool BypassKeyRequirement(string name, ref bool __result, Inventory __instance)
         {
             if (!Plugin.Instance || !Plugin.Instance.Settings.Data.bypassDungeonGates) return true;
-            if (Player.m_localPlayer && __instance == ((Humanoid)Player.m_localPlayer).GetInventory() && IsBypassKey(name))
+            if (Player.m_localPlayer && __instance == Player.m_localPlayer.GetInventory() && IsBypassKey(name))
             {
                 __result = true;
                 return false;

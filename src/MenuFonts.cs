@@ -22,10 +22,10 @@ namespace ValheimAdminMenu
 
         internal static Resolved Resolve(string localeCode)
         {
-            // The bool cast uses Unity's object truthiness, so destroyed assets are dropped as
+            // The bool conversion uses Unity's object truthiness, so destroyed assets are dropped as
             // well as null entries.
             var fonts = Resources.FindObjectsOfTypeAll<TMP_FontAsset>()
-                .Where(f => (bool)f).ToArray();
+                .Where(f => f).ToArray();
 
             // Prefer Valheim's own smallcaps TTF (same atlas as in-game UI).
             var body = Pick(fonts,
@@ -70,13 +70,13 @@ namespace ValheimAdminMenu
             foreach (var hint in nameHints)
             {
                 var exact = fonts.FirstOrDefault(f =>
-                    (bool)f && string.Equals(f.name, hint, StringComparison.OrdinalIgnoreCase));
+                    f && string.Equals(f.name, hint, StringComparison.OrdinalIgnoreCase));
                 if (exact) return exact;
             }
             foreach (var hint in nameHints)
             {
                 var like = fonts.Where(f =>
-                        (bool)f && f.name.IndexOf(hint, StringComparison.OrdinalIgnoreCase) >= 0)
+                        f && f.name.IndexOf(hint, StringComparison.OrdinalIgnoreCase) >= 0)
                     .OrderBy(f => f.name, StringComparer.OrdinalIgnoreCase)
                     .FirstOrDefault();
                 if (like) return like;
@@ -108,7 +108,7 @@ namespace ValheimAdminMenu
                 // The Valheim, Norse and Averia exclusions keep the game's Latin fonts out even
                 // when a broad hint such as "Sans" matches their names.
                 var f = fonts.FirstOrDefault(x =>
-                    (bool)x && !skip.Contains(x) &&
+                    x && !skip.Contains(x) &&
                     x.name.IndexOf(want, StringComparison.OrdinalIgnoreCase) >= 0 &&
                     x.name.IndexOf("Valheim", StringComparison.OrdinalIgnoreCase) < 0 &&
                     x.name.IndexOf("Norse", StringComparison.OrdinalIgnoreCase) < 0 &&
@@ -117,16 +117,16 @@ namespace ValheimAdminMenu
             }
 
             // These are last resorts when no preferred name matches; the result can be null.
-            if ((bool)TMP_Settings.defaultFontAsset && !skip.Contains(TMP_Settings.defaultFontAsset))
+            if (TMP_Settings.defaultFontAsset && !skip.Contains(TMP_Settings.defaultFontAsset))
                 return TMP_Settings.defaultFontAsset;
-            return fonts.FirstOrDefault(x => (bool)x && !skip.Contains(x) &&
+            return fonts.FirstOrDefault(x => x && !skip.Contains(x) &&
                                              x.name.IndexOf("Valheim", StringComparison.OrdinalIgnoreCase) < 0);
         }
 
         private static void AttachFallback(TMP_FontAsset primary, TMP_FontAsset fallback)
         {
             // A font listed as its own fallback would point back to itself.
-            if (!(bool)primary || !(bool)fallback || primary == fallback) return;
+            if (!primary || !fallback || primary == fallback) return;
             if (primary.fallbackFontAssetTable == null) return;
             // The Contains check keeps repeated Resolve calls from appending the same fallback
             // again.
@@ -147,8 +147,8 @@ namespace ValheimAdminMenu
 
                 var all = bundle.LoadAllAssets<TMP_FontAsset>();
                 // A name containing "CJK" is used only when no name contains the first hint.
-                var cjk = all.FirstOrDefault(f => (bool)f && f.name.IndexOf("Prstartk", StringComparison.OrdinalIgnoreCase) >= 0)
-                          ?? all.FirstOrDefault(f => (bool)f && f.name.IndexOf("CJK", StringComparison.OrdinalIgnoreCase) >= 0);
+                var cjk = all.FirstOrDefault(f => f && f.name.IndexOf("Prstartk", StringComparison.OrdinalIgnoreCase) >= 0)
+                          ?? all.FirstOrDefault(f => f && f.name.IndexOf("CJK", StringComparison.OrdinalIgnoreCase) >= 0);
                 if (cjk != null) AppLog.Info("Loaded Valheim CJK font asset: " + cjk.name);
                 else AppLog.Warning("Valheim tmp_fonts bundle loaded, but no CJK TMP font asset was found.");
                 return cjk;

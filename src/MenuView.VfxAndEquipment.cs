@@ -254,8 +254,8 @@ internal sealed partial class MenuView
         if (!ObjectDB.instance || ObjectDB.instance.m_StatusEffects == null) return Enumerable.Empty<KeyValuePair<string, Action>>();
         string query = (statusSearch ?? "").Trim();
         return ObjectDB.instance.m_StatusEffects
-            .Where(se => se && !string.IsNullOrEmpty(((UnityEngine.Object)se).name))
-            .Where(se => string.IsNullOrEmpty(query) || CatalogRules.Matches(((UnityEngine.Object)se).name, StatusChoiceLabel(se), query))
+            .Where(se => se && !string.IsNullOrEmpty(se.name))
+            .Where(se => string.IsNullOrEmpty(query) || CatalogRules.Matches(se.name, StatusChoiceLabel(se), query))
             .OrderBy(StatusChoiceLabel, StringComparer.CurrentCultureIgnoreCase)
             .Select(se => {
                 // Stores the prefab name, not the localised label, as the selection.
@@ -295,9 +295,9 @@ internal sealed partial class MenuView
     {
         if (!ObjectDB.instance) return Enumerable.Empty<KeyValuePair<string, Action>>();
         // Only items with a positive food value are offered.
-        return ObjectDB.instance.m_items.Where(go => go && (go.GetComponent<ItemDrop>()?.m_itemData?.m_shared is { } s && s.m_food > 0f) && !string.IsNullOrEmpty(((UnityEngine.Object)go).name))
+        return ObjectDB.instance.m_items.Where(go => go && (go.GetComponent<ItemDrop>()?.m_itemData?.m_shared is { } s && s.m_food > 0f) && !string.IsNullOrEmpty(go.name))
             // Ordinal dedupe of prefab names.
-            .Select(go => ((UnityEngine.Object)go).name).Distinct(StringComparer.Ordinal)
+            .Select(go => go.name).Distinct(StringComparer.Ordinal)
             .OrderBy(FoodLabel, StringComparer.CurrentCultureIgnoreCase)
             .Select(name => Choice(FoodLabel(name), () => foodName = name));
     }

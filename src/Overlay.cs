@@ -105,8 +105,8 @@ namespace ValheimAdminMenu
             // requested kind is returned.
             filterCatalog.Clear();
             var prefabs = new List<GameObject>();
-            if ((bool)ZNetScene.instance) prefabs.AddRange(ZNetScene.instance.m_prefabs);
-            if ((bool)ObjectDB.instance) prefabs.AddRange(ObjectDB.instance.m_items);
+            if (ZNetScene.instance) prefabs.AddRange(ZNetScene.instance.m_prefabs);
+            if (ObjectDB.instance) prefabs.AddRange(ObjectDB.instance.m_items);
             foreach (var obj in prefabs.Where(p => p).Distinct())
             {
                 var character = obj.GetComponent<Character>();
@@ -475,7 +475,7 @@ namespace ValheimAdminMenu
             SettingsData data = app.Settings.Data;
             // IMGUI calls Draw for several event types each frame. Drawing only on Repaint keeps
             // labels from being drawn and measured more than once.
-            if (!Enabled || entries.Count == 0 || !(bool)Player.m_localPlayer ||
+            if (!Enabled || entries.Count == 0 || !Player.m_localPlayer ||
                 Event.current.type != EventType.Repaint ||
                 (data.espHideInMenu && app.Open)) return;
             Camera cam = Camera.main;

@@ -751,7 +751,7 @@ namespace ValheimAdminMenu
         {
             var f = Plugin.Instance?.Phase;
             if (f == null || !(f.InfStationFuel || f.StationAlwaysOn || f.StationSlots999)) return;
-            var nview = ((Component)__instance).GetComponent<ZNetView>();
+            var nview = __instance.GetComponent<ZNetView>();
             // Only the ZDO owner writes, so each station has a single writer.
             if (!nview || !nview.IsValid() || !nview.IsOwner()) return;
             try
@@ -760,7 +760,7 @@ namespace ValheimAdminMenu
                 {
                     // At least 10 fuel is written. For example, maxFuel 5 becomes 10 and maxFuel
                     // 20 becomes 20. Stations with maxFuel 0 are left alone.
-                    nview.GetZDO().Set(ZDOVars.s_fuel, Mathf.Max(10f, (float)__instance.m_maxFuel));
+                    nview.GetZDO().Set(ZDOVars.s_fuel, Mathf.Max(10f, __instance.m_maxFuel));
                 }
                 if (f.StationAlwaysOn)
                 {
@@ -796,7 +796,7 @@ namespace ValheimAdminMenu
         {
             var f = Plugin.Instance?.Phase;
             if (f == null || !(f.InfStationFuel || f.FireplaceNoWet)) return;
-            var nview = ((Component)__instance).GetComponent<ZNetView>();
+            var nview = __instance.GetComponent<ZNetView>();
             if (!nview || !nview.IsValid() || !nview.IsOwner()) return;
             try
             {

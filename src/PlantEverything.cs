@@ -48,7 +48,7 @@ namespace ValheimAdminMenu
                 bool hasTree=plant&&plant.m_grownPrefabs!=null&&plant.m_grownPrefabs.Any(p=>p&&p.GetComponent<TreeBase>());
                 bool isTree=prefab.GetComponent<TreeBase>();
                 bool harvestable=pickable&&pickable.m_itemPrefab&&NaturalCatalogRules.HarvestablePlant(pickable.m_itemPrefab.name);
-                string group=NaturalCatalogRules.PlantGroup(plant,hasTree,isTree,(bool)harvestable,NaturalCatalogRules.DecorativePlant(prefab.name));
+                string group=NaturalCatalogRules.PlantGroup(plant,hasTree,isTree,harvestable,NaturalCatalogRules.DecorativePlant(prefab.name));
                 if(group==null)continue;
                 AddRecipe(prefab,group=="Decorative plants",group,fallback);
                 // A sapling that grows into a tree also gets a second, decorative recipe that

@@ -230,8 +230,7 @@ namespace ValheimAdminMenu
                 baseInfo = new ChestBase { Height = Math.Max(1, container.m_height) };
                 ChestBases.Add(container, baseInfo);
             }
-            int base_ = baseInfo.Height;
-            int want = base_ + bonus;
+            int want = baseInfo.Height + bonus;
             if (container.m_height != want) container.m_height = want;
             Inventory inv = container.GetInventory();
             if (inv == null) return;

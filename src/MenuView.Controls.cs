@@ -592,24 +592,22 @@ namespace ValheimAdminMenu
 
         static float Number(string value, string name, float min, float max)
         {
-            float parsed;
             // NaN compares false with both bounds, so the range test alone would let it through;
             // the separate finiteness check covers that. Invariant culture means "1.5" parses and
             // "1,5" fails whatever the player's locale. Both bounds are inclusive.
             if (!float.TryParse(value, System.Globalization.NumberStyles.Float,
-                    System.Globalization.CultureInfo.InvariantCulture, out parsed) || !Rules.Finite(parsed) || parsed < min || parsed > max)
+                    System.Globalization.CultureInfo.InvariantCulture, out float parsed) || !Rules.Finite(parsed) || parsed < min || parsed > max)
                 throw new System.ArgumentException(name + " must be between " + min + " and " + max + ".");
             return parsed;
         }
 
         static int Integer(string value, string name, int min, int max)
         {
-            int parsed;
             // NumberStyles.Integer refuses a decimal point or a group separator, so "3.0" and
             // "1,000" fail. A number beyond the int range fails to parse and gets the same
             // message.
             if (!int.TryParse(value, System.Globalization.NumberStyles.Integer,
-                    System.Globalization.CultureInfo.InvariantCulture, out parsed) || parsed < min || parsed > max)
+                    System.Globalization.CultureInfo.InvariantCulture, out int parsed) || parsed < min || parsed > max)
                 throw new System.ArgumentException(name + " must be a whole number between " + min + " and " + max + ".");
             return parsed;
         }

@@ -185,9 +185,8 @@ namespace ValheimAdminMenu
             panel.localScale = window.localScale;
             Border(panel, GoldDim);
             Stretch(Scroll(panel, "Choices", out var content).transform, 5f, 5f, 5f, 5f);
-            foreach (var option in list)
+            foreach (var choice in list)
             {
-                var choice = option;
                 var button = ActionButton(content, choice.Key, () =>
                 {
                     ClosePopup();
@@ -449,8 +448,7 @@ namespace ValheimAdminMenu
             foreach (MenuSearchHit hit in MenuSearchIndex.All)
             {
                 if (!CatalogRules.Contains(hit.ResolvedLabel, query) && !CatalogRules.Contains(hit.ResolvedKeywords, query)) continue;
-                MenuSearchHit target = hit;
-                var button = ActionButton(page, hit.ResolvedLabel, () => OpenHit(target));
+                var button = ActionButton(page, hit.ResolvedLabel, () => OpenHit(hit));
                 Fixed(button.transform, 42f);
                 button.GetComponentInChildren<TextMeshProUGUI>().alignment = TextAlignmentOptions.MidlineLeft;
                 string[] subs = SubTabKeys(hit.Tab);

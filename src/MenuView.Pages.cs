@@ -306,9 +306,8 @@ internal sealed partial class MenuView : IDisposable
         bindText = menuChange.GetComponentInChildren<TextMeshProUGUI>();
 
         Section(page, L.T("hotkeys.section.feature_binds"));
-        foreach (HotkeyFeature feature in HotkeyRegistry.All)
+        foreach (HotkeyFeature f in HotkeyRegistry.All)
         {
-            HotkeyFeature f = feature;
             var row = Row(page, 46f);
             Stretch(Label(row, f.Label + (f.Kind == HotkeyKind.Toggle ? L.T("hotkeys.toggle_suffix") : L.T("hotkeys.action_suffix")), 16f).rectTransform, 0f, 0f, 300f, 0f);
             var keyLabel = Label(row, f.Key == KeyCode.None ? L.T("hotkeys.unbound") : f.Key.ToString(), 15f, Gold, true);

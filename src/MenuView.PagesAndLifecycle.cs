@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -49,8 +48,7 @@ namespace ValheimAdminMenu
             TextMeshProUGUI current = Label(row, app.Hotkey.ToString(), 17, Gold, true);
             // Re-read every rebuild so closing and reopening the settings tab reflects
             // the live binding instead of freezing whatever was showing when the row was built.
-            RectTransform currentRect = current.rectTransform;
-            At(currentRect, 350, 0, 175, 42);
+            At(current.rectTransform, 350, 0, 175, 42);
             refreshers.Add(() =>
             {
                 // Unity's null check also catches a label destroyed by a rebuild, since this
@@ -571,13 +569,13 @@ namespace ValheimAdminMenu
             // Prefer the module remembered in previousModule. Otherwise fall back to the first
             // module that is still enabled. If neither exists, the current module is left as it
             // is.
-            BaseInputModule preferred = previousModule && previousModule ? previousModule : inputSystem.GetComponents<BaseInputModule>().FirstOrDefault(delegate (BaseInputModule m) { return m && m.enabled; });
+            BaseInputModule preferred = previousModule ? previousModule : inputSystem.GetComponents<BaseInputModule>().FirstOrDefault(delegate (BaseInputModule m) { return m && m.enabled; });
             if (preferred)
             {
                 // ChangeEventModule is not public on EventSystem, so it is reached through
                 // reflection. It makes the chosen module the current one straight away.
-                MethodInfo change = Reflection.Method(typeof(EventSystem), "ChangeEventModule", typeof(BaseInputModule));
-                change.Invoke(inputSystem, new object[] { preferred });
+                Reflection.Method(typeof(EventSystem), "ChangeEventModule", typeof(BaseInputModule))
+                    .Invoke(inputSystem, new object[] { preferred });
             }
         }
     }

@@ -21,9 +21,8 @@ internal sealed partial class MenuView
         int pages = Math.Max(1, (matches.Count + 80 - 1) / 80);
         // A narrower query can leave the old page past the end, so it is pulled back into range.
         catalogPage = Mathf.Clamp(catalogPage, 0, pages - 1);
-        foreach (var entry in matches.Skip(catalogPage*80).Take(80))
+        foreach (var row in matches.Skip(catalogPage*80).Take(80))
         {
-            var row = entry;
             var button = ActionButton(catalogList, "", () => ShowVfxEntry(row));
             var rect = (RectTransform)button.transform; Fixed(rect, 48);
             var rowImage = (Image)button.targetGraphic;
@@ -218,9 +217,8 @@ internal sealed partial class MenuView
 
     private IEnumerable<KeyValuePair<string, Action>> LanguageChoices(SettingsData d)
     {
-        foreach (string loc in LocaleCodes.Preferences)
+        foreach (string code in LocaleCodes.Preferences)
         {
-            string code = loc;
             yield return Choice(LocaleCodes.DisplayName(code), () => {
                 d.language = code;
                 MenuLanguage.ApplyPreference(code);

@@ -248,13 +248,12 @@ namespace ValheimAdminMenu
             catalogPage = Mathf.Clamp(catalogPage, 0, pages - 1);
             foreach (var entry in matches.Skip(catalogPage * pageSize).Take(pageSize))
             {
-                var local = entry;
-                var button = ActionButton(catalogList, "", () => ShowEntry(local), null, false);
+                var button = ActionButton(catalogList, "", () => ShowEntry(entry), null, false);
                 var row = (RectTransform)button.transform;
                 Fixed(row, 59f);
                 var image = (Image)button.targetGraphic;
-                image.color = local == selectedEntry ? Selected : new Color(.115f, .112f, .098f);
-                catalogRows.Add(new KeyValuePair<MenuView.Entry, Image>(local, image));
+                image.color = entry == selectedEntry ? Selected : new Color(.115f, .112f, .098f);
+                catalogRows.Add(new KeyValuePair<MenuView.Entry, Image>(entry, image));
                 var box = Box(row, "Item icon", new Color(.06f, .06f, .055f), false);
                 At(box, 7f, 8f, 43f, 43f);
                 if (entry.Icon)
@@ -333,9 +332,8 @@ namespace ValheimAdminMenu
                 new KeyValuePair<string, int>("On kill", 3)
             })
             {
-                var captured = mode;
-                Fixed(ActionButton(details, (app.Phase.ItemSpawnMode == captured.Value ? "Selected: " : "") + captured.Key,
-                    () => { app.Phase.ItemSpawnMode = captured.Value; Rebuild(); }).transform, 30);
+                Fixed(ActionButton(details, (app.Phase.ItemSpawnMode == mode.Value ? "Selected: " : "") + mode.Key,
+                    () => { app.Phase.ItemSpawnMode = mode.Value; Rebuild(); }).transform, 30);
             }
             if (app.Phase.ItemSpawnMode == 3)
                 ToggleRow(details, L.T("ui.every_kill"), () => app.Phase.RepeatItemDrops,

@@ -122,11 +122,10 @@ namespace ValheimAdminMenu
                         st.GetField("m_health")?.SetValue(slot, item.m_shared.m_food);
                         st.GetField("m_stamina")?.SetValue(slot, item.m_shared.m_foodStamina);
                         st.GetField("m_eitr")?.SetValue(slot, item.m_shared.m_foodEitr);
-                        var update = Reflection.Method(typeof(Player), "UpdateFood",
-                            new[] { typeof(float), typeof(bool) });
                         // UpdateFood is called with a zero time step, so stats are recalculated
                         // from the rewritten slots without burning any time.
-                        update.Invoke(__instance, new object[] { 0f, true });
+                        Reflection.Method(typeof(Player), "UpdateFood",
+                            new[] { typeof(float), typeof(bool) }).Invoke(__instance, new object[] { 0f, true });
                         __result = true;
                         // Returning false skips the original, so the food is not added a second
                         // time.
@@ -158,9 +157,8 @@ namespace ValheimAdminMenu
             t.GetField("m_health")?.SetValue(base0, item.m_shared.m_food);
             t.GetField("m_stamina")?.SetValue(base0, item.m_shared.m_foodStamina);
             t.GetField("m_eitr")?.SetValue(base0, item.m_shared.m_foodEitr);
-            var up = Reflection.Method(typeof(Player), "UpdateFood",
-                new[] { typeof(float), typeof(bool) });
-            up.Invoke(__instance, new object[] { 0f, true });
+            Reflection.Method(typeof(Player), "UpdateFood",
+                new[] { typeof(float), typeof(bool) }).Invoke(__instance, new object[] { 0f, true });
             __result = true;
             return false;
         }

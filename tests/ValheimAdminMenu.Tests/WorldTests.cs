@@ -63,9 +63,8 @@ namespace ValheimAdminMenu.Tests
         [Fact]
         public void EventsStartStopAndRaidsWait()
         {
-            RandEventSystem raids;
             using var host = TestHost.Open("Events", "Never get raided");
-            raids = RandEventSystem.instance;
+            var raids = RandEventSystem.instance;
             raids.m_eventIntervalMin = 0.5f;
             raids.m_eventChance = 100f;
             host.Run("frames 40");

@@ -206,14 +206,14 @@ namespace ValheimAdminMenu
             r = FitRect(r);
             // Index 7 is used both for the containers category flag and for its colour entry.
             // Categories and colors must each have at least eight entries.
-            Overlay o = app.Overlay; SettingsData d = app.Settings.Data; int chest = 7;
+            Overlay o = app.Overlay; SettingsData d = app.Settings.Data; int chest = (int)Overlay.Kind.Container;
             int i0 = 0; int i1 = 0; float top = r.y + 2f;
             Group(Col(r, 24, 8, ref i0), "overlay.containers", ref top, r, () =>
             {
                 Toggle("overlay.enabled", () => o.Enabled, v => o.Enabled = v);
                 // This toggle and the one for category 7 in the categories loop bind the same
                 // array element, so they always show the same state.
-                Toggle("overlay.containers", () => o.Categories[7], v => o.Categories[7] = v);
+                Toggle("overlay.containers", () => o.Categories[chest], v => o.Categories[chest] = v);
                 Toggle("overlay.container_count", () => d.espContainerCount, v => d.espContainerCount = v);
                 Toggle("overlay.container_items", () => d.espContainerItems, v => d.espContainerItems = v);
                 // Line counts, label counts and font sizes are whole numbers, so each slider value

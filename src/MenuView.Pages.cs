@@ -238,13 +238,13 @@ internal sealed partial class MenuView : IDisposable
         // slots follow itemNames order, 0..6.
         for(int category=0; category<itemNames.Length; category++){int c=category;ToggleRow(page,itemNames[c],()=>o.Categories[c],v=>o.Categories[c]=v,L.Tf("esp.category.help",itemNames[c].ToLowerInvariant()));}
         Section(page,"Containers");
-        ToggleRow(page,"Containers",()=>o.Categories[7],v=>o.Categories[7]=v,"Labels every Container: chests, crates, reinforced chests, ship holds, carts, and the rest. Tombstones stay on their own toggle.");
+        ToggleRow(page,"Containers",()=>o.Categories[(int)Overlay.Kind.Container],v=>o.Categories[(int)Overlay.Kind.Container]=v,"Labels every Container: chests, crates, reinforced chests, ship holds, carts, and the rest. Tombstones stay on their own toggle.");
         ToggleRow(page,"Show item count",()=>app.Settings.Data.espContainerCount,v=>app.Settings.Data.espContainerCount=v,"Adds the number of stacks beside the container name. Hidden while List contents is on.");
         ToggleRow(page,"List contents",()=>app.Settings.Data.espContainerItems,v=>app.Settings.Data.espContainerItems=v,"Draws item names and stacks under the container name and distance.");
         SliderRow(page,"Content lines",()=>app.Settings.Data.espContainerLines,v=>app.Settings.Data.espContainerLines=Mathf.RoundToInt(v),1,64,"How many item lines to draw. A chest never lists more lines than its own slot count.",true);
         Note(page,"Hide individual container types under ESP > Filters > Containers.");
         // Colour slot 7 follows the seven category slots 0..6; only red, green and blue are edited.
-        int chest=7;
+        int chest=(int)Overlay.Kind.Container;
         SliderRow(page,"Container red",()=>app.Settings.Data.colors[chest].r,v=>{var k=app.Settings.Data.colors[chest];k.r=v;app.Settings.Data.colors[chest]=k;o.RebuildColors();},0,1,"Red intensity for container labels.");
         SliderRow(page,"Container green",()=>app.Settings.Data.colors[chest].g,v=>{var k=app.Settings.Data.colors[chest];k.g=v;app.Settings.Data.colors[chest]=k;o.RebuildColors();},0,1,"Green intensity for container labels.");
         SliderRow(page,"Container blue",()=>app.Settings.Data.colors[chest].b,v=>{var k=app.Settings.Data.colors[chest];k.b=v;app.Settings.Data.colors[chest]=k;o.RebuildColors();},0,1,"Blue intensity for container labels.");

@@ -262,7 +262,7 @@ namespace ValheimAdminMenu
             ActionRow(page, "Selection", "Grow to pieces", Release250.GrowCopyToOverlapping,
                 "Expands A-B until overlapping structures in the volume are enclosed.");
             ActionRow(page, "Copy volume", "Copy", Release250.CopyStructureVolume,
-                "Copies buildable pieces in the A-B box. Cap " + 25000 + ". Large copies are heavy; paste may need host ownership.");
+                "Copies buildable pieces in the A-B box. Cap " + Release250.MaxCopiedPieces + ". Large copies are heavy; paste may need host ownership.");
             Section(page, "Paste preview");
             ActionRow(page, "Preview at feet", "Preview", delegate { Release250.BeginPastePreview(false); },
                 "Shows transparent blue ghosts at your feet. Adjust height/yaw/nudge, then Confirm.");

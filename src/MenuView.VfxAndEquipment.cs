@@ -78,24 +78,24 @@ internal sealed partial class MenuView
         SliderRow(details, "Replay speed", () => VfxSuite.ReplaySpeed, v => VfxSuite.ReplaySpeed = v, 0.25f, 4f, "How fast one-shots re-trigger and particles play.");
         ToggleRow(details, "Do effect (gameplay)", () => VfxSuite.DoEffect, v => VfxSuite.DoEffect = v, "OFF (default) = visual only (no damage or status areas). ON keeps gameplay effects.");
         SelectRow(details, "World placement", () => VfxPlaceLabel(VfxSuite.PlaceMode), () => new[]{
-            Choice("On ground", () => { VfxSuite.PlaceMode = 0; ShowVfxEntry(selectedEntry); }),
-            Choice("At crosshair", () => { VfxSuite.PlaceMode = 1; ShowVfxEntry(selectedEntry); }),
-            Choice("At player", () => { VfxSuite.PlaceMode = 2; ShowVfxEntry(selectedEntry); })});
+            Choice("On ground", () => { VfxSuite.PlaceMode = VfxSuite.PlaceGround; ShowVfxEntry(selectedEntry); }),
+            Choice("At crosshair", () => { VfxSuite.PlaceMode = VfxSuite.PlaceCrosshair; ShowVfxEntry(selectedEntry); }),
+            Choice("At player", () => { VfxSuite.PlaceMode = VfxSuite.PlacePlayer; ShowVfxEntry(selectedEntry); })});
         SelectRow(details, "Attach to", () => VfxSuite.AttachLabel(VfxSuite.AttachMode), () => new[]{
-            Choice("World spawn (no attach)", () => { VfxSuite.AttachMode = 0; ShowVfxEntry(selectedEntry); }),
-            Choice("Right hand", () => { VfxSuite.AttachMode = 1; ShowVfxEntry(selectedEntry); }),
-            Choice("Left hand", () => { VfxSuite.AttachMode = 2; ShowVfxEntry(selectedEntry); }),
-            Choice("Both hands", () => { VfxSuite.AttachMode = 3; ShowVfxEntry(selectedEntry); }),
-            Choice("Feet", () => { VfxSuite.AttachMode = 4; ShowVfxEntry(selectedEntry); }),
-            Choice("Chest", () => { VfxSuite.AttachMode = 5; ShowVfxEntry(selectedEntry); }),
-            Choice("Head", () => { VfxSuite.AttachMode = 6; ShowVfxEntry(selectedEntry); }),
-            Choice("Back", () => { VfxSuite.AttachMode = 7; ShowVfxEntry(selectedEntry); }),
-            Choice("Equipped weapon", () => { VfxSuite.AttachMode = 8; ShowVfxEntry(selectedEntry); }),
-            Choice("Feet while moving", () => { VfxSuite.AttachMode = 9; ShowVfxEntry(selectedEntry); })});
+            Choice("World spawn (no attach)", () => { VfxSuite.AttachMode = VfxSuite.AttachNone; ShowVfxEntry(selectedEntry); }),
+            Choice("Right hand", () => { VfxSuite.AttachMode = VfxSuite.AttachRightHand; ShowVfxEntry(selectedEntry); }),
+            Choice("Left hand", () => { VfxSuite.AttachMode = VfxSuite.AttachLeftHand; ShowVfxEntry(selectedEntry); }),
+            Choice("Both hands", () => { VfxSuite.AttachMode = VfxSuite.AttachBothHands; ShowVfxEntry(selectedEntry); }),
+            Choice("Feet", () => { VfxSuite.AttachMode = VfxSuite.AttachFeet; ShowVfxEntry(selectedEntry); }),
+            Choice("Chest", () => { VfxSuite.AttachMode = VfxSuite.AttachChest; ShowVfxEntry(selectedEntry); }),
+            Choice("Head", () => { VfxSuite.AttachMode = VfxSuite.AttachHead; ShowVfxEntry(selectedEntry); }),
+            Choice("Back", () => { VfxSuite.AttachMode = VfxSuite.AttachBack; ShowVfxEntry(selectedEntry); }),
+            Choice("Equipped weapon", () => { VfxSuite.AttachMode = VfxSuite.AttachWeapon; ShowVfxEntry(selectedEntry); }),
+            Choice("Feet while moving", () => { VfxSuite.AttachMode = VfxSuite.AttachFeetMoving; ShowVfxEntry(selectedEntry); })});
         // The hint text is chosen from AttachMode when the panel is built. That is why every
         // placement and attach choice calls ShowVfxEntry again to rebuild it.
         ActionRow(details, "Selected effect", "Spawn / attach",
-            VfxSuite.SpawnOrAttachSelected, VfxSuite.AttachMode == 0
+            VfxSuite.SpawnOrAttachSelected, VfxSuite.AttachMode == VfxSuite.AttachNone
                 ? "Spawns in the world at World placement."
                 : "Attaches to the chosen point. Synced effects follow for other players; others stay local.");
         Section(details, "Clear");

@@ -193,15 +193,15 @@ namespace ValheimAdminMenu
                     Add(character, player ? player.GetPlayerName() : character.m_name,
                         player ? Kind.Player : Kind.Monster, null, center, seen);
                 }
-                if (Categories[2])
+                if (Categories[(int)Kind.Pickable])
                     foreach (var pickable in WorldTools.Loaded<Pickable>())
                         Add(pickable, pickable.GetHoverName(), Kind.Pickable, null, center, seen);
-                if (Categories[4])
+                if (Categories[(int)Kind.Drop])
                     foreach (var drop in WorldTools.Loaded<ItemDrop>())
                         Add(drop, drop.m_itemData.m_shared.m_name + " x" + drop.m_itemData.m_stack,
                             Kind.Drop, null, center, seen);
                 float radiusSqr = Radius * Radius;
-                if (Categories[5])
+                if (Categories[(int)Kind.POI])
                     foreach (var poi in WorldTools.Loaded<Location>())
                     {
                         // The range check here skips the per-object work for anything out of
@@ -209,13 +209,13 @@ namespace ValheimAdminMenu
                         if (!poi || (poi.transform.position - center).sqrMagnitude > radiusSqr) continue;
                         Add(poi, poi.gameObject.name.Replace("(Clone)", "").Trim(), Kind.POI, null, center, seen);
                     }
-                if (Categories[6])
+                if (Categories[(int)Kind.Tombstone])
                     foreach (var stone in WorldTools.Loaded<TombStone>())
                     {
                         if (!stone || (stone.transform.position - center).sqrMagnitude > radiusSqr) continue;
                         Add(stone, stone.GetHoverName(), Kind.Tombstone, null, center, seen);
                     }
-                if (Categories[7])
+                if (Categories[(int)Kind.Container])
                     foreach (var chest in WorldTools.Loaded<Container>())
                     {
                         if (!chest || (chest.transform.position - center).sqrMagnitude > radiusSqr) continue;
@@ -225,7 +225,7 @@ namespace ValheimAdminMenu
                     }
             }
             // Ore is scanned even with the overlay off, for automatic pinning.
-            if (AutoPin || Categories[3])
+            if (AutoPin || Categories[(int)Kind.Deposit])
             {
                 float radiusSqr = Radius * Radius;
                 foreach (var rock in WorldTools.Loaded<MineRock>())

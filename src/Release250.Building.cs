@@ -8,7 +8,7 @@ namespace ValheimAdminMenu
 {
     internal static partial class Release250
     {
-        private const int MaxCopiedPieces = 25000;
+        internal const int MaxCopiedPieces = 25000;
         private const string EmptyClipboard = "Clipboard is empty. Copy a volume or load a blueprint first.";
         /// <summary>One ghost per clipboard piece, in clipboard order; null where the prefab is unknown.</summary>
         private static readonly List<GameObject> ghosts = new List<GameObject>();

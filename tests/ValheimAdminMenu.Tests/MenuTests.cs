@@ -20,7 +20,7 @@ namespace ValheimAdminMenu.Tests
         static int PageControls(TestHost host, int subTabs)
         {
             host.Run("screen");
-            return host.Session.Screen.Controls.Count - 2 - 14 - subTabs;
+            return host.Session.Screen.Controls.Count - 2 - Tabs.Length - subTabs;
         }
 
         [Fact]

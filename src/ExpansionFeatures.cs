@@ -13,8 +13,8 @@ namespace ValheimAdminMenu
         internal bool FastTraining, SuperJump, Durability, InstantHarvest;
         internal float SkillXpMult = 1f;
         private EnvMan environment;
-        private bool originalDebugTime;
-        private float originalTime;
+        private bool originalDebugTimeOfDay;
+        private float originalDebugTime;
 
         /// <summary>
         /// weatherOwned is true while this class holds the m_debugEnv override. originalDebugEnv is
@@ -55,8 +55,8 @@ namespace ValheimAdminMenu
                     // The original debug-time values are captured once per EnvMan instance, so the
                     // forced midday is never saved as the original.
                     environment = current;
-                    originalDebugTime = current.m_debugTimeOfDay;
-                    originalTime = current.m_debugTime;
+                    originalDebugTimeOfDay = current.m_debugTimeOfDay;
+                    originalDebugTime = current.m_debugTime;
                     dayApplied = false;
                 }
                 // Re-apply the debug-time override whenever something else has changed it.
@@ -117,8 +117,8 @@ namespace ValheimAdminMenu
         {
             if (environment)
             {
-                environment.m_debugTimeOfDay = originalDebugTime;
-                environment.m_debugTime = originalTime;
+                environment.m_debugTimeOfDay = originalDebugTimeOfDay;
+                environment.m_debugTime = originalDebugTime;
             }
             environment = null;
             dayApplied = false;

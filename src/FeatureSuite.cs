@@ -508,16 +508,16 @@ namespace ValheimAdminMenu
                 PhaseFeatures phase = Plugin.Instance.Phase;
                 if (phase != null && phase.Noclip)
                 {
-                    float num = ZoneSystem.instance.GetGroundHeight(__instance.transform.position);
-                    if (__instance.transform.position.y < num)
+                    float groundHeight = ZoneSystem.instance.GetGroundHeight(__instance.transform.position);
+                    if (__instance.transform.position.y < groundHeight)
                     {
                         Vector3 position = __instance.transform.position;
-                        position.y = num;
+                        position.y = groundHeight;
                         __instance.transform.position = position;
-                        Rigidbody component = __instance.GetComponent<Rigidbody>();
-                        if (component != null)
+                        Rigidbody body = __instance.GetComponent<Rigidbody>();
+                        if (body != null)
                         {
-                            component.velocity = new Vector3(component.velocity.x, 0f, component.velocity.z);
+                            body.velocity = new Vector3(body.velocity.x, 0f, body.velocity.z);
                         }
                     }
                     return false;

@@ -65,7 +65,7 @@ namespace ValheimAdminMenu
             {
                 Toggle("character.flight", () => global::Player.m_localPlayer && global::Player.m_localPlayer.IsDebugFlying(), v => Run(() => f.Fly(v)));
                 Toggle("character.noclip", () => p.Noclip, v => p.Noclip = v);
-                ActionRow("character.super_jump", L.T("character.super_jump_help"), () => e.SuperJump, v => e.SuperJump = v);
+                Toggle("character.super_jump", L.T("character.super_jump_help"), () => e.SuperJump, v => e.SuperJump = v);
                 Slider("character.jump_multiplier", () => d.jumpMultiplier, 1f, 25f, v => d.jumpMultiplier = v);
                 Toggle("character.infinite_jumps", () => p.InfiniteJumps, v => p.InfiniteJumps = v);
                 Slider("character.walk", () => p.WalkSpeedMult, 0, 10f, v => p.WalkSpeedMult = v);

@@ -642,7 +642,7 @@ namespace ValheimAdminMenu
             => Fixed(ActionButton(rectPage, L.T(key), run).transform, 38f);
 
         /// <summary>A switch with a help text in the current group.</summary>
-        void ActionRow(string key, string help, Func<bool> read, Action<bool> write) => ToggleRow(rectPage, L.T(key), read, write, help);
+        void Toggle(string key, string help, Func<bool> read, Action<bool> write) => ToggleRow(rectPage, L.T(key), read, write, help);
 
         /// <summary>A line of text the caller keeps up to date.</summary>
         TextMeshProUGUI Label(string text)

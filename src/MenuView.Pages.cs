@@ -217,26 +217,26 @@ internal sealed partial class MenuView : IDisposable
         text=null;
         if(Localization.instance==null||string.IsNullOrWhiteSpace(key))return false;
         var token=key[0]=='$'?key:"$"+key;
-        var o=Localization.instance.Localize(token);
-        if(string.IsNullOrWhiteSpace(o))return false;
-        if(o==token||o==key)return false;
-        if(o.Length>0&&o[0]=='$')return false;
+        var localized=Localization.instance.Localize(token);
+        if(string.IsNullOrWhiteSpace(localized))return false;
+        if(localized==token||localized==key)return false;
+        if(localized.Length>0&&localized[0]=='$')return false;
         var rawBare=token.Substring(1);
-        if(string.Equals(o,rawBare,StringComparison.OrdinalIgnoreCase))return false;
-        if(o.StartsWith("??",StringComparison.Ordinal))return false;
-        if(o.StartsWith("Lore:",StringComparison.OrdinalIgnoreCase))return false;
-        text=o.Trim();
+        if(string.Equals(localized,rawBare,StringComparison.OrdinalIgnoreCase))return false;
+        if(localized.StartsWith("??",StringComparison.Ordinal))return false;
+        if(localized.StartsWith("Lore:",StringComparison.OrdinalIgnoreCase))return false;
+        text=localized.Trim();
         return text.Length>0;
     }
     private void OverlayPage(RectTransform page)
     {
         var o = app.Overlay;
-        var itemNames=new[]{"Players","Creatures","Pickables","Ore deposits","Ground drops","Locations (POI)","Tombstones"};
+        var categoryNames=new[]{"Players","Creatures","Pickables","Ore deposits","Ground drops","Locations (POI)","Tombstones"};
         ToggleRow(page,"Enable ESP",()=>o.Enabled,v=>o.Enabled=v,"Shows labels over nearby objects.");
         Section(page,"Show labels for");
         // c is a per-iteration copy, so each lambda keeps its own index. Categories and the colour
-        // slots follow itemNames order, 0..6.
-        for(int category=0; category<itemNames.Length; category++){int c=category;ToggleRow(page,itemNames[c],()=>o.Categories[c],v=>o.Categories[c]=v,L.Tf("esp.category.help",itemNames[c].ToLowerInvariant()));}
+        // slots follow categoryNames order, 0..6.
+        for(int category=0; category<categoryNames.Length; category++){int c=category;ToggleRow(page,categoryNames[c],()=>o.Categories[c],v=>o.Categories[c]=v,L.Tf("esp.category.help",categoryNames[c].ToLowerInvariant()));}
         Section(page,"Containers");
         ToggleRow(page,"Containers",()=>o.Categories[(int)Overlay.Kind.Container],v=>o.Categories[(int)Overlay.Kind.Container]=v,"Labels every Container: chests, crates, reinforced chests, ship holds, carts, and the rest. Tombstones stay on their own toggle.");
         ToggleRow(page,"Show item count",()=>app.Settings.Data.espContainerCount,v=>app.Settings.Data.espContainerCount=v,"Adds the number of stacks beside the container name. Hidden while List contents is on.");
@@ -245,9 +245,9 @@ internal sealed partial class MenuView : IDisposable
         Note(page,"Hide individual container types under ESP > Filters > Containers.");
         // Colour slot 7 follows the seven category slots 0..6; only red, green and blue are edited.
         int chest=(int)Overlay.Kind.Container;
-        SliderRow(page,"Container red",()=>app.Settings.Data.colors[chest].r,v=>{var k=app.Settings.Data.colors[chest];k.r=v;app.Settings.Data.colors[chest]=k;o.RebuildColors();},0,1,"Red intensity for container labels.");
-        SliderRow(page,"Container green",()=>app.Settings.Data.colors[chest].g,v=>{var k=app.Settings.Data.colors[chest];k.g=v;app.Settings.Data.colors[chest]=k;o.RebuildColors();},0,1,"Green intensity for container labels.");
-        SliderRow(page,"Container blue",()=>app.Settings.Data.colors[chest].b,v=>{var k=app.Settings.Data.colors[chest];k.b=v;app.Settings.Data.colors[chest]=k;o.RebuildColors();},0,1,"Blue intensity for container labels.");
+        SliderRow(page,"Container red",()=>app.Settings.Data.colors[chest].r,v=>{var color=app.Settings.Data.colors[chest];color.r=v;app.Settings.Data.colors[chest]=color;o.RebuildColors();},0,1,"Red intensity for container labels.");
+        SliderRow(page,"Container green",()=>app.Settings.Data.colors[chest].g,v=>{var color=app.Settings.Data.colors[chest];color.g=v;app.Settings.Data.colors[chest]=color;o.RebuildColors();},0,1,"Green intensity for container labels.");
+        SliderRow(page,"Container blue",()=>app.Settings.Data.colors[chest].b,v=>{var color=app.Settings.Data.colors[chest];color.b=v;app.Settings.Data.colors[chest]=color;o.RebuildColors();},0,1,"Blue intensity for container labels.");
         Section(page,"Range & density");
         // The radius is the overlay's own. It is saved only when autoSave is on, then the overlay
         // relinks to the settings.
@@ -264,7 +264,7 @@ internal sealed partial class MenuView : IDisposable
         SliderRow(page,"Vertical offset (px)",()=>app.Settings.Data.espOffset,v=>app.Settings.Data.espOffset=v,-60,60,"Moves labels above or below objects.");
         ToggleRow(page,"Hide while menu is open",()=>app.Settings.Data.espHideInMenu,v=>app.Settings.Data.espHideInMenu=v,"Hides ESP while you use the menu.");
         SliderRow(page,"Refresh interval (s)",()=>app.Settings.Data.espRefresh,v=>app.Settings.Data.espRefresh=v,0.25f,5,"Time between searches for nearby objects.");
-        for(int category=0; category<itemNames.Length; category++){int c=category;Section(page,itemNames[c]+" color");SliderRow(page,"Red",()=>app.Settings.Data.colors[c].r,v=>{var k=app.Settings.Data.colors[c];k.r=v;app.Settings.Data.colors[c]=k;},0,1,"Red intensity.");SliderRow(page,"Green",()=>app.Settings.Data.colors[c].g,v=>{var k=app.Settings.Data.colors[c];k.g=v;app.Settings.Data.colors[c]=k;},0,1,"Green intensity.");SliderRow(page,"Blue",()=>app.Settings.Data.colors[c].b,v=>{var k=app.Settings.Data.colors[c];k.b=v;app.Settings.Data.colors[c]=k;},0,1,"Blue intensity.");}
+        for(int category=0; category<categoryNames.Length; category++){int c=category;Section(page,categoryNames[c]+" color");SliderRow(page,"Red",()=>app.Settings.Data.colors[c].r,v=>{var color=app.Settings.Data.colors[c];color.r=v;app.Settings.Data.colors[c]=color;},0,1,"Red intensity.");SliderRow(page,"Green",()=>app.Settings.Data.colors[c].g,v=>{var color=app.Settings.Data.colors[c];color.g=v;app.Settings.Data.colors[c]=color;},0,1,"Green intensity.");SliderRow(page,"Blue",()=>app.Settings.Data.colors[c].b,v=>{var color=app.Settings.Data.colors[c];color.b=v;app.Settings.Data.colors[c]=color;},0,1,"Blue intensity.");}
         Section(page,"Ore markers");
         ToggleRow(page,"Pin nearby deposits",()=>o.AutoPin,v=>o.AutoPin=v,"Adds map markers for nearby ore deposits.");
         ActionRow(page,"Deposit markers","Clear",o.RemovePins,"Removes ore markers created by this menu.");

@@ -257,8 +257,8 @@ internal sealed partial class MenuView
             .OrderBy(StatusChoiceLabel, StringComparer.CurrentCultureIgnoreCase)
             .Select(se => {
                 // Stores the prefab name, not the localised label, as the selection.
-                string count = se.name;
-                return Choice(StatusChoiceLabel(se), () => statusName = count);
+                string name = se.name;
+                return Choice(StatusChoiceLabel(se), () => statusName = name);
             });
     }
 
@@ -266,11 +266,11 @@ internal sealed partial class MenuView
 
     private IEnumerable<KeyValuePair<string, Action>> BookmarkChoices() =>
         TeleportBookmarks.List().OrderBy(e => e.name, StringComparer.CurrentCultureIgnoreCase)
-            .Select(e => { string count = e.name; return Choice(count, () => selectedBookmark = count); });
+            .Select(e => { string name = e.name; return Choice(name, () => selectedBookmark = name); });
 
     private IEnumerable<KeyValuePair<string, Action>> BlueprintChoices() =>
         BlueprintStore.List()
-            .Select(e => { string count = e.name; return Choice(count + " (" + e.pieceCount + ")", () => selectedBlueprint = count); });
+            .Select(e => { string name = e.name; return Choice(name + " (" + e.pieceCount + ")", () => selectedBlueprint = name); });
 
     private IEnumerable<KeyValuePair<string, Action>> BlueprintImportChoices() =>
         BlueprintStore.ListExportFiles().Select(f => Choice(f, () => blueprintImport = f));

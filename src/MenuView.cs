@@ -293,8 +293,8 @@ namespace ValheimAdminMenu
             ClearHover();
             selectedEntry = entry;
             Clear(details);
-            foreach (var image in catalogRows)
-                if (image.Value) image.Value.color = image.Key == entry ? Selected : new Color(.115f, .112f, .098f);
+            foreach (var row in catalogRows)
+                if (row.Value) row.Value.color = row.Key == entry ? Selected : new Color(.115f, .112f, .098f);
             // A null entry only shows a prompt.
             if (entry == null) { Note(details, itemMode ? L.T("ui.select_an_item_to_configure") : L.T("ui.select_an_entity")); return; }
             Section(details, entry.Name);

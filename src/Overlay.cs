@@ -500,7 +500,7 @@ namespace ValheimAdminMenu
             GUI.backgroundColor = renderColor;
             GUI.contentColor = renderColor;
             float radiusSqr = Radius * Radius;
-            Vector3 player = Player.m_localPlayer.transform.position;
+            Vector3 playerPosition = Player.m_localPlayer.transform.position;
             try
             {
             for (int i = 0; i < entries.Count; i++)
@@ -510,7 +510,7 @@ namespace ValheimAdminMenu
                 if (!entry.Object || !Categories[(int)entry.Category] ||
                     Hidden(entry.Category, PrefabId(entry.Object.gameObject))) continue;
                 Vector3 position = entry.Object.transform.position;
-                float distanceSqr = (player - position).sqrMagnitude;
+                float distanceSqr = (playerPosition - position).sqrMagnitude;
                 if (distanceSqr > radiusSqr) continue;
                 // Distance is recomputed live. The scanned Distance only orders the entries.
                 float distance = Mathf.Sqrt(distanceSqr);

@@ -92,7 +92,7 @@ namespace ValheimAdminMenu
     }
 
     [HarmonyPatch(typeof(Player), "EatFood")]
-    internal static class EatFoodPhasePatch
+    internal static class EatFoodPatch
     {
         // Returns true → run original EatFood; false → we handled it (with modified state).
         private static bool Prefix(Player __instance, ItemDrop.ItemData item, ref bool __result)
@@ -136,27 +136,27 @@ namespace ValheimAdminMenu
 
             // Overwrite the food slot with the least time left.
             if (!f.AlwaysCanEat || foods.Count < 3) return true;
-            object base0 = null; float best = float.MaxValue;
+            object slotToReplace = null; float best = float.MaxValue;
             foreach (var slot in foods)
             {
                 if (slot == null) continue;
                 // A slot without a readable m_time counts as 0, so it is picked first. The strict
                 // < keeps the first of several equal slots. For example, times 300, 120, 120 pick
                 // the second slot.
-                float tt = (float)(slot.GetType().GetField("m_time")?.GetValue(slot) ?? 0f);
-                if (tt < best) { best = tt; base0 = slot; }
+                float timeLeft = (float)(slot.GetType().GetField("m_time")?.GetValue(slot) ?? 0f);
+                if (timeLeft < best) { best = timeLeft; slotToReplace = slot; }
             }
-            if (base0 == null) return true;
+            if (slotToReplace == null) return true;
 
-            var t = base0.GetType();
+            var t = slotToReplace.GetType();
             // The drop prefab's name is stored when one exists; otherwise the shared display name
             // is used.
-            t.GetField("m_name")?.SetValue(base0, item.m_dropPrefab ? item.m_dropPrefab.name : item.m_shared.m_name);
-            t.GetField("m_item")?.SetValue(base0, item);
-            t.GetField("m_time")?.SetValue(base0, item.m_shared.m_foodBurnTime);
-            t.GetField("m_health")?.SetValue(base0, item.m_shared.m_food);
-            t.GetField("m_stamina")?.SetValue(base0, item.m_shared.m_foodStamina);
-            t.GetField("m_eitr")?.SetValue(base0, item.m_shared.m_foodEitr);
+            t.GetField("m_name")?.SetValue(slotToReplace, item.m_dropPrefab ? item.m_dropPrefab.name : item.m_shared.m_name);
+            t.GetField("m_item")?.SetValue(slotToReplace, item);
+            t.GetField("m_time")?.SetValue(slotToReplace, item.m_shared.m_foodBurnTime);
+            t.GetField("m_health")?.SetValue(slotToReplace, item.m_shared.m_food);
+            t.GetField("m_stamina")?.SetValue(slotToReplace, item.m_shared.m_foodStamina);
+            t.GetField("m_eitr")?.SetValue(slotToReplace, item.m_shared.m_foodEitr);
             Reflection.Method(typeof(Player), "UpdateFood",
                 new[] { typeof(float), typeof(bool) }).Invoke(__instance, new object[] { 0f, true });
             __result = true;

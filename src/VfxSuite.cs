@@ -747,11 +747,11 @@ namespace ValheimAdminMenu
                 {
                     if (string.Equals(n, "Head", StringComparison.OrdinalIgnoreCase))
                     {
-                        Transform h2 = anim.GetBoneTransform(HumanBodyBones.Head);
-                        if (h2 != null)
+                        Transform head = anim.GetBoneTransform(HumanBodyBones.Head);
+                        if (head != null)
                         {
-                            boneCache[cacheKey] = h2;
-                            return h2;
+                            boneCache[cacheKey] = head;
+                            return head;
                         }
                     }
                     if (n.IndexOf("RightHand", StringComparison.OrdinalIgnoreCase) >= 0 ||

@@ -212,9 +212,9 @@ internal sealed class WorldTools(Plugin app)
 	private static Vector3 RequireLookHit(Player player)
 	{
 		// Casts from the camera, falling back to the eye and then to the body.
-		Transform body = GameCamera.instance ? GameCamera.instance.transform : player.m_eye ? player.m_eye : player.transform;
+		Transform view = GameCamera.instance ? GameCamera.instance.transform : player.m_eye ? player.m_eye : player.transform;
 		int mask = LayerMask.GetMask("Default", "static_solid", "Default_small", "piece", "terrain", "vehicle");
-		if (Physics.Raycast(body.position, body.forward, out RaycastHit hit, 250f, mask)) return hit.point;
+		if (Physics.Raycast(view.position, view.forward, out RaycastHit hit, 250f, mask)) return hit.point;
 		throw new InvalidOperationException("No surface under the crosshair within 250 m.");
 	}
 	private TerrainOp.Settings ShapeSettings(string operation, float radius, float amount, Vector3 center) => new()
@@ -450,11 +450,11 @@ internal sealed class WorldTools(Plugin app)
 			for (int li = 0; li < list.Count; li++)
 			{
 				TerrainPad pad = pads[list[li]];
-				float o = OutsideAabb(pos.x, pos.z, pad.MinX, pad.MaxX, pad.MinZ, pad.MaxZ);
+				float outside = OutsideAabb(pos.x, pos.z, pad.MinX, pad.MaxX, pad.MinZ, pad.MaxZ);
 				// Where footprints overlap, the lowest TargetY wins. Once a vertex is inside any
 				// footprint, feather candidates are ignored.
-				if (o <= 0.001f) { if (!inFootprint || pad.TargetY < inFootprintY) inFootprintY = pad.TargetY; inFootprint = true; }
-				else if (!inFootprint && o <= pad.Feather + 0.001f && o < bestOutside) { bestOutside = o; bestOutsideY = pad.TargetY; bestOutsideFeather = Mathf.Max(0.05f, pad.Feather); }
+				if (outside <= 0.001f) { if (!inFootprint || pad.TargetY < inFootprintY) inFootprintY = pad.TargetY; inFootprint = true; }
+				else if (!inFootprint && outside <= pad.Feather + 0.001f && outside < bestOutside) { bestOutside = outside; bestOutsideY = pad.TargetY; bestOutsideFeather = Mathf.Max(0.05f, pad.Feather); }
 			}
 			float original = map.GetHeight(x, y) + map.transform.position.y;
 			float target;

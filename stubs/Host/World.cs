@@ -6,7 +6,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Skill = Skills.SkillType;
-using Type = ItemDrop.ItemData.ItemType;
+using ItemType = ItemDrop.ItemData.ItemType;
 
 namespace Host;
 
@@ -161,7 +161,7 @@ public sealed class World
         return t;
     }
 
-    ItemDrop.ItemData.SharedData Item(string name, string text, Type type, int stack = 1, float weight = 1f)
+    ItemDrop.ItemData.SharedData Item(string name, string text, ItemType type, int stack = 1, float weight = 1f)
     {
         var go = Prefab(name, "item");
         Box(go, 0.4f, 0.3f, 0.4f);
@@ -180,7 +180,7 @@ public sealed class World
     }
 
     /// <summary>A weapon, tool or armour piece with durability; weapons swing 2.2 m for 10 stamina.</summary>
-    ItemDrop.ItemData.SharedData Gear(string name, string text, Type type, Skill skill, float durability, bool weapon = true)
+    ItemDrop.ItemData.SharedData Gear(string name, string text, ItemType type, Skill skill, float durability, bool weapon = true)
     {
         var s = Item(name, text, type, 1, 2f);
         s.m_skillType = skill;
@@ -218,45 +218,45 @@ public sealed class World
 
         var arrow = Prefab("bow_projectile");
         arrow.AddComponent<Projectile>();
-        Gear("SwordBronze", "Bronze sword", Type.OneHandedWeapon, Skill.Swords, 200f).m_damages.m_slash = 35f;
-        Gear("Club", "Club", Type.OneHandedWeapon, Skill.Clubs, 100f).m_damages.m_blunt = 12f;
-        var axe = Gear("AxeFlint", "Flint axe", Type.OneHandedWeapon, Skill.Axes, 100f);
+        Gear("SwordBronze", "Bronze sword", ItemType.OneHandedWeapon, Skill.Swords, 200f).m_damages.m_slash = 35f;
+        Gear("Club", "Club", ItemType.OneHandedWeapon, Skill.Clubs, 100f).m_damages.m_blunt = 12f;
+        var axe = Gear("AxeFlint", "Flint axe", ItemType.OneHandedWeapon, Skill.Axes, 100f);
         axe.m_damages.m_slash = 15f;
         axe.m_damages.m_chop = 25f;
-        var pick = Gear("PickaxeAntler", "Antler pickaxe", Type.TwoHandedWeapon, Skill.Pickaxes, 100f);
+        var pick = Gear("PickaxeAntler", "Antler pickaxe", ItemType.TwoHandedWeapon, Skill.Pickaxes, 100f);
         pick.m_damages.m_pickaxe = 20f;
         pick.m_damages.m_blunt = 5f;
-        var bow = Gear("Bow", "Crude bow", Type.Bow, Skill.Bows, 100f);
+        var bow = Gear("Bow", "Crude bow", ItemType.Bow, Skill.Bows, 100f);
         bow.m_damages.m_pierce = 22f;
         bow.m_ammoType = "$ammo_arrows";
         bow.m_attack = new Attack { m_attackType = Attack.AttackType.Projectile, m_bowDraw = true, m_drawDurationMin = 0.8f, m_attackStamina = 8f,
             m_projectileVel = 60f, m_projectileVelMin = 2f, m_attackProjectile = arrow };
-        var arrows = Item("ArrowWood", "Wood arrow", Type.Ammo, 100, 0.1f);
+        var arrows = Item("ArrowWood", "Wood arrow", ItemType.Ammo, 100, 0.1f);
         arrows.m_ammoType = "$ammo_arrows";
         arrows.m_damages.m_pierce = 22f;
         arrows.m_attack = new Attack { m_attackProjectile = arrow };
-        Gear("ShieldWood", "Wood shield", Type.Shield, Skill.Blocking, 150f, false).m_blockPower = 10f;
-        Gear("HelmetLeather", "Leather helmet", Type.Helmet, Skill.None, 200f, false).m_armor = 2f;
-        Gear("CapeDeerHide", "Deer hide cape", Type.Shoulder, Skill.None, 200f, false).m_armor = 1f;
-        Gear("BeltStrength", "Megingjord", Type.Utility, Skill.None, 100f, false);
+        Gear("ShieldWood", "Wood shield", ItemType.Shield, Skill.Blocking, 150f, false).m_blockPower = 10f;
+        Gear("HelmetLeather", "Leather helmet", ItemType.Helmet, Skill.None, 200f, false).m_armor = 2f;
+        Gear("CapeDeerHide", "Deer hide cape", ItemType.Shoulder, Skill.None, 200f, false).m_armor = 1f;
+        Gear("BeltStrength", "Megingjord", ItemType.Utility, Skill.None, 100f, false);
         foreach (var (name, text, stack, weight) in new[] { ("Wood", "Wood", 50, 2f), ("Stone", "Stone", 50, 2f), ("Resin", "Resin", 50, 0.3f),
             ("Flint", "Flint", 50, 1f), ("CopperOre", "Copper ore", 30, 10f), ("TinOre", "Tin ore", 30, 10f), ("Copper", "Copper", 30, 10f),
             ("Tin", "Tin", 30, 10f), ("Bronze", "Bronze", 30, 10f), ("Coal", "Coal", 50, 2f), ("LeatherScraps", "Leather scraps", 50, 0.5f),
             ("TrollHide", "Troll hide", 50, 2f), ("NeckTail", "Neck tail", 20, 0.5f), ("RawMeat", "Boar meat", 20, 1f),
             ("MeadBaseTasty", "Mead base: Tasty", 10, 1f), ("CarrotSeeds", "Carrot seeds", 100, 0.1f), ("BeechSeeds", "Beech seeds", 100, 0.1f) })
-            Item(name, text, Type.Material, stack, weight);
+            Item(name, text, ItemType.Material, stack, weight);
         foreach (string metal in new[] { "CopperOre", "TinOre", "Copper", "Tin", "Bronze" }) items[metal].m_itemData.m_shared.m_teleportable = false;
-        Item("TrophyBoar", "Boar trophy", Type.Trophy, 20, 2f);
-        Item("CryptKey", "Crypt key", Type.Misc);
+        Item("TrophyBoar", "Boar trophy", ItemType.Trophy, 20, 2f);
+        Item("CryptKey", "Crypt key", ItemType.Misc);
         foreach (var (name, text, health, stamina, burn) in new[] { ("Honey", "Honey", 8f, 35f, 900f), ("Raspberry", "Raspberries", 7f, 20f, 600f),
             ("CookedMeat", "Cooked boar meat", 30f, 10f, 1200f), ("Carrot", "Carrot", 10f, 32f, 900f) })
         {
-            var s = Item(name, text, Type.Consumable, 50, 0.5f);
+            var s = Item(name, text, ItemType.Consumable, 50, 0.5f);
             s.m_food = health;
             s.m_foodStamina = stamina;
             s.m_foodBurnTime = burn;
         }
-        Item("MeadTasty", "Tasty mead", Type.Consumable, 10, 1f).m_consumeStatusEffect = tasty;
+        Item("MeadTasty", "Tasty mead", ItemType.Consumable, 10, 1f).m_consumeStatusEffect = tasty;
     }
 
     Piece.Requirement[] Cost((string item, int amount)[] cost) =>
@@ -308,7 +308,7 @@ public sealed class World
         table.m_pieces.AddRange(pieces.Select(p => Prefabs[p]));
         table.m_categories.AddRange(table.m_pieces.Select(p => p.GetComponent<Piece>().m_category).Distinct());
         table.m_categoryLabels.AddRange(table.m_categories.Select(c => c.ToString()));
-        var s = Item(name, text, Type.Tool, 1, 2f);
+        var s = Item(name, text, ItemType.Tool, 1, 2f);
         s.m_buildPieces = table;
         s.m_skillType = Skill.None;
         s.m_attack = new Attack { m_attackType = Attack.AttackType.None, m_attackStamina = 0f };
@@ -469,7 +469,7 @@ public sealed class World
         var attack = body.m_unarmedWeapon = EngineDriver.Prefab(name.ToLowerInvariant() + "_attack").AddComponent<ItemDrop>();
         var s = attack.m_itemData.m_shared;
         s.m_name = name + " attack";
-        s.m_itemType = Type.OneHandedWeapon;
+        s.m_itemType = ItemType.OneHandedWeapon;
         s.m_skillType = Skill.None;
         s.m_damages.m_blunt = damage;
         s.m_attack = new Attack { m_attackRange = range, m_attackStamina = 0f };

@@ -344,7 +344,7 @@ namespace ValheimAdminMenu
         private static float CraftRadius()
         {
             PhaseFeatures p = Plugin.Instance?.Phase;
-            // The phase setting overrides Radius when present; either way the value is clamped to
+            // CraftChestRadius overrides Radius when present; either way the value is clamped to
             // 1–50 m.
             return Mathf.Clamp(p != null ? p.CraftChestRadius : Radius, 1f, 50f);
         }

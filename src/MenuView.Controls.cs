@@ -56,8 +56,8 @@ namespace ValheimAdminMenu
             }
         }
 
-        /// <summary>A one-unit frame along the inside of <paramref name="parent"/>.</summary>
-        /// <summary>Four border rectangles, so no single edge can be missed.</summary>
+        /// <summary>A one-unit frame along the inside of <paramref name="parent"/>: four border
+        /// rectangles, so no single edge can be missed.</summary>
         static void Border(UnityEngine.RectTransform parent, UnityEngine.Color color)
         {
             var top = Box(parent, "Top edge", color, false);
@@ -182,7 +182,7 @@ namespace ValheimAdminMenu
             hover.Text = L.TValue(text);
         }
 
-        // --- tabs -------------------------------------------------------
+        // --- rows and controls -----------------------------------------
 
         /// <summary>Drop a container's children synchronously, then destroy them.</summary>
         static void Clear(UnityEngine.RectTransform parent)
@@ -639,9 +639,9 @@ namespace ValheimAdminMenu
             "tabs.teleport", "tabs.camera", "tabs.esp",
             "tabs.hotkeys", "tabs.settings", "tabs.events" };
 
-        /// <summary>One targetable entity — a player, creature, pet,
-        /// spawner, ship or a remembered offline avatar. Lifted to a
-        /// class so the picker's row-by-row loops can share it.</summary>
+        /// <summary>One catalog row — an item, a spawnable prefab or an
+        /// effect. Lifted to a class so the picker's row-by-row loops
+        /// can share it.</summary>
         sealed class Entry
         {
             public string Id;

@@ -406,7 +406,7 @@ namespace ValheimAdminMenu
             bodyAttachId = "";
             feetMovingId = "";
             weaponId = "";
-            // Clearing the phase flags stops Tick from recreating weapon and feet anchors.
+            // Clearing the WeaponVfx and FeetTrailVfx flags stops Tick from recreating weapon and feet anchors.
             feetExpireAt = weaponExpireAt = bodyExpireAt = -1f;
             if (Plugin.Instance != null)
             {
